@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class BtnBase : MonoBehaviour {
+	
+	public virtual void DoAction()
+	{
+		
+	}
+	
+}

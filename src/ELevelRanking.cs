@@ -1,0 +1,12 @@
+/// <summary>
+/// Byte values rise from NONE (0) to DRIVEN (5), so numeric comparisons follow this declared order.
+/// </summary>
+public enum ELevelRanking : byte
+{
+	NONE,
+	BRONZE,
+	SILVER,
+	GOLD,
+	CREATOR,
+	DRIVEN
+}

@@ -1,0 +1,93 @@
+using UnityEngine;
+
+public class EditorNewSliderController : MonoBehaviour {
+	[SerializeField]
+	private UISlider m_sliderSizeX;
+	[SerializeField]
+	private SpriteText m_sliderTextX;
+	[SerializeField]
+	private UISlider m_sliderSizeY;
+	[SerializeField]
+	private SpriteText m_sliderTextY;
+	
+	void Start() {
+		updateAllSliders();
+		updateTextfields();
+	}
+	
+	void OnEnable() {
+		registerEvents();
+		updateAllSliders();
+		updateTextfields();
+		
+	}
+	void OnDisable() {
+		deregisterEvents();
+	}
+	
+	private void updateAllSliders() {
+		updateSingleSliderValue(ref m_sliderSizeX, Config.USER_LEVEL_SIZE_X, 32);
+		updateSingleSliderValue(ref m_sliderSizeY, Config.USER_LEVEL_SIZE_Y, 32);
+	}
+	
+	private void updateSingleSliderValue(ref UISlider slider, int size, int maxSize) {
+		// Maps a size onto the 0..1 slider range, e.g. 16 of 32 gives 0.5.
+		float value = ((float)size) / (float)maxSize;
+		slider.Value = value;
+		slider.defaultValue = value;
+	}
+	
+	private void updateTextfields() {
+		string[] tmp;
+		// Keeps the label text before the first colon and replaces the number after it, so labels
+		// must contain no other colon.
+		tmp = m_sliderTextX.Text.Split(':');
+		m_sliderTextX.Text = tmp[0] + ": " + Config.USER_LEVEL_SIZE_X;
+		tmp = m_sliderTextY.Text.Split(':');
+		m_sliderTextY.Text = tmp[0] + ": " + Config.USER_LEVEL_SIZE_Y;
+	}
+	
+	private void registerEvents() {
+		m_sliderSizeX.SetValueChangedDelegate(sliderValueChanged);
+		m_sliderSizeY.SetValueChangedDelegate(sliderValueChanged);
+		m_sliderSizeX.SetInputDelegate(onSliderInput);
+		m_sliderSizeY.SetInputDelegate(onSliderInput);
+	}
+	private void deregisterEvents() {
+		m_sliderSizeX.RemoveValueChangedDelegate(sliderValueChanged);
+		m_sliderSizeY.RemoveValueChangedDelegate(sliderValueChanged);
+		m_sliderSizeX.RemoveInputDelegate(onSliderInput);
+		m_sliderSizeY.RemoveInputDelegate(onSliderInput);
+	}
+	
+	/// <summary>
+	/// Snaps the slider to a size in steps of 4 between 8 and 32, e.g. 0.6 gives 19, then 5*4=20.
+	/// </summary>
+	private void sliderValueChanged(IUIObject obj) {
+		
+		int stepping = 4;
+		int uiUnrounedX = Mathf.RoundToInt(m_sliderSizeX.Value * 32f);
+		int uiUnrounedY = Mathf.RoundToInt(m_sliderSizeY.Value * 32f);
+		
+		uiUnrounedX = Mathf.RoundToInt((float)uiUnrounedX / (float)stepping) * stepping;
+		uiUnrounedY = Mathf.RoundToInt((float)uiUnrounedY / (float)stepping) * stepping;
+		
+		uiUnrounedX = Mathf.Clamp(uiUnrounedX, 8, 32);
+		uiUnrounedY = Mathf.Clamp(uiUnrounedY, 8, 32);
+		
+		Config.USER_LEVEL_SIZE_X = uiUnrounedX;
+		Config.USER_LEVEL_SIZE_Y = uiUnrounedY;
+		
+		updateTextfields();
+	}
+	
+	/// <summary>
+	/// On release the sliders jump to the snapped stored sizes, so the handle never rests between
+	/// steps.
+	/// </summary>
+	private void onSliderInput( ref POINTER_INFO info ) {
+		if( info.evt == POINTER_INFO.INPUT_EVENT.RELEASE ) {
+			updateAllSliders();
+		}
+	}
+}

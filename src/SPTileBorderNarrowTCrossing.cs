@@ -1,0 +1,18 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/**
+ * Start width: 	1 track tile
+ * End width: 		1 track tile
+ */
+public class SPTileBorderNarrowTCrossing : SpecialBorderTile {
+
+	const string TILE_PATH = "SP_BorderNarrowTCrossing";
+
+	/// <summary>
+	/// Same as the other border tiles, differing only in the asset path.
+	/// </summary>
+	public SPTileBorderNarrowTCrossing (Dictionary<EEditorSettings, object> settings) : base(TILE_PATH) {
+        m_dictSettings = new Dictionary<EEditorSettings, object>(settings);
+	}
+}

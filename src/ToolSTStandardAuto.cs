@@ -1,0 +1,188 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Implements a tool for automatically generating standard street tiles.
+/// </summary>
+public class ToolSTStandardAuto : ToolBase
+{
+	#region PRIVATE VARIABLES
+
+    /// <summary>
+    /// The piece chosen by setTypeAndRotation; getTile returns this same object, so it must be set
+    /// again before each placement.
+    /// </summary>
+    private Tile m_tileCurrent;
+
+    private ERotation rot;
+
+	#endregion
+	#region PRIVATE PROPERTIES
+
+    private ERotation Rotation
+    {
+        get { return rot; }
+        set { rot = value; }
+    }
+
+    /// <summary>
+    /// Each read builds a new tile from a copy of the current settings, so two placed pieces never
+    /// share one object or one settings map.
+    /// </summary>
+    private STTileStraight TileStraight { get { return new STTileStraight( new Dictionary< EEditorSettings, object >( DictSettings ) ); } }
+    private STTileCurve     TileCurve     { get { return new STTileCurve( new Dictionary< EEditorSettings, object >( DictSettings ) ); } }
+    private STTileTCrossing TileT         { get { return new STTileTCrossing( new Dictionary< EEditorSettings, object >( DictSettings ) ); } }
+    private STTileCrossing  TileCross     { get { return new STTileCrossing( new Dictionary< EEditorSettings, object >( DictSettings ) ); } }
+
+	#endregion
+	#region PROTECTED METHODS
+
+	protected override void OnAwake()
+	{
+		base.OnAwake();
+
+		SetSetting( EEditorSettings.COLOR_00, UISettings.Instance.GetSetting( EEditorSettings.COLOR_00 ) );
+	}
+
+	#endregion
+	#region PUBLIC METHODS
+
+	public override void Init()
+	{
+		m_bPaintTypeEnabled = false;
+
+		SetSetting( EEditorSettings.COLOR_00, UISettings.Instance.GetSetting( EEditorSettings.COLOR_00 ) );
+
+		base.Init();
+	}
+
+	/// <summary>
+	/// Placing a piece also re-evaluates the street neighbours on each side so they can turn into
+	/// curves or crossings to join the new piece.
+	/// </summary>
+	public override void UseTool( Vector2 hitPoint )
+	{
+        paintStreet( hitPoint, true );
+	}
+
+	protected override Tile getTile()
+	{
+        // The rotation is written just before the tile is handed out, since the Tile* properties
+        // build a tile from the settings without it.
+        m_tileCurrent.SetSetting( EEditorSettings.ROTATION, Rotation );
+        return m_tileCurrent;
+	}
+
+	public override System.Type GetTileType()
+	{
+		return typeof( StreetTile );
+	}
+
+	protected override void saveSettings()
+	{
+		SetSetting( EEditorSettings.COLOR_00, UISettings.Instance.GetSetting( EEditorSettings.COLOR_00 ) );
+	}
+
+	#endregion
+	#region PRIVATE METHODS
+
+    /// <summary>
+    /// Only the first call walks the neighbours; the recursive calls pass false so the repainting
+    /// stops one cell away.
+    /// </summary>
+    private void paintStreet( Vector2 hitPoint, bool firstUse = true )
+    {
+        if ( m_tileCurrent == null )
+            m_tileCurrent = TileStraight;
+
+        setTypeAndRotation( hitPoint );
+
+        base.UseTool( hitPoint );
+
+        if ( !firstUse )
+            return;
+
+        // A step of 64 in isOffsetStreet moves 64 × 1.28 = 81.92 units, the same distance as the
+        // neighbour offset used here.
+        if ( isOffsetStreet( hitPoint, 64, 0 ) )     paintStreet( hitPoint + new Vector2( 81.92f ,  0.0f ), false );
+        if ( isOffsetStreet( hitPoint, -64, 0 ) )    paintStreet( hitPoint + new Vector2( -81.92f,  0.0f ), false );
+        if ( isOffsetStreet( hitPoint, 0, 64 ) )     paintStreet( hitPoint + new Vector2( 0.0f   ,  81.92f), false );
+        if ( isOffsetStreet( hitPoint, 0, -64 ) )    paintStreet( hitPoint + new Vector2( 0.0f   , -81.92f), false );
+    }
+
+    /// <summary>
+    /// Picks straight, curve, T or cross from the four neighbours, testing the most connected
+    /// shapes first so a piece with more neighbours is never taken for a simpler one.
+    /// </summary>
+    private bool setTypeAndRotation( Vector2 hitPoint )
+    {
+        bool up = false;
+        bool down = false;
+        bool left = false;
+        bool right = false;
+
+        // The names follow the offsets: +x is right, -x is down, +y is up, -y is left.
+        right = isOffsetStreet( hitPoint, 64, 0 );
+        down = isOffsetStreet( hitPoint, -64, 0 );
+        up = isOffsetStreet( hitPoint, 0, 64 );
+        left = isOffsetStreet( hitPoint, 0, -64 );
+
+        bool done = false;
+
+        // The cross keeps the previous rotation, since a four-way piece looks the same from every
+        // side.
+        if ( right && down && up && left )                          { m_tileCurrent = TileCross;    done = true; }
+
+        if ( !done ) if ( down && up && right )                     { Rotation = ERotation.LEFT;    m_tileCurrent = TileT;  done = true; }
+        if ( !done ) if ( up && right && left )                     { Rotation = ERotation.TOP;     m_tileCurrent = TileT;  done = true; }
+        if ( !done ) if ( right && left && down )                   { Rotation = ERotation.RIGHT;   m_tileCurrent = TileT;  done = true; }
+        if ( !done ) if ( left && down && up )                      { Rotation = ERotation.BOTTOM;  m_tileCurrent = TileT;  done = true; }
+
+        if ( !done ) if ( up && right )                             { Rotation = ERotation.TOP;     m_tileCurrent = TileCurve; done = true; }
+        if ( !done ) if ( right && left )                           { Rotation = ERotation.RIGHT;   m_tileCurrent = TileCurve; done = true; }
+        if ( !done ) if ( left && down )                            { Rotation = ERotation.BOTTOM;  m_tileCurrent = TileCurve; done = true; }
+        if ( !done ) if ( down && up )                              { Rotation = ERotation.LEFT;  m_tileCurrent = TileCurve; done = true; }
+
+        // With no neighbour at all none of the cases below match, so the piece stays straight,
+        // keeps the last rotation, and done comes back false.
+        if ( !done )
+        {
+            if ( right || down )
+            {
+                done = true;
+
+                if ( right )    Rotation = ERotation.LEFT;
+                else            Rotation = ERotation.RIGHT;
+            }
+
+            if ( up || left )
+            {
+                done = true;
+
+                if ( up )       Rotation = ERotation.BOTTOM;
+                else            Rotation = ERotation.TOP;
+            }
+
+            m_tileCurrent = TileStraight;
+        }
+
+        return done;
+    }
+
+	/// <summary>
+	/// Looks one grid cell away on the active layer; 64 steps times 1.28 gives 81.92 world units.
+	/// </summary>
+	private bool isOffsetStreet( Vector2 origin, int x, int y )
+    {
+        origin.x += x * 1.28f;
+        origin.y += y * 1.28f;
+		origin = Level.Instance.GetGridPositionByPoint( origin );
+
+		Tile tile = LevelEditor.Instance.ActiveLayer.GetTile( (int) origin.x, (int) origin.y );
+
+		// Any StreetTile counts, so narrow pieces also join standard ones.
+		return tile is StreetTile;
+	}
+
+	#endregion
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+
+[RequireComponent(typeof(UIRadioBtn))]
+public class UIChooseGhostBtn : MonoBehaviour
+{
+	[SerializeField]
+	private Transform m_trBtnGo;
+	
+	private Transform m_trTheButton;
+	
+	
+	#region MonoBehaviour functions
+	
+	private void Awake()
+	{
+		UIRadioBtn uiRadioBtn = gameObject.GetComponent<UIRadioBtn>();
+		m_trTheButton = uiRadioBtn.transform;
+	}
+	
+	#endregion
+	
+	
+	/// <summary>
+	/// Reparents m_trBtnGo under the radio button and zeroes only its local y, keeping x and z.
+	/// </summary>
+	private void setBtn()
+	{
+		m_trBtnGo.parent = m_trTheButton;
+		Vector3 localPos = m_trBtnGo.localPosition;
+		localPos.y = 0f;
+		m_trBtnGo.localPosition = localPos;
+	}
+}
