@@ -70,7 +70,7 @@ public class ModeSPLaps : GameMode
             raiseOnLoadEvent();
             SetState(EGameState.WELCOME, false, true);
 
-            if (this is ModeSPLaps)
+            if (!(this is ModeTestDrive))
             {
                 AIPluginManager.TrackEvent("Track Loaded" + (LevelDataManager.OfficialSelected ? " Official" : " Community"), LevelDataManager.SelectedLevelData.Name);
             }
@@ -183,7 +183,7 @@ public class ModeSPLaps : GameMode
 
         if (reset)
         {
-            if (this is ModeSPLaps)
+            if (!(this is ModeTestDrive))
             {
                 AIPluginManager.TrackEvent("Track Restarted" + (LevelDataManager.OfficialSelected ? " Official" : " Community"), LevelDataManager.SelectedLevelData.Name);
             }
@@ -298,7 +298,7 @@ public class ModeSPLaps : GameMode
     {
         base.OnGameOver();
 
-        if (this is ModeSPLaps)
+        if (!(this is ModeTestDrive))
         {
             Statistics.IncreaseTracksDrivenCount(LevelDataManager.SelectedLevelData);
             AIPluginManager.TrackEvent("Track Finished" + (LevelDataManager.OfficialSelected ? " Official" : " Community"), LevelDataManager.SelectedLevelData.Name);

@@ -233,18 +233,20 @@ public class Progression {
 	private static Action<bool, List<AchievementGalvomex>> m_aOnAchievementsCreated = null;
 
 	public static void CreateAchievements() {
-		m_liAchievements = new List<AchievementGalvomex>();
+		// Built aside: the first read of the save loads it, which builds the list itself.
+		List<AchievementGalvomex> achievements = new List<AchievementGalvomex>();
 
 		bool hidden = false;
 		// Indices 14 and 15 are hidden until earned.
 		for (int i = 0; i < 20; i++) {
 			hidden = (i == 14 || i == 15);
 
-			m_liAchievements.Add(new AchievementGalvomex("ACHIEVEMENT_ID" + i, hidden));
+			achievements.Add(new AchievementGalvomex("ACHIEVEMENT_ID" + i, hidden));
 		}
 
 		// remove the achievement at index 17
-		m_liAchievements.RemoveAt(17);
+		achievements.RemoveAt(17);
+		m_liAchievements = achievements;
 
 		// make sure that progress for final achievement is set correctly when we get the achievement list upon initialization
 		ReportAchievementProgressAbsolute("ACHIEVEMENT_ID19", 100.0f * (m_liAchievements.Count(ach => ach.Completed)) / (m_liAchievements.Count - 1));

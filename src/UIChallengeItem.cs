@@ -131,6 +131,7 @@ public class UIChallengeItem : MonoBehaviour
         this.m_bOfficialTrack = official;
         this.m_stPlayer.Text = playerName;
         this.m_stTrack.Text = trackName;
+        this.m_stTrackTime.Text = trackTime;
         this.m_stDate.Text = RelativeDateHelper.ToRelativeDate(time);
         LevelData levelData;
         // Official tracks are matched by name against the local list and never fetched from the

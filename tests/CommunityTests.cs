@@ -131,6 +131,8 @@ public class CommunityTests
 	public void J17_RatingIsSentWhenTheResultsCloseAndShowsInTheList()
 	{
 		race();
+		Assert.Equal("Bob's Loop", find("02_GameOver/Preview/StLevelName").GetComponent<SpriteText>().Text);
+		Assert.True(find("02_GameOver/Preview/StLevelName").activeInHierarchy);
 		run("type SlOwnRating 0.8", "tap 02_GameOver/BtnMenu", "wait 100");
 		Assert.Equal(4, server.Ratings.Single(r => r.Track == s_track).Value);
 		Assert.Equal(1, SaveGame.Instance.MiscData.Rated);
@@ -142,10 +144,15 @@ public class CommunityTests
 	public void J18_ReportSendsCategoryAndDescriptionAndConfirms()
 	{
 		race();
-		run("tap BtnReport", "tap 00_Report/VIOLENT_CONTENT", "type TfDescription Too many walls", "tap ReportBox/BtnOk");
+		run("tap BtnReport", "tap 00_Report/VIOLENT_CONTENT", "type TfDescription Too many walls", "tap 00_Report/BtnOk");
 		ServerStandIn::Report r = server.Reports.Last();
 		Assert.Equal(new object[] { s_track, "VIOLENT_CONTENT", "Too many walls" }, new object[] { r.Track, r.Category, r.Description });
 		Assert.Equal(Localization.GetLocalizationItem("INGAME_GAMEOVER_REPORT_HEADER").Text, find("Header").GetComponent<SpriteText>().Text);
+		Assert.False(find("00_Report").activeInHierarchy);
+		int sent = server.Reports.Count;
+		run("tap Panel/BtnOk", "tap BtnReport", "type TfDescription Spam", "tap 00_Report/BtnCancel");
+		Assert.False(find("00_Report").activeInHierarchy);
+		Assert.Equal(sent, server.Reports.Count);
 	}
 
 	[Fact]
@@ -211,6 +218,8 @@ public class CommunityTests
 		challenge(1, 2);
 		openChallenge(2);
 		Assert.Equal(Ann, find("ChallengeItem00/StPlayer").GetComponent<SpriteText>().Text);
+		double time = server.Challenges.Single(c => c.From == id(Ann) && c.To == id("Racer2" + s_suffix)).Time;
+		Assert.Equal(Tools.GetFormattedTimeInMinutes(time), find("ChallengeItem00/StTrackTime").GetComponent<SpriteText>().Text);
 		run("tap ChallengePopup/BtnIgnore", "wait 5");
 		Assert.Null(find("ChallengeItem00"));
 		Assert.DoesNotContain(server.Challenges, c => c.To == id("Racer2" + s_suffix));

@@ -342,6 +342,7 @@ public class EditorTests
 			run("type SliderSizeX 0.5", "type SliderSizeY 0.25", "tap BtnNew", "wait 60");
 			testDrive();
 			driveToGameOver();
+			Assert.Equal(0, Statistics.TracksDriven);
 			run("tap Visibility/Friends", "tap BtnPublish");
 			Assert.Equal(loc("EDITOR_MESSAGE_PUBLISH_INFO_HEADER"), header());
 			run("tap BtnOk", "wait 5");

@@ -15,7 +15,7 @@ public static class PlayerCommands
 	public static void run(params string[] commands) { foreach (string c in commands) Assert.True(Commands.Run(c)); }
 	public static GameObject find(string name) { return Commands.Find(name, false); }
 
-	/// <summary>A new start of the game: a fresh engine, no account or level lists left in memory, the data folder given (else a new one), the save read again.</summary>
+	/// <summary>A new start of the game: a fresh engine, no account, level lists or save left in memory (the save is read again on first use), the data folder given (else a new one).</summary>
 	public static void NewGame(bool offline, string data = null)
 	{
 		Runtime.Reset();
@@ -23,7 +23,7 @@ public static class PlayerCommands
 		ClearAccount();
 		IdentityHandler.StayOffline = offline;
 		LevelDataManager.ResetLevelData();
-		SaveGame.Instance.LoadLocalFile();
+		typeof(SaveGame).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 	}
 
 	/// <summary>No account in memory (as at a new start): none from an earlier test logs in by itself.</summary>

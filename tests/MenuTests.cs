@@ -169,6 +169,8 @@ public class MenuTests
 		run("wait 1", "tap TileSEARCH/BtnTrackSelection", "type Search/TfSearch " + n("c0"), "tap FilterName", "tap Search/BtnGo", "wait 2", "tap Levels/Level(Clone)/BtnLevelPreview#1", "wait 3");
 		Assert.True(find("Menu/02_Level").activeInHierarchy);
 		Assert.Equal(n("c0"), LevelDataManager.SelectedLevelData.Name);
+		Assert.True(find("02_Level/Preview/StLevelName").activeInHierarchy);
+		Assert.Equal(n("c0"), text("02_Level/Preview/StLevelName"));
 		Assert.Equal(0.8f, find("02_Level/Preview/Rating").GetComponent<UIRatingDisplay>().Value, 3);
 		Assert.Equal("alice" + m_tag, text("02_Level/Highscore/Rank0/01_Name"));
 
@@ -191,6 +193,7 @@ public class MenuTests
 		Assert.Equal("Pimped", CarData.SelectedCar.CarName);
 		run("tap Car(Clone)/BtnPreview#3", "wait 1");
 		Assert.Equal("Pimped", CarData.SelectedCar.CarName);
+		Assert.False(find("Car(Clone)/BtnPreview#2").GetComponent<UIRadioBtn>().Value);
 		Localization.XML.Item hint = Progression.GetCarUnlockText("Tank", "Camouflage");
 		Assert.Equal(string.Format(Localization.GetLocalizationItem("MENU_CAR_UNLOCK").Text, '"' + hint.Text + '"', hint.Tooltip), text("Car(Clone)/StCarUnlockText#3"));
 

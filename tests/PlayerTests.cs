@@ -65,6 +65,8 @@ public class PlayerTests
 		run("key Escape 1");
 		Assert.False(UIMessageBox.CurrentlyDisplayed());
 		Assert.False(Runtime.QuitRequested);
+		run("tap BtnCars", "wait 2", "tap 03_Cars/BtnBack", "wait 2");
+		Assert.True(find("Menu/00_Main").activeInHierarchy);
 		run("tap BtnEditor", "wait 100");
 		Assert.Equal("LevelEditor", Application.loadedLevelName);
 	}

@@ -217,13 +217,17 @@ public class RaceTests
 		run("tap BtnGo", "wait 160", "tap 00_MenuButton", "tap 03_EscMenu/BtnMenu", "wait 100");
 		Assert.Equal("MainMenu", Application.loadedLevelName);
 
-		// J24: kept in the save.
-		SaveGame.Instance.LoadLocalFile();
+		// J24: kept in the save, read at a new start.
+		NewGame(true, Application.persistentDataPath);
+		Scenes.Start("Login");
 		Assert.True(LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL)[1].Unlocked);
 		Assert.True(CarData.AllCarData.Single(c => c.CarName == "Pimped").Unlocked);
 		// J25: the first medal completes achievement 0; the grid shows it.
 		Assert.True(Progression.GetAchievements().Single(a => a.ID == "ACHIEVEMENT_ID0").Completed);
+		Assert.Equal(Enumerable.Range(0, 20).Where(i => i != 17).Select(i => "ACHIEVEMENT_ID" + i), Progression.GetAchievements().Select(a => a.ID));
+		Scenes.Start("MainMenu");
 		run("tap BtnAchievements", "wait 5");
+		Assert.NotNull(find("Achievement(Clone)/BtnPreview#19"));
 		Assert.Equal("", find("Achievement(Clone)/BtnPreview#1").GetComponent<UIRadioBtn>().Text);
 		Assert.Equal("10%", find("Achievement(Clone)/BtnPreview#2").GetComponent<UIRadioBtn>().Text);
 		// J26: driven, restarted, fell down, time played and the car, on the statistics page.

@@ -186,9 +186,11 @@ public class UIBtnChangePanel : UIButton
 	}
 }
 
-/// <summary>Radio button: setting Value true clears the other radio buttons under the same parent; a tap sets it true.</summary>
+/// <summary>Radio button: setting Value true clears the other radio buttons of its group (under the same parent, or with the same radioGroup number); a tap sets it true.</summary>
 public class UIRadioBtn : AutoSpriteControlBase
 {
+	/// <summary>The group across parents (inspector value); 0 groups the buttons under the same parent.</summary>
+	public int radioGroup;
 	private bool m_bValue;
 
 	public bool Value
@@ -199,6 +201,12 @@ public class UIRadioBtn : AutoSpriteControlBase
 			m_bValue = value;
 			Transform parent = transform.parent;
 			if (!value || parent == null) return;
+			if (radioGroup != 0)
+			{
+				foreach (UIRadioBtn other in FindObjectsOfType(typeof(UIRadioBtn)))
+					if (other.radioGroup == radioGroup && other != this) other.m_bValue = false;
+				return;
+			}
 			for (int i = 0; i < parent.childCount; i++)
 			{
 				UIRadioBtn other = parent.GetChild(i).GetComponent<UIRadioBtn>();

@@ -119,10 +119,10 @@ object Menu/01_LevelList: UIPanel
 hide
 " + LevelList("Menu/01_LevelList", "Menu") + @"
 object Menu/02_Level: UIPanel UILevelSelect
-off
+hide
 set m_levelContainer @Menu/02_Level/Preview
 set m_highscore @Menu/02_Level/Highscore
-" + Container("Menu/02_Level/Preview", "UILevelContainerPreview") + @"
+" + Preview("Menu/02_Level/Preview") + @"
 object Menu/02_Level/Times: UILevelTimes
 object Menu/02_Level/BtnRace: UIButton BtnRace
 set m_strScene InGame
@@ -132,23 +132,27 @@ set panel 01_LevelList
 " + Highscore("Menu/02_Level/Highscore") + @"
 object Menu/03_Cars: UIPanel
 off
+" + Back("03_Cars") + @"
 object Menu/03_Cars/Cars: UICarContainerController
 set m_uiccPrefab @Menu/03_Cars/Cars/Car
 object Menu/03_Cars/Cars/Car: UICarContainer
+object Menu/03_Cars/Cars/Car/BtnPreview: UIRadioBtn
+set radioGroup 1
 object Menu/03_Cars/Model: ModelSpin
 object Menu/04_Achievements: UIPanel
 hide
+" + Back("04_Achievements") + @"
 object Menu/04_Achievements/Achievements: UIAchievementsContainerController
 set m_uiacPrefab @Menu/04_Achievements/Achievements/Achievement
+set m_iCountX 5
+set m_iCountY 4
 object Menu/04_Achievements/Achievements/Achievement: UIAchievementsContainer
 object Menu/04_Achievements/Stats: SpriteText UIShowStats
 object Menu/05_Options: UIPanel SettingActivateGeneral
 off
 object Menu/05_Options/Title: SpriteText UILocalizationSpriteText
 set ID MENU_OPTIONS_MESSAGE_SIDE_HEADER
-object Menu/05_Options/BtnBack: UIBtnChangePanel
-set panelManager @Menu
-set panel 00_Main
+" + Back("05_Options") + @"
 object Menu/05_Options/Sound: SoundSliderController
 object Menu/05_Options/Language: UIStateToggleBtn
 set stateNames [" + string.Join(" ", Languages) + @"]
@@ -164,6 +168,7 @@ object Menu/05_Options/ToggleTutorial: UIPanelTab UIToggleSaveState
 set m_strSave Tutorial
 object Menu/06_Social: UIPanel
 off
+" + Back("06_Social") + @"
 object Menu/06_Social/Friends: UIFriendList
 set m_uiFriendItem @FriendItem
 set m_friendSearch @Menu/06_Social/Friends/Search
@@ -182,8 +187,10 @@ prefab
 object Menu/06_Social/ChallengePopup: UIChallengePopup
 object Menu/07_Credits: UIPanel UICredits
 off
+" + Back("07_Credits") + @"
 object Menu/96_Profile: UIPanel UIProfile
 off
+" + Back("96_Profile") + @"
 object Menu/96_Profile/BtnChangeProfileInfo: UIBtnChangePanel
 set panelManager @Menu
 set panel 97_ProfileUpdate
@@ -195,6 +202,9 @@ set m_pmLoading @Menu/97_ProfileUpdate/Loading
 object Menu/97_ProfileUpdate/Loading: UIPanelManager
 object Menu/97_ProfileUpdate/Loading/00_Loading: UIPanel
 "; } }
+
+		/// <summary>A menu page's way back to 00_Main.</summary>
+		private static string Back(string page) { return "object Menu/" + page + "/BtnBack: UIBtnChangePanel\nset panelManager @Menu\nset panel 00_Main\n"; }
 
 		/// <summary>A level list: sort buttons (8, indexed without a check), search box, pages and the tile the controller copies.</summary>
 		private static string LevelList(string p, string pm)
@@ -313,10 +323,11 @@ object SongDisplay/00_Song: UIPanel
 				+ "object Drive/01_Driving/BtnResetToLastCP: UIButton\n"
 				+ "object Drive/02_GameOver: UIPanel UIGameOverController\nhide\nset m_levelPreview @Drive/02_GameOver/Preview\nset m_reportBox @Drive/02_GameOver/ReportBox\n"
 				+ "set m_goAchievedController @Drive/02_GameOver/Achieved\nset m_btnNextOfficial @Drive/02_GameOver/BtnNextOfficial\n"
-				+ Container("Drive/02_GameOver/Preview", "UILevelContainerPreview") + Highscore("Drive/02_GameOver/Highscore")
+				+ Preview("Drive/02_GameOver/Preview") + Highscore("Drive/02_GameOver/Highscore")
 				+ "object Drive/02_GameOver/Achieved: UIGameOverAchievedController\n" + Medals("Author") + Medals("Me") + Medals("Other")
-				+ "object Drive/02_GameOver/ReportBox: UIPanelManager UIReportBox\nset m_arrCategories [" + string.Join(" ", Enum.GetNames(typeof(EReportCategories)).Select(n => "@Drive/02_GameOver/ReportBox/00_Report/" + n)) + "]\n"
+				+ "object Drive/02_GameOver/ReportBox: UIPanelManager UIReportBox\nset m_type TWO_BUTTONS\nset m_btnOk @Drive/02_GameOver/ReportBox/00_Report/BtnOk\nset m_btnCancel @Drive/02_GameOver/ReportBox/00_Report/BtnCancel\nset m_arrCategories [" + string.Join(" ", Enum.GetNames(typeof(EReportCategories)).Select(n => "@Drive/02_GameOver/ReportBox/00_Report/" + n)) + "]\n"
 				+ Panels("Drive/02_GameOver/ReportBox", "00_Report") + string.Concat(Enum.GetNames(typeof(EReportCategories)).Select(n => "object Drive/02_GameOver/ReportBox/00_Report/" + n + ": UIRadioBtn\n"))
+				+ string.Concat(new[] { "BtnOk", "BtnCancel" }.Select(b => "object Drive/02_GameOver/ReportBox/00_Report/" + b + ": UIBtnChangePanel\nset panelManager @Drive/02_GameOver/ReportBox\nset changeType Dismiss\n"))
 				+ "object Drive/02_GameOver/BtnNextOfficial: UIButton UIBtnLoadNextOfficial\nset m_strScene InGame\n"
 				+ "object Drive/02_GameOver/BtnMenu: UIButton UIBtnLoadSceneGalvomex\nset m_strScene MainMenu\n"
 				+ "object Drive/02_GameOver/BtnRestart: UIButton UIBtnSwitchState\nset m_toState WELCOME\nset m_bResetState true\n"
@@ -438,6 +449,14 @@ object Touch/DragArea: UIDragArea
 				+ "set m_arrBtnLevelRankings [@" + path + "/Bronze @" + path + "/Silver @" + path + "/Gold]\n"
 				+ "object " + path + "/Rating: UIRatingDisplay\n"
 				+ "object " + path + "/Bronze: PackedSprite\nobject " + path + "/Silver: PackedSprite\nobject " + path + "/Gold: PackedSprite\n";
+		}
+
+		/// <summary>A track's detail view: each medal time label in a box of its own, which the view hides when it shows no such time.</summary>
+		private static string Preview(string path)
+		{
+			string[] medals = { "Gold", "Silver", "Bronze" };
+			return Container(path, "UILevelContainerPreview", string.Concat(medals.Select(m => "fill m_stLevel" + m + "Time " + path + "/" + m + "Time\n")))
+				+ string.Concat(medals.Select(m => "object " + path + "/" + m + "Time\n"));
 		}
 
 		/// <summary>The leaderboard: ranking rows found in its children (with 00_Rank, 01_Name, 02_Time) and its popup.</summary>
