@@ -97,7 +97,7 @@ public abstract class SpecialTile : Tile
         else if( trafficLayer is STTileTCrossing || trafficLayer is STTileNarrowTCrossing )
         {
             // +1, because we rotate counter clockwise....
-            ERotation tCrossRotation = (ERotation)( ((byte)traffRotation + 1) >= 3 ? 0 : ((byte)traffRotation + 1) );
+            ERotation tCrossRotation = (ERotation)( ((byte)traffRotation + 1) >= 4 ? 0 : ((byte)traffRotation + 1) );
             if( tCrossRotation == rotation )
             {
                 if( useRoad )

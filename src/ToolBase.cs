@@ -225,14 +225,14 @@ public abstract class ToolBase : MonoBehaviour
     }
 
     /// <summary>
-    /// The undo state is closed here only for painting. Fill and the pixelate tool do not close it
-    /// here.
+    /// The undo state is closed here only for painting, which tools without a paint type always do.
+    /// Fill and the pixelate tool do not close it here.
     /// </summary>
     public virtual void UnuseTool()
     {
         if( this is ToolTRPixelate == false )
         {
-            if( UISettings.Instance.PaintType != EPaintType.FILL )
+            if( UISettings.Instance.PaintType != EPaintType.FILL || !m_bPaintTypeEnabled )
             {
                 LevelEditor.Instance.EndTrackUndoState();
             }

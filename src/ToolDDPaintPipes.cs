@@ -43,11 +43,12 @@ public class ToolDDPaintPipes : ToolBase
 
         SetSetting(EEditorSettings.COLOR_00, UISettings.Instance.GetSetting(EEditorSettings.COLOR_00));
 
-        // ROTATION is removed so that a rotation left over from an earlier tool or use does not
-        // leak in; it is only set again once a layout has been computed.
+        // ROTATION is removed so that the panel shows no rotation, then set to TOP so that a rotation
+        // left over from an earlier use does not leak into the first pipe and its repaint can turn it.
         DictSettings.Remove(EEditorSettings.ROTATION);
 
         base.Init();
+        SetSetting(EEditorSettings.ROTATION, ERotation.TOP);
     }
 
     public override void UseTool(Vector2 hitPoint)

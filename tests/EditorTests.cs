@@ -131,6 +131,29 @@ public class EditorTests
 		Assert.Equal(new Color32(0, 255, 0, 255), (Color32)find("UiColor00").GetComponent<GUI_EZColorPicker>().PaletteColor);
 	}
 
+	/// <summary>Rules slips: a booster one step on from a T-crossing turned BOTTOM; a street paint after a fill is its own undo step; the first pipe turns to match its neighbour.</summary>
+	[Fact]
+	public void J30_J33_J29_BoosterOnTurnedTCrossingStreetUndoAfterFillAndFirstPipeTurns()
+	{
+		newLevel();
+		run("tap 01_BtnTerrain", "tap ToolTRPaintRect", "tap StbtnPaintType");
+		click(0, 0);
+		run("wait 40", "tap 03_BtnStreet", "tap ToolSTStandardAuto");
+		click(4, 5, 5, 5, 6, 5);
+		run("tap BtnUndo");
+		Assert.Null(tile(Level.ELayer.STREET, 6, 5));
+		Assert.IsType<STTileStraight>(tile(Level.ELayer.STREET, 5, 5));
+		Assert.IsType<TRTileRect>(tile(Level.ELayer.TERRAIN, 15, 7));
+		run("tap 03_BtnStreet", "tap ToolSTStdTCrossing", "tap Rotation/BOTTOM");
+		click(10, 2);
+		run("tap Rotation/LEFT", "tap 04_BtnSpecials", "tap ToolSPBooster");
+		click(10, 2);
+		Assert.IsType<SPTileBooster>(tile(Level.ELayer.SPECIAL, 10, 2));
+		run("tap 02_BtnDoodads", "tap ToolDDPaintPipes");
+		click(2, 2, 3, 2, 4, 2);
+		Assert.Equal(ERotation.LEFT, tile(Level.ELayer.DOODAD, 2, 2).GetSetting<ERotation>(EEditorSettings.ROTATION));
+	}
+
 	[Fact]
 	public void J34_LayerTabsSwitchLayerAndToolsToggleAllAndTooltips()
 	{
