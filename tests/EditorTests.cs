@@ -145,6 +145,8 @@ public class EditorTests
 		Assert.False(find("03_Street").activeInHierarchy || find("01_Terrain").activeInHierarchy);
 		run("tap BtnToggleAll");
 		Assert.True(find("03_Street").activeInHierarchy && find("04_Specials").activeInHierarchy);
+		run("tap ToolSTStandardAuto");
+		Assert.Equal("Street: Draw a street; curves and crossings fit themselves.", find("05_ToolName").GetComponent<SpriteText>().Text + ": " + find("Tooltip/Text").GetComponent<SpriteText>().Text);
 		Assert.True(find("Tooltip/Text").activeInHierarchy);
 		run("tap Tooltip/BtnFold");
 		Assert.False(find("Tooltip/Text").activeInHierarchy);
@@ -246,15 +248,15 @@ public class EditorTests
 	public void J37_J41_ConnectorOrdersCheckpointsWithRevertAndTestDriveNeedsThem()
 	{
 		newLevel();
-		run("tap BtnTestDrive");
+		run("tap BtnConnectCheckpoints");
 		Assert.Equal(loc("EDITOR_MESSAGE_NOSTART_HEADER"), header());
 		run("tap BtnOk");
 		track();
 		run("tap 04_BtnSpecials", "tap ToolSPCheckpoint");
 		click(8, 5);
-		run("tap BtnTestDrive");
+		run("tap BtnConnectCheckpoints", "tap BtnTestDrive");
 		Assert.Equal(loc("EDITOR_MESSAGE_NOSTART_HEADER_CP"), header());
-		run("tap BtnOk", "tap BtnConnectCheckpoints");
+		run("tap BtnOk");
 		Assert.True(find("CheckpointConnector").activeInHierarchy);
 		click(7, 5, 8, 5);
 		Assert.Equal(1, tile(Level.ELayer.SPECIAL, 8, 5).GetSetting<int>(EEditorSettings.INT_FIELD));
@@ -273,6 +275,13 @@ public class EditorTests
 		run("tap 00_MenuButton", "tap BtnEditor");
 		Assert.True(find("01_Editing").activeInHierarchy);
 		Assert.IsType<SPTileStart>(tile(Level.ELayer.SPECIAL, 5, 5));
+
+		// The saved track, opened from the list the editor starts with, drives too.
+		run("type TfName Connected", "tap BtnSave", "tap BtnOk");
+		Scenes.Start("LevelEditor");
+		tapLevel("Connected");
+		run("tap BtnConnectCheckpoints", "tap BtnTestDrive", "wait 10", "axis Throttle Keyboard 1 30");
+		Assert.Equal(EGameState.DRIVING, GameMode.Instance.GameState);
 	}
 
 	[Fact]
@@ -352,7 +361,7 @@ public class EditorTests
 			run("tap BtnOk", "wait 5");
 			Assert.True(find("01_Editing").activeInHierarchy);
 
-			run("tap BtnTestDrive", "wait 10");
+			run("tap BtnConnectCheckpoints", "tap BtnTestDrive", "wait 10");
 			driveToGameOver();
 			run("tap BtnPublish", "tap BtnOk", "wait 5");
 			Assert.Equal(loc("EDITOR_MESSAGE_PUBLISH_ERR_SUBMITTED_HEADER"), header());

@@ -67,5 +67,7 @@ public class PlayerTests
 		Assert.False(Runtime.QuitRequested);
 		run("tap BtnEditor", "wait 100");
 		Assert.Equal("LevelEditor", Application.loadedLevelName);
+		run("tap BtnBack", "wait 100");
+		Assert.Equal("MainMenu", Application.loadedLevelName);
 	}
 }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace Player
@@ -196,14 +197,14 @@ object Menu/97_ProfileUpdate/Loading: UIPanelManager
 object Menu/97_ProfileUpdate/Loading/00_Loading: UIPanel
 "; } }
 
-		/// <summary>A level list: sort buttons (8, indexed without a check), search box, pages and the tile the controller copies.</summary>
-		private static string LevelList(string p, string pm)
+		/// <summary>A level list: back button (back names its scripts where the manager has no 00_Main), sort buttons (8, indexed without a check; first starts selected), search box, pages and the tile the controller copies.</summary>
+		private static string LevelList(string p, string pm, string back = null, string first = null)
 		{
 			string sorts = string.Join(" ", new[] { "Official", "Local", "MostPlayed", "Newest", "BestRated", "SelfCreated", "Search", "Friends" }.Select(n => "@" + p + "/Sort/Sort" + n));
 			return "object " + p + "/Header: SpriteText\nobject " + p + "/Loading: SpriteText\n"
-				+ "object " + p + "/BtnBack: UIBtnChangePanel\nset panelManager @" + pm + "\nset panel 00_Main\ncomponent UILevelBack\nset m_uiLevelSort @" + p + "/Sort\n"
+				+ "object " + p + "/BtnBack: " + (back ?? "UIBtnChangePanel\nset panelManager @" + pm + "\nset panel 00_Main\ncomponent UILevelBack\nset m_uiLevelSort @" + p + "/Sort\n")
 				+ "object " + p + "/Sort: UILevelSort\nset m_arrButtons [" + sorts + "]\nset m_stLoading @" + p + "/Loading\nset m_isPageSelect @" + p + "/Pages\nset m_searchBox @" + p + "/Search\n"
-				+ string.Concat(sorts.Split(' ').Select(n => "object " + n.Substring(1) + ": UIRadioBtn\n"))
+				+ string.Concat(sorts.Split(' ').Select(n => "object " + n.Substring(1) + ": UIRadioBtn\n" + (n.EndsWith("/Sort" + first) ? "set Value true\n" : "")))
 				+ "object " + p + "/Pages: UIIntSelector\n"
 				+ "object " + p + "/Search: UILevelSearchbox\nset m_pageSelector @" + p + "/Pages\nset m_arrSearchFilters [@" + p + "/Search/FilterName @" + p + "/Search/FilterPlayer]\n"
 				+ Searchbox(p + "/Search") + "object " + p + "/Search/FilterName: UIRadioBtn\nobject " + p + "/Search/FilterPlayer: UIRadioBtn\n"
@@ -335,7 +336,7 @@ object SongDisplay/00_Song: UIPanel
 
 		/// <summary>
 		/// LevelEditor: the editor, its interface (00_Menu, 01_Editing, found by name "Interface") and one tool button per
-		/// ToolBase script (erase and pick in every group, as they work on the active layer); the tools panel starts slid out (0,-500), where BtnLayerChange expects a hidden panel; the
+		/// ToolBase script (erase and pick in every group, as they work on the active layer; its localisation ID is EDITOR_TOOLS_ and its name's words in capitals, connectors under SP_); the tools panel starts slid out (0,-500), where BtnLayerChange expects a hidden panel; the
 		/// translate toggle's state 1 ("False", set when a tool is chosen) means drawing; paint type states Paint, Fill.
 		/// </summary>
 		private static string Editor
@@ -349,13 +350,13 @@ object SongDisplay/00_Song: UIPanel
 					+ "object Interface: UIPanelManager\nobject Interface/00_Menu: UIPanel\n"
 					+ "object Interface/00_Menu/BtnNew: UIButton BtnEditorLoad\nset m_pmMain @Interface\n"
 					+ "object Interface/00_Menu/BtnContinue: UIBtnChangePanel\nset panelManager @Interface\nset panel 01_Editing\ncomponent BtnEditorContinue\n"
-					+ "object Interface/00_Menu/BtnBack: UIButton UIBtnLoadSceneGalvomex\nset m_strScene MainMenu\n"
-					+ LevelList("Interface/00_Menu", "Interface")
+					+ LevelList("Interface/00_Menu", "Interface", "UIButton UIBtnLoadSceneGalvomex\nset m_strScene MainMenu\n", "Newest")
 					+ "object Interface/01_Editing: UIPanel\nhide\nobject " + e + "00_ToolsPanel: UIPanel Transform\nset localPosition 0,-500,0\nobject " + e + "00_ToolsPanel/03_ButtonGroups\n"
 					+ string.Concat(groups.Select(n => "object " + g + n + ": UIPanel\n"))
 					+ string.Concat(typeof(ToolBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(ToolBase)) && !t.IsAbstract).OrderBy(t => t.Name)
 						.SelectMany(t => (t == typeof(ToolErase) || t == typeof(ToolPick) ? groups : new[] { groups[Math.Max(0, Array.FindLastIndex(prefixes, x => t.Name.StartsWith(x)))] })
-						.Select(n => "object " + g + n + "/" + t.Name + ": UIRadioBtn " + t.Name + "\n")))
+						.Select(n => "object " + g + n + "/" + t.Name + ": UIRadioBtn " + t.Name + " UILocalizationAutoSpriteControlBase\nset ID EDITOR_TOOLS_" + (t.Name.EndsWith("Connector") ? "SP_" : "")
+							+ Regex.Replace(t.Name.Substring(4), "(?<=[a-z])(?=[A-Z])|(?<=[A-Z])(?=[A-Z][a-z])", "_").ToUpperInvariant() + "\n")))
 					+ string.Concat(tabs.Select((n, i) => "object " + e + n + ": UIPanelTab\nset panel @" + g + groups[i] + "\ncomponent BtnLayerChange\n"))
 					+ "object " + e + "05_ToolName: SpriteText\n";
 				return s + (@"object ~Settings: UISettings
@@ -365,6 +366,7 @@ object ~Settings/StbtnPaintType: UIStateToggleBtn
 set stateNames [Paint Fill]
 object ~Settings/Rotation: BtnsSettingsRotation
 " + string.Concat(Enum.GetNames(typeof(ERotation)).Select(n => "object ~Settings/Rotation/" + n + ": UIRadioBtn\n")) + @"object ~LevelSettings: LevelEditorSettings
+fill m_btnTestDrive ~CheckpointConnector
 object ~BtnConnectCheckpoints: UIButton
 set scriptWithMethodToInvoke @~CheckpointConnector:CheckpointConnectorMode
 set methodToInvoke StartEditMode
@@ -380,9 +382,9 @@ object Drive/03_EscMenu/BtnEditor: UIButton
 set scriptWithMethodToInvoke @Game:ModeTestDrive
 set methodToInvoke EndTestDrive
 object ~CheckpointConnector: UIPanel CheckpointConnectorMode
+hide
 fill m_btnUndo Editor
 fill m_btnRevert Editor
-fill m_btnTestDrive ~LevelSettings
 object ~Tooltip: EditorTooltipToggle
 set m_stTooltip @~Tooltip/Text
 object ~Tooltip/Text: SpriteText
