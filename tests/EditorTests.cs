@@ -44,6 +44,11 @@ public class EditorTests
 	[Fact]
 	public void J35_NewLevelTakesSizeFromSlidersAndLapsAndCleanedName()
 	{
+		// Untouched sliders keep the size a new start has (16x16) and 3 laps.
+		Config.USER_LEVEL_SIZE_X = Config.USER_LEVEL_SIZE_Y = 16;
+		Scenes.Start("LevelEditor");
+		run("tap BtnNew", "wait 5");
+		Assert.Equal((16, 16, "3"), (Level.Instance.GridWidth, Level.Instance.GridHeight, find("SliderLaps/StText").GetComponent<SpriteText>().Text));
 		newLevel("0.9", "0.4");
 		Assert.Equal(28, Level.Instance.GridWidth);
 		Assert.Equal(12, Level.Instance.GridHeight);
@@ -52,7 +57,7 @@ public class EditorTests
 		Assert.Equal("5", find("SliderLaps/StText").GetComponent<SpriteText>().Text);
 	}
 
-	/// <summary>Counts the times its object is activated (the error popup shows and hides in the same frame).</summary>
+	/// <summary>Counts the times its object is activated.</summary>
 	private class Shown : MonoBehaviour { public int Count; private void OnEnable() { Count++; } }
 
 	[Fact]
@@ -92,6 +97,7 @@ public class EditorTests
 		click(5, 5);
 		Assert.Null(tile(Level.ELayer.SPECIAL, 5, 5));
 		Assert.Equal(1, error.Count);
+		Assert.True(error.gameObject.activeInHierarchy);
 		run("tap 03_BtnStreet", "tap ToolSTStandardAuto", "drag " + screen(4, 5) + " " + screen(7, 5));
 		Assert.IsType<STTileStraight>(tile(Level.ELayer.STREET, 6, 5));
 		// Back on the specials tab, the start must face along the street: the rotation pop-up asks for it.
@@ -140,6 +146,10 @@ public class EditorTests
 		Assert.True(find("03_Street/ToolSTStandardAuto").activeInHierarchy);
 		run("tap 01_BtnTerrain");
 		Assert.Same(Level.Instance.GetLayer(0), LevelEditor.Instance.ActiveLayer);
+		Assert.True(find("01_Terrain/ToolTRPaintRect").activeInHierarchy);
+		run("tap 01_BtnTerrain");
+		Assert.False(find("01_Terrain/ToolTRPaintRect").activeInHierarchy);
+		run("tap 01_BtnTerrain");
 		Assert.True(find("01_Terrain/ToolTRPaintRect").activeInHierarchy);
 		run("tap BtnToggleAll");
 		Assert.False(find("03_Street").activeInHierarchy || find("01_Terrain").activeInHierarchy);

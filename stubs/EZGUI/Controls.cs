@@ -272,7 +272,7 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 	}
 }
 
-/// <summary>Slider holding a Value in 0..1; a change of Value calls the value-changed delegates.</summary>
+/// <summary>Slider holding a Value in 0..1; from its Start (which sets defaultValue) a change of Value calls the value-changed delegates.</summary>
 public class UISlider : AutoSpriteControlBase
 {
 	public float defaultValue;
@@ -287,9 +287,11 @@ public class UISlider : AutoSpriteControlBase
 			float v = Mathf.Clamp01(value);
 			if (v == m_fValue) return;
 			m_fValue = v;
-			if (m_changed != null) m_changed(this);
+			if (m_started && m_changed != null) m_changed(this);
 		}
 	}
+
+	private void Start() { m_fValue = -1f; Value = defaultValue; }
 
 	public void SetValueChangedDelegate(EZValueChangedDelegate del) { m_changed = del; }
 	public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { m_changed -= del; }

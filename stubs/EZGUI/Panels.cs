@@ -1,19 +1,27 @@
-// GUI toolkit stand-in (EZ GUI): panels, the panel manager, the scroll list and the UI manager; transitions complete at once.
+// GUI toolkit stand-in (EZ GUI): panels, the panel manager, the scroll list and the UI manager; transitions complete at once, but a dismiss forwards.
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class EZTransition { }
 
-/// <summary>A panel: bringing it in activates its object, dismissing it deactivates it.</summary>
+/// <summary>A panel: bringing it in activates its object at its parent's origin, dismissing it deactivates it where the scene put it (a panel put away from the origin slides).</summary>
 public class UIPanelBase : MonoBehaviour
 {
 	public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
 
 	/// <summary>The number UIPanelManager.BringIn(int) finds it by; when negative, its place among the manager's children.</summary>
 	public int index = -1;
+	private Vector3? m_v3Away;
 
-	public virtual void BringIn() { gameObject.SetActive(true); }
-	public virtual void Dismiss() { gameObject.SetActive(false); }
+	public virtual void BringIn() { place(true); gameObject.SetActive(true); }
+	public virtual void Dismiss() { place(false); gameObject.SetActive(false); }
+
+	private void place(bool shown)
+	{
+		if (m_v3Away == null) m_v3Away = transform.localPosition;
+		transform.localPosition = shown ? Vector3.zero : m_v3Away.Value;
+	}
 
 	/// <summary>Called once when the running transition ends; transitions end at once, so it is called now.</summary>
 	public void AddTempTransitionDelegate(TransitionCompleteDelegate del)
@@ -85,7 +93,20 @@ public class UIPanelManager : MonoBehaviour
 		m_current = null;
 	}
 
-	public void Dismiss(MENU_DIRECTION dir) { Dismiss(); }
+	/// <summary>Dismisses through the panel's transition: the panel stays shown for its second, then goes.</summary>
+	public void Dismiss(MENU_DIRECTION dir)
+	{
+		StopAllCoroutines();
+		StartCoroutine(dismiss(m_current));
+		m_current = null;
+	}
+
+	private IEnumerator dismiss(UIPanelBase panel)
+	{
+		yield return new WaitForSeconds(1f);
+		if (panel != null && panel != m_current) panel.Dismiss();
+	}
+
 	public void DismissImmediate() { Dismiss(); }
 }
 

@@ -367,6 +367,8 @@ set stateNames [Paint Fill]
 object ~Settings/Rotation: BtnsSettingsRotation
 " + string.Concat(Enum.GetNames(typeof(ERotation)).Select(n => "object ~Settings/Rotation/" + n + ": UIRadioBtn\n")) + @"object ~LevelSettings: LevelEditorSettings
 fill m_btnTestDrive ~CheckpointConnector
+object ~LevelSettings/SliderLaps: UISliderGalvomex
+set defaultValue 0.25
 object ~BtnConnectCheckpoints: UIButton
 set scriptWithMethodToInvoke @~CheckpointConnector:CheckpointConnectorMode
 set methodToInvoke StartEditMode
