@@ -233,12 +233,13 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J44_CentreCameraEasesTheViewBackToTheLevelsMiddle()
+	public void J44_DragPansAndCentreCameraEasesTheViewBackToTheLevelsMiddle()
 	{
 		newLevel();
 		Transform cam = Camera.mainCamera.transform;
 		Vector3 centre = cam.position;
-		cam.position += new Vector3(500, -300, 0);
+		run("drag 640 360 340 460 1");
+		Assert.True(cam.position.x > centre.x + 300 && cam.position.y < centre.y - 100);
 		run("tap BtnGenCenter", "wait 60");
 		Assert.Equal(centre, cam.position);
 	}

@@ -32,6 +32,8 @@ public class OptionsTests
 		Assert.Equal(0.69f, moved.y, 2);
 		float scale = find("00_BtnContainerSteer").transform.localScale.x;
 		Assert.NotEqual(1f, scale);
+		run("tap 00_BtnContainerSteer/LockButton");
+		Assert.False(find("SteerLeft").GetComponent<UIScreenSteerInput>().Locked);
 		Vector3 start = find("Car").transform.position;
 		run("tap BtnTest", "axis Throttle Keyboard 1 30");
 		Assert.NotEqual(start, find("Car").transform.position);

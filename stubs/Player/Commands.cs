@@ -158,8 +158,9 @@ namespace Player
 
 		private static void drag(string s)
 		{
-			string[] a = args(s, 4, "drag X1 Y1 X2 Y2");
-			press(point(a[0], a[1], s), point(a[2], a[3], s), 10);
+			string[] a = s.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (a.Length < 4) throw new Usage("usage: drag X1 Y1 X2 Y2 [BUTTON]");
+			press(point(a[0], a[1], s), point(a[2], a[3], s), 10, a.Length > 4 ? number(a[4]) : 0);
 		}
 
 		private static Vector3 point(string x, string y, string s)
@@ -170,21 +171,32 @@ namespace Player
 			return new Vector3(px, py, 0f);
 		}
 
-		/// <summary>Mouse down at from, moved to to over the frames (one frame each), then up.</summary>
-		private static void press(Vector3 from, Vector3 to, int frames)
+		/// <summary>
+		/// Mouse button b down at from, moved to to over the frames (one frame each; the Mouse X and Y axes give each
+		/// frame's move, a tenth of its pixels as at the engine's default sensitivity), then up. Button 0 is the
+		/// "Mouse Input" button, any other "Mouse Drag (Editor)".
+		/// </summary>
+		private static void press(Vector3 from, Vector3 to, int frames, int b = 0)
 		{
-			Input.SetMouseButton(0, true);
-			Input.SetButton("Mouse Input", true);
+			string button = b == 0 ? "Mouse Input" : "Mouse Drag (Editor)";
+			Input.SetMouseButton(b, true);
+			Input.SetButton(button, true);
+			Vector3 last = from;
 			for (int i = 1; i <= frames; i++)
 			{
-				Input.SetMousePosition(Vector3.Lerp(from, to, frames == 1 ? 1f : (i - 1) / (frames - 1f)));
+				Vector3 p = Vector3.Lerp(from, to, frames == 1 ? 1f : (i - 1) / (frames - 1f));
+				Input.SetAxis("Mouse X", (p.x - last.x) * 0.1f);
+				Input.SetAxis("Mouse Y", (p.y - last.y) * 0.1f);
+				Input.SetMousePosition(last = p);
 				Frames(1);
 			}
-			Input.SetMouseButton(0, false);
-			Input.SetButton("Mouse Input", false);
+			Input.SetAxis("Mouse X", 0f);
+			Input.SetAxis("Mouse Y", 0f);
+			Input.SetMouseButton(b, false);
+			Input.SetButton(button, false);
 		}
 
-		/// <summary>Prints a control's text and state, or an object's active state.</summary>
+		/// <summary>Prints a control's text and state, or an object's active state, and a scroll list's position.</summary>
 		private static void show(string name)
 		{
 			GameObject g = Find(name, false);
@@ -201,6 +213,8 @@ namespace Player
 			else if (st != null) s += " text=\"" + st.Text + "\"";
 			GUI_EZColorPicker p = g.GetComponent<GUI_EZColorPicker>();
 			if (p != null) s += " colour=" + hex(p.PaletteColor);
+			UIScrollList l = g.GetComponent<UIScrollList>();
+			if (l != null) s += " position=" + l.ScrollPosition.ToString(CultureInfo.InvariantCulture);
 			Console.WriteLine(name + ": " + s);
 		}
 
