@@ -1,4 +1,4 @@
-// GUI toolkit stand-in (EZ GUI): panels, the panel manager, the scroll list and the UI manager; transitions complete at once, but a dismiss forwards.
+// GUI toolkit stand-in (EZ GUI): panels, the panel manager, the scroll list and the UI manager; transitions complete at once, except a dismiss forwards (a second).
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -93,7 +93,7 @@ public class UIPanelManager : MonoBehaviour
 		m_current = null;
 	}
 
-	/// <summary>Dismisses through the panel's transition: the panel stays shown for its second, then goes.</summary>
+	/// <summary>Dismisses through the panel's transition: the panel stays shown for it (a second), then goes.</summary>
 	public void Dismiss(MENU_DIRECTION dir)
 	{
 		StopAllCoroutines();
