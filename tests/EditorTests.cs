@@ -44,6 +44,11 @@ public class EditorTests
 	[Fact]
 	public void J35_NewLevelTakesSizeFromSlidersAndLapsAndCleanedName()
 	{
+		// Untouched sliders keep the size a new start has (16x16) and 3 laps.
+		Config.USER_LEVEL_SIZE_X = Config.USER_LEVEL_SIZE_Y = 16;
+		Scenes.Start("LevelEditor");
+		run("tap BtnNew", "wait 5");
+		Assert.Equal((16, 16, "3"), (Level.Instance.GridWidth, Level.Instance.GridHeight, find("SliderLaps/StText").GetComponent<SpriteText>().Text));
 		newLevel("0.9", "0.4");
 		Assert.Equal(28, Level.Instance.GridWidth);
 		Assert.Equal(12, Level.Instance.GridHeight);
@@ -52,7 +57,7 @@ public class EditorTests
 		Assert.Equal("5", find("SliderLaps/StText").GetComponent<SpriteText>().Text);
 	}
 
-	/// <summary>Counts the times its object is activated (the error popup shows and hides in the same frame).</summary>
+	/// <summary>Counts the times its object is activated.</summary>
 	private class Shown : MonoBehaviour { public int Count; private void OnEnable() { Count++; } }
 
 	[Fact]
@@ -92,6 +97,7 @@ public class EditorTests
 		click(5, 5);
 		Assert.Null(tile(Level.ELayer.SPECIAL, 5, 5));
 		Assert.Equal(1, error.Count);
+		Assert.True(error.gameObject.activeInHierarchy);
 		run("tap 03_BtnStreet", "tap ToolSTStandardAuto", "drag " + screen(4, 5) + " " + screen(7, 5));
 		Assert.IsType<STTileStraight>(tile(Level.ELayer.STREET, 6, 5));
 		// Back on the specials tab, the start must face along the street: the rotation pop-up asks for it.
@@ -164,10 +170,16 @@ public class EditorTests
 		run("tap 01_BtnTerrain");
 		Assert.Same(Level.Instance.GetLayer(0), LevelEditor.Instance.ActiveLayer);
 		Assert.True(find("01_Terrain/ToolTRPaintRect").activeInHierarchy);
+		run("tap 01_BtnTerrain");
+		Assert.False(find("01_Terrain/ToolTRPaintRect").activeInHierarchy);
+		run("tap 01_BtnTerrain");
+		Assert.True(find("01_Terrain/ToolTRPaintRect").activeInHierarchy);
 		run("tap BtnToggleAll");
 		Assert.False(find("03_Street").activeInHierarchy || find("01_Terrain").activeInHierarchy);
 		run("tap BtnToggleAll");
 		Assert.True(find("03_Street").activeInHierarchy && find("04_Specials").activeInHierarchy);
+		run("tap ToolSTStandardAuto");
+		Assert.Equal("Street: Draw a street; curves and crossings fit themselves.", find("05_ToolName").GetComponent<SpriteText>().Text + ": " + find("Tooltip/Text").GetComponent<SpriteText>().Text);
 		Assert.True(find("Tooltip/Text").activeInHierarchy);
 		run("tap Tooltip/BtnFold");
 		Assert.False(find("Tooltip/Text").activeInHierarchy);
@@ -244,12 +256,13 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J44_CentreCameraEasesTheViewBackToTheLevelsMiddle()
+	public void J44_DragPansAndCentreCameraEasesTheViewBackToTheLevelsMiddle()
 	{
 		newLevel();
 		Transform cam = Camera.mainCamera.transform;
 		Vector3 centre = cam.position;
-		cam.position += new Vector3(500, -300, 0);
+		run("drag 640 360 340 460 1");
+		Assert.True(cam.position.x > centre.x + 300 && cam.position.y < centre.y - 100);
 		run("tap BtnGenCenter", "wait 60");
 		Assert.Equal(centre, cam.position);
 	}
@@ -269,15 +282,15 @@ public class EditorTests
 	public void J37_J41_ConnectorOrdersCheckpointsWithRevertAndTestDriveNeedsThem()
 	{
 		newLevel();
-		run("tap BtnTestDrive");
+		run("tap BtnConnectCheckpoints");
 		Assert.Equal(loc("EDITOR_MESSAGE_NOSTART_HEADER"), header());
 		run("tap BtnOk");
 		track();
 		run("tap 04_BtnSpecials", "tap ToolSPCheckpoint");
 		click(8, 5);
-		run("tap BtnTestDrive");
+		run("tap BtnConnectCheckpoints", "tap BtnTestDrive");
 		Assert.Equal(loc("EDITOR_MESSAGE_NOSTART_HEADER_CP"), header());
-		run("tap BtnOk", "tap BtnConnectCheckpoints");
+		run("tap BtnOk");
 		Assert.True(find("CheckpointConnector").activeInHierarchy);
 		click(7, 5, 8, 5);
 		Assert.Equal(1, tile(Level.ELayer.SPECIAL, 8, 5).GetSetting<int>(EEditorSettings.INT_FIELD));
@@ -296,6 +309,13 @@ public class EditorTests
 		run("tap 00_MenuButton", "tap BtnEditor");
 		Assert.True(find("01_Editing").activeInHierarchy);
 		Assert.IsType<SPTileStart>(tile(Level.ELayer.SPECIAL, 5, 5));
+
+		// The saved track, opened from the list the editor starts with, drives too.
+		run("type TfName Connected", "tap BtnSave", "tap BtnOk");
+		Scenes.Start("LevelEditor");
+		tapLevel("Connected");
+		run("tap BtnConnectCheckpoints", "tap BtnTestDrive", "wait 10", "axis Throttle Keyboard 1 30");
+		Assert.Equal(EGameState.DRIVING, GameMode.Instance.GameState);
 	}
 
 	[Fact]
@@ -376,7 +396,7 @@ public class EditorTests
 			run("tap BtnOk", "wait 5");
 			Assert.True(find("01_Editing").activeInHierarchy);
 
-			run("tap BtnTestDrive", "wait 10");
+			run("tap BtnConnectCheckpoints", "tap BtnTestDrive", "wait 10");
 			driveToGameOver();
 			run("tap BtnPublish", "tap BtnOk", "wait 5");
 			Assert.Equal(loc("EDITOR_MESSAGE_PUBLISH_ERR_SUBMITTED_HEADER"), header());

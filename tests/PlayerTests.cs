@@ -69,5 +69,7 @@ public class PlayerTests
 		Assert.True(find("Menu/00_Main").activeInHierarchy);
 		run("tap BtnEditor", "wait 100");
 		Assert.Equal("LevelEditor", Application.loadedLevelName);
+		run("tap BtnBack", "wait 100");
+		Assert.Equal("MainMenu", Application.loadedLevelName);
 	}
 }
