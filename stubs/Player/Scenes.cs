@@ -293,19 +293,25 @@ object SongDisplay/00_Song: UIPanel
 				+ Touch("ScreenBrakeBox/ScreenBrake", "UIScreenThrottleInput", "ThrottleBrakeType SCREEN", "NONE", "UIButton", false);
 		}
 
-		/// <summary>A touch control: its drag button with the script, its parent box, and the children found by name (the lock's state 0 "True" is locked, 1 "False" unlocked, as ControlsSetup sets and reads them).</summary>
+		/// <summary>A touch control: its drag button with the script, its parent box, and the children found by name.</summary>
 		private static string Touch(string p, string script, string type, string button, string input, bool own)
 		{
 			string box = p.Substring(0, p.LastIndexOf('/'));
 			return (box.StartsWith("00_") ? "" : "object Touch/" + box + "\n") + "object Touch/" + p + ": UIButton\nset IsDraggable true\ncomponent " + script + "\nset " + type + "\nset ButtonType " + button + "\n"
-				+ (own ? "object Touch/" + p + "/ScaleButton: UIButton\nobject Touch/" + p + "/MoveIcon: PackedSprite\nobject Touch/" + p + "/LockButton: UIStateToggleBtn\nset stateNames [True False]\n" : "")
+				+ (own ? Handles(p) : "")
 				+ "object Touch/" + p + "/Input: " + input + "\n";
+		}
+
+		/// <summary>The scale, move and lock children ControlsSetup looks up (the lock's state 0 "True" is locked, 1 "False" unlocked, as ControlsSetup sets and reads them).</summary>
+		private static string Handles(string p)
+		{
+			return "object Touch/" + p + "/ScaleButton: UIButton\nobject Touch/" + p + "/MoveIcon: PackedSprite\nobject Touch/" + p + "/LockButton: UIStateToggleBtn\nset stateNames [True False]\n";
 		}
 
 		/// <summary>A box holding two touch buttons (at x, steering left and throttle right), with the scale, move and lock children ControlsSetup looks up.</summary>
 		private static string Box(string p, string x)
 		{
-			return "object Touch/" + p + ": UIButton\nset IsDraggable true\ncomponent Transform\nset localPosition " + x + ",0,0\nobject Touch/" + p + "/ScaleButton: UIButton\nobject Touch/" + p + "/MoveIcon: PackedSprite\nobject Touch/" + p + "/LockButton: UIStateToggleBtn\nset stateNames [True False]\n";
+			return "object Touch/" + p + ": UIButton\nset IsDraggable true\ncomponent Transform\nset localPosition " + x + ",0,0\n" + Handles(p);
 		}
 
 		/// <summary>The race interface (GameMode's panels 00_Welcome, 01_Driving, 02_GameOver, 03_EscMenu).</summary>
