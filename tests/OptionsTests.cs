@@ -34,6 +34,11 @@ public class OptionsTests
 		Assert.NotEqual(1f, scale);
 		run("tap 00_BtnContainerSteer/LockButton");
 		Assert.False(find("SteerLeft").GetComponent<UIScreenSteerInput>().Locked);
+		run("tap SteerLeft/ScaleButton", "tap SteerLeft/LockButton");
+		Assert.True(find("SteerLeft").GetComponent<UIScreenSteerInput>().Locked);
+		Assert.True(find("00_BtnContainerSteer/LockButton").activeInHierarchy);
+		float own = find("SteerLeft").transform.localScale.x;
+		Assert.NotEqual(0.6f, own);
 		Vector3 start = find("Car").transform.position;
 		run("tap BtnTest", "axis Throttle Keyboard 1 30");
 		Assert.NotEqual(start, find("Car").transform.position);
@@ -47,6 +52,7 @@ public class OptionsTests
 		Scenes.Start("ConfigControls");
 		run("wait 20");
 		Assert.Equal(moved, find("00_BtnContainerSteer").transform.localPosition);
+		Assert.Equal(own, find("SteerLeft").transform.localScale.x);
 
 		Runtime.Reset();
 		Scenes.Start("InGame");

@@ -284,12 +284,12 @@ object SongDisplay/00_Song: UIPanel
 				+ "set m_btnSteeringButtonsContainer " + t + "00_BtnContainerSteer\nset m_btnThrottleButtonsContainer " + t + "00_BtnContainerThrottle\n" + setup
 				+ Touch("SteerSlider/Drag", "UIScreenSteerInput", "SteerType SLIDER", "NONE", "UISlider", true)
 				+ Touch("SteerJoystick/Drag", "UIScreenSteerInput", "SteerType JOYSTICK", "NONE", "UIJoystick", true) + "object Touch/SteerJoystick/Drag/Input/Blocker: BoxCollider\n"
-				+ Box("00_BtnContainerSteer", "-5") + Touch("00_BtnContainerSteer/SteerLeft", "UIScreenSteerInput", "SteerType BUTTONS", "LEFT_OR_THROTTLE", "UIButton", false)
-				+ Touch("00_BtnContainerSteer/SteerRight", "UIScreenSteerInput", "SteerType BUTTONS", "RIGHT_OR_BRAKE", "UIButton", false)
+				+ Box("00_BtnContainerSteer", "-5") + Touch("00_BtnContainerSteer/SteerLeft", "UIScreenSteerInput", "SteerType BUTTONS", "LEFT_OR_THROTTLE", "UIButton", true)
+				+ Touch("00_BtnContainerSteer/SteerRight", "UIScreenSteerInput", "SteerType BUTTONS", "RIGHT_OR_BRAKE", "UIButton", true) + Handles("00_BtnContainerSteer")
 				+ Touch("ThrottleSlider/Drag", "UIScreenThrottleInput", "ThrottleBrakeType SLIDER", "NONE", "UISlider", true)
 				+ Touch("ThrottleSliderInverted/Drag", "UIScreenThrottleInput", "ThrottleBrakeType SLIDER_INVERTED", "NONE", "UISlider", true)
-				+ Box("00_BtnContainerThrottle", "5") + Touch("00_BtnContainerThrottle/Throttle", "UIScreenThrottleInput", "ThrottleBrakeType BUTTONS", "LEFT_OR_THROTTLE", "UIButton", false)
-				+ Touch("00_BtnContainerThrottle/Brake", "UIScreenThrottleInput", "ThrottleBrakeType BUTTONS", "RIGHT_OR_BRAKE", "UIButton", false)
+				+ Box("00_BtnContainerThrottle", "5") + Touch("00_BtnContainerThrottle/Throttle", "UIScreenThrottleInput", "ThrottleBrakeType BUTTONS", "LEFT_OR_THROTTLE", "UIButton", true)
+				+ Touch("00_BtnContainerThrottle/Brake", "UIScreenThrottleInput", "ThrottleBrakeType BUTTONS", "RIGHT_OR_BRAKE", "UIButton", true) + Handles("00_BtnContainerThrottle")
 				+ Touch("ScreenBrakeBox/ScreenBrake", "UIScreenThrottleInput", "ThrottleBrakeType SCREEN", "NONE", "UIButton", false);
 		}
 
@@ -308,10 +308,10 @@ object SongDisplay/00_Song: UIPanel
 			return "object Touch/" + p + "/ScaleButton: UIButton\nobject Touch/" + p + "/MoveIcon: PackedSprite\nobject Touch/" + p + "/LockButton: UIStateToggleBtn\nset stateNames [True False]\n";
 		}
 
-		/// <summary>A box holding two touch buttons (at x, steering left and throttle right), with the scale, move and lock children ControlsSetup looks up.</summary>
+		/// <summary>A box holding two touch buttons (at x, steering left and throttle right); its scale, move and lock children follow the buttons, as ControlsSetup frames children 0 and 1.</summary>
 		private static string Box(string p, string x)
 		{
-			return "object Touch/" + p + ": UIButton\nset IsDraggable true\ncomponent Transform\nset localPosition " + x + ",0,0\n" + Handles(p);
+			return "object Touch/" + p + ": UIButton\nset IsDraggable true\ncomponent Transform\nset localPosition " + x + ",0,0\n";
 		}
 
 		/// <summary>The race interface (GameMode's panels 00_Welcome, 01_Driving, 02_GameOver, 03_EscMenu).</summary>
