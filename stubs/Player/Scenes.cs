@@ -308,7 +308,7 @@ object SongDisplay/00_Song: UIPanel
 			return "object Touch/" + p + "/ScaleButton: UIButton\nobject Touch/" + p + "/MoveIcon: PackedSprite\nobject Touch/" + p + "/LockButton: UIStateToggleBtn\nset stateNames [True False]\n";
 		}
 
-		/// <summary>A box holding two touch buttons (at x, steering left and throttle right); its scale, move and lock children follow the buttons, as ControlsSetup frames children 0 and 1.</summary>
+		/// <summary>A box holding two touch buttons (at x, steering left and throttle right); its Handles are added after the buttons, as ControlsSetup frames children 0 and 1.</summary>
 		private static string Box(string p, string x)
 		{
 			return "object Touch/" + p + ": UIButton\nset IsDraggable true\ncomponent Transform\nset localPosition " + x + ",0,0\n";
