@@ -285,6 +285,7 @@ public class EditorTests
 		run("tap BtnConnectCheckpoints");
 		Assert.Equal(loc("EDITOR_MESSAGE_NOSTART_HEADER"), header());
 		run("tap BtnOk");
+		Assert.True(find("BtnConnectCheckpoints").activeInHierarchy);
 		track();
 		run("tap 04_BtnSpecials", "tap ToolSPCheckpoint");
 		click(8, 5);
@@ -292,6 +293,9 @@ public class EditorTests
 		Assert.Equal(loc("EDITOR_MESSAGE_NOSTART_HEADER_CP"), header());
 		run("tap BtnOk");
 		Assert.True(find("CheckpointConnector").activeInHierarchy);
+		// The connector hides the tools, layer tabs and menu until the editor comes back from the test drive.
+		string[] editing = { "BtnConnectCheckpoints", "00_BtnBackground", "03_BtnStreet", "04_BtnSpecials", "BtnToggleAll", "01_Editing/BtnMenu" };
+		Assert.All(editing, n => Assert.False(find(n).activeInHierarchy));
 		click(7, 5, 8, 5);
 		Assert.Equal(1, tile(Level.ELayer.SPECIAL, 8, 5).GetSetting<int>(EEditorSettings.INT_FIELD));
 		run("tap Editor/BtnRevert");
@@ -308,6 +312,7 @@ public class EditorTests
 		Assert.Equal(EGameState.DRIVING, GameMode.Instance.GameState);
 		run("tap 00_MenuButton", "tap BtnEditor");
 		Assert.True(find("01_Editing").activeInHierarchy);
+		Assert.All(editing, n => Assert.True(find(n).activeInHierarchy));
 		Assert.IsType<SPTileStart>(tile(Level.ELayer.SPECIAL, 5, 5));
 
 		// The saved track, opened from the list the editor starts with, drives too.

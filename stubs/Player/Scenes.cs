@@ -402,6 +402,7 @@ set scriptWithMethodToInvoke @Game:ModeTestDrive
 set methodToInvoke EndTestDrive
 object ~CheckpointConnector: UIPanel CheckpointConnectorMode
 hide
+set m_arrToDisable [@~00_ToolsPanel @~00_BtnBackground @~01_BtnTerrain @~02_BtnDoodads @~03_BtnStreet @~04_BtnSpecials @~BtnToggleAll @~BtnConnectCheckpoints @~BtnMenu]
 fill m_btnUndo Editor
 fill m_btnRevert Editor
 object ~Tooltip: EditorTooltipToggle
