@@ -220,7 +220,13 @@ public class CommunityTests
 		Assert.Equal(Ann, find("ChallengeItem00/StPlayer").GetComponent<SpriteText>().Text);
 		double time = server.Challenges.Single(c => c.From == id(Ann) && c.To == id("Racer2" + s_suffix)).Time;
 		Assert.Equal(Tools.GetFormattedTimeInMinutes(time), find("ChallengeItem00/StTrackTime").GetComponent<SpriteText>().Text);
-		run("tap ChallengePopup/BtnIgnore", "wait 5");
+		// Friends only: Ann's challenge shows once Racer2 follows her from the popup.
+		run("tap ChallengePopup/BtnCancel", "tap BtnBuddies");
+		Assert.Null(find("ChallengeItem00"));
+		Assert.True(find("StChallengeInfo").activeInHierarchy);
+		run("tap BtnGlobal", "tap ChallengeItem00/BtnThis", "tap ChallengePopup/BtnFollow", "wait 5", "tap BtnBuddies");
+		Assert.Equal(Ann, find("ChallengeItem00/StPlayer").GetComponent<SpriteText>().Text);
+		run("tap ChallengeItem00/BtnThis", "tap ChallengePopup/BtnIgnore", "wait 5");
 		Assert.Null(find("ChallengeItem00"));
 		Assert.DoesNotContain(server.Challenges, c => c.To == id("Racer2" + s_suffix));
 		openChallenge(1);

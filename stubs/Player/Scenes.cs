@@ -182,6 +182,12 @@ object Menu/06_Social/Friends/Search/TfSearch/grayed_text: SpriteText
 object Menu/06_Social/FriendPopup: UIFriendPopup
 object Menu/06_Social/Challenges: UIChallengeContainer
 set m_uiChallengeItem @ChallengeItems
+object Menu/06_Social/Challenges/BtnGlobal: UIRadioBtn
+set scriptWithMethodToInvoke @Menu/06_Social/Challenges:UIChallengeContainer
+set methodToInvoke onButtonGlobal
+object Menu/06_Social/Challenges/BtnBuddies: UIRadioBtn
+set scriptWithMethodToInvoke @Menu/06_Social/Challenges:UIChallengeContainer
+set methodToInvoke onButtonFriends
 object ChallengeItems: UIMainMenuChallengeItems
 prefab
 " + Challenge("ChallengeItems/ChallengeItem00") + Challenge("ChallengeItems/ChallengeItem01") + @"
