@@ -48,6 +48,8 @@ public class GameMode : MonoBehaviour
     {
         onDestroy();
 
+        Tile.Triggered -= OnTriggerHandler;
+        CollisionController.EnteredVoid -= OnEnterVoid;
         Instance = null;
         StopAllCoroutines();
     }
@@ -246,8 +248,10 @@ public class GameMode : MonoBehaviour
         RealCarMovementController.Instance.CollisionController.Setup();
         RealCarMovementController.Instance.ControlsEnabled = true;
 
-        // These subscriptions are removed only in OnGameOver. Entering DRIVING again without a
-        // game over subscribes the handlers twice.
+        // Removed first, so entering DRIVING again without a game over keeps one subscription;
+        // OnGameOver and OnDestroy remove it.
+        Tile.Triggered -= OnTriggerHandler;
+        CollisionController.EnteredVoid -= OnEnterVoid;
         Tile.Triggered += OnTriggerHandler;
         CollisionController.EnteredVoid += OnEnterVoid;
     }

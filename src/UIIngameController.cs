@@ -99,10 +99,17 @@ public class UIIngameController : MonoBehaviour
 		m_rendCheckpointArrowOnScreen = m_trCheckpointArrowOnscreen.renderer;
 		setCheckpointOnscreen(firstCheckPos, firstCheckRot, false);
 		
-		// Repeated Setup calls from Reset add this handler again each time.
+		// Removed first, so a repeated Setup (each race start, Reset) keeps one subscription;
+		// OnDestroy removes it.
+		UIButtonSwitchLocalization.OnLanguageSwitch -= onLanguageSwitch;
 		UIButtonSwitchLocalization.OnLanguageSwitch += onLanguageSwitch;
 		
 		m_bSetupComplete = true;
+	}
+	
+	private void OnDestroy()
+	{
+		UIButtonSwitchLocalization.OnLanguageSwitch -= onLanguageSwitch;
 	}
 	
 	public void ShowTutorial(bool show)

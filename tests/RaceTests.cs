@@ -120,6 +120,18 @@ public class RaceTests
 		run("tap 02_GameOver/BtnRestart", "wait 10");
 		Assert.Equal(EGameState.WELCOME, GameMode.Instance.GameState);
 		Assert.Equal(start, car);
+
+		// A restart from the escape menu and GO again: the game mode and the HUD each listen once; leaving for the main menu drops them.
+		run("tap BtnGo", "wait 160", "tap 00_MenuButton", "tap 03_EscMenu/BtnRestart", "wait 10", "tap BtnGo", "wait 160");
+		UIIngameController hud = find("Ingame").GetComponent<UIIngameController>();
+		GameMode mode = GameMode.Instance;
+		Func<Delegate[]> languageSwitch = () => ((Delegate)typeof(UIButtonSwitchLocalization).GetField("OnLanguageSwitch", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList() ?? new Delegate[0];
+		Assert.Single(Tile.Triggered.GetInvocationList(), d => d.Target == mode);
+		Assert.Single(languageSwitch(), d => d.Target == hud);
+		run("tap 00_MenuButton", "tap 03_EscMenu/BtnMenu", "wait 100");
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+		Assert.DoesNotContain(Tile.Triggered.GetInvocationList(), d => d.Target == mode);
+		Assert.DoesNotContain(languageSwitch(), d => d.Target == hud);
 	}
 
 	[Fact]
