@@ -257,9 +257,7 @@ public class UIGameOverAchievedController : MonoBehaviour
 
         #region ME
 
-        // Personal best is looked up with numChecks + 1, one more than the other lookups in this
-        // class.
-        dGold = m_ghostController.GetGhostTime(numLaps, numChecks + 1, EGhostSelection.MY) / 1000.0;
+        dGold = m_ghostController.GetGhostTime(numLaps, numChecks, EGhostSelection.MY) / 1000.0;
         diffTime = m_dPlayerTime - dGold;
 
         // A zero time means no earlier personal best, so this run is shown as the first best with
@@ -395,6 +393,8 @@ public class UIGameOverAchievedController : MonoBehaviour
 
                 if (GhostController.LastGhostData != null)
                     SocialRequests.IssueChallenge(m_ghostController.GetGhostPlayerId(EGhostSelection.OTHER), TrackIdentifier, LevelDataManager.SelectedLevelData.Hash, LevelDataManager.OfficialSelected, GhostController.LastTime, Tools.GetHashedBase64(GhostController.LastGhostData), ChallengeResponse);
+                else
+                    m_challengeState = ChallengeState.NONE;
             }
             else
             {
