@@ -310,6 +310,7 @@ public class GhostController : MonoBehaviour {
 		m_gameMode.OnGameLoad -= onGameLoad;
 		m_gameMode.OnGameWelcomeEvent -= onGameWelcome;
 		m_gameMode.OnGameStartEvent  -= onGameStart;
+		m_gameMode.OnStartEvent -= onStart;
 		m_gameMode.OnCheckpointEvent -= onCheckpoint;
 		m_gameMode.OnGameOverEvent -= onGameOver;
 	}
@@ -681,7 +682,8 @@ public class GhostController : MonoBehaviour {
 			string ghostSkin = ghostTypeStrings[1];
 			
 			CarData ghostSkinData = CarData.AllCarData.FirstOrDefault(cd=>cd.CarType == ghostType && cd.gameObject.name == ghostSkin);
-			gsd.GhostSkin = ghostSkinData;
+			// A skin that matches no car here shows the ghost in the selected car.
+			gsd.GhostSkin = ghostSkinData != null ? ghostSkinData : CarData.SelectedCar;
 
 			// time stamp
 			long timeStamp = BitConverter.ToInt64(arrGhost, iGhostPointer);
