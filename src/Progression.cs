@@ -48,13 +48,16 @@ public class Progression {
 			// refreshes the all-achievements progress.
 			private set {
 				string unlockDescription = string.Empty;
+				// Set before the checks below, so they count this achievement as completed.
+				bool wasCompleted = m_bCompleted;
+				m_bCompleted = value;
 
 				// unlocks anything related to the achievement
 				if (value)
 					unlockDescription = checkForUnlocks();
 
 				// display an alert if just got the achievement
-				if (!m_bCompleted && value) {
+				if (!wasCompleted && value) {
 
 					UIAchievementDisplay uiad = (UIAchievementDisplay)UnityEngine.Object.FindObjectOfType(typeof(UIAchievementDisplay));
 
@@ -73,8 +76,6 @@ public class Progression {
 					// gives 100.
 					ReportAchievementProgressAbsolute("ACHIEVEMENT_ID19", 100.0f * (m_liAchievements.Count(ach => ach.Completed)) / (m_liAchievements.Count - 1));
 				}
-
-				m_bCompleted = value;
 			}
 		}
 
@@ -373,7 +374,7 @@ public class Progression {
 				int countGold = 0;
 
 				foreach (LevelData level in ldats) {
-					if (level.Unlocked) {
+					if (level.Ranking >= ELevelRanking.BRONZE) {
 						countAnyReward++;
 
 						if (level.Ranking == ELevelRanking.GOLD) {
@@ -382,7 +383,7 @@ public class Progression {
 					}
 				}
 
-				// Counts unlocked tracks out of 20; ID1 is doubled, so it completes at 10 tracks
+				// Counts tracks with a medal out of 20; ID1 is doubled, so it completes at 10 tracks
 				// while ID2 needs all 20.
 				float progress = 100.0f * countAnyReward / 20.0f;
 

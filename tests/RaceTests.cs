@@ -209,6 +209,8 @@ public class RaceTests
 	public void J24_J25_J26_AMedalUnlocksTheNextTrackAndACarRaisesAchievementsAndStatistics()
 	{
 		Assert.False(LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL)[1].Unlocked);
+		// Unlocked but without a medal (as after a medal on the track before it): no reward for achievements 1 and 2.
+		SaveGame.Instance.UnlockTrack("Cargo", true);
 		raceToResults();
 		Progression.AchievementGalvomex first = Progression.GetAchievements().Single(a => a.ID == "ACHIEVEMENT_ID0");
 		Assert.Equal(first.Name, text("AchievementDisplay/StName"));
@@ -236,5 +238,28 @@ public class RaceTests
 		Assert.Equal(CarData.SelectedCar.CarType + "#" + CarData.SelectedCar.gameObject.name, Statistics.FavouriteCar);
 		Assert.True(SaveGame.Instance.GetCarDriveCount(CarData.SelectedCar.ID) > 0);
 		Assert.Contains(Localization.GetLocalizationItem("MENU_PROFILE_STATS_TRACKS_DRIVEN").Text + ": 1", text("04_Achievements/Stats"));
+	}
+
+	[Fact]
+	public void J25_TheLastAchievementCompletesTheFinalOne()
+	{
+		// All but 14 (fell down) and the final one done: the fall completes both.
+		for (int i = 0; i < 19; i++)
+			if (i != 14) SaveGame.Instance.AchievementProgressAbsolute("ACHIEVEMENT_ID" + i, 100f);
+		SaveGame.Instance.SaveToFile();
+		NewGame(true, Application.persistentDataPath);
+		Scenes.Start("InGame");
+		run("wait 100", "tap BtnGo", "wait 160");
+		while (field<int>("m_iCurCheck") == 0) drive(1);
+		run("axis Throttle Keyboard 1 20");
+		while (!field<bool>("m_bEnteredVoid")) run("axis Throttle Keyboard 1 1");
+		Assert.True(Progression.GetAchievements().Single(a => a.ID == "ACHIEVEMENT_ID19").Completed);
+
+		// A save with the others done and the final one behind completes it at the start.
+		SaveGame.Instance.AchievementProgressAbsolute("ACHIEVEMENT_ID19", 94f);
+		SaveGame.Instance.SaveToFile();
+		NewGame(true, Application.persistentDataPath);
+		Scenes.Start("Login");
+		Assert.True(Progression.GetAchievements().Single(a => a.ID == "ACHIEVEMENT_ID19").Completed);
 	}
 }
