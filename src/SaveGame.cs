@@ -39,6 +39,10 @@ public class SaveGame
     /// value.
     /// </summary>
     private string m_strLastHash = string.Empty;
+    /// <summary>
+    /// Set while the save file couldn't be read; SaveToFile then leaves the file as it is.
+    /// </summary>
+    private bool m_bReadFailed;
     #endregion
 
     #region Constructor
@@ -98,10 +102,9 @@ public class SaveGame
         else if (OfflineFileAvailable)
         {
             LoadSaveFile(LoadDataFromFile(OfflineLocation));
-            // The offline file is deleted before saving, so if SaveToFile fails its data is only
-            // kept in memory.
-            File.Delete(OfflineLocation);
-            SaveToFile();
+            // The offline file is deleted only once its data is in the player's file.
+            if (SaveToFile())
+                File.Delete(OfflineLocation);
         }
         else
         {
@@ -120,6 +123,7 @@ public class SaveGame
         // Clearing the last hash makes the next SaveToFile always write, even if the data is
         // unchanged.
         m_strLastHash = string.Empty;
+        m_bReadFailed = false;
     }
 
     public static string GetChecksum(byte[] rawdata)
@@ -267,8 +271,9 @@ public class SaveGame
         {
             return File.ReadAllBytes(location);
         }
-        catch
+        catch (Exception ex)
         {
+            Debug.LogError("Couldn't read save file: " + ex);
             return null;
         }
     }
@@ -281,6 +286,8 @@ public class SaveGame
     internal void LoadSaveFile(byte[] datain)
     {
         InitEmpty();
+        // null: the file couldn't be read, so it isn't overwritten with the empty data.
+        m_bReadFailed = datain == null;
         if (datain == null || datain.Length == 0)
             return;
 
@@ -353,16 +360,18 @@ public class SaveGame
     public void TrySaveAndUpload()
     {
         SaveToFile();
-        CloudHandler.StoreCloudSave();
+        // Nothing goes up in place of a save file that couldn't be read.
+        if (!m_bReadFailed)
+            CloudHandler.StoreCloudSave();
     }
     /// <summary>
     /// Returns false with no write if the content (ignoring the header) hashes the same as the last
-    /// save, or on any error.
+    /// save, while the save file couldn't be read, or on any error.
     /// </summary>
     internal bool SaveToFile()
     {
         Debug.Log(SaveLocation + ", " + Checksum + " ------- " + m_strLastHash);
-        if (string.IsNullOrEmpty(SaveLocation))
+        if (string.IsNullOrEmpty(SaveLocation) || m_bReadFailed)
             return false;
 
         try

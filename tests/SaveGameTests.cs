@@ -64,4 +64,16 @@ public class SaveGameTests : IDisposable
 		Assert.Equal(ELevelRanking.NONE, m_save.GetTrackRanking("First Glimpse"));
 		Assert.Equal("Rusty Rod", m_save.MiscData.SelectedCarName);
 	}
+
+	[Fact]
+	public void SaveFileThatCannotBeReadIsNotOverwritten()
+	{
+		string path = Application.persistentDataPath + "/local.derp";
+		using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+			m_save.LoadLocalFile();
+		Assert.False(m_save.GetCarUnlocked(3));
+		Assert.False(m_save.SaveToFile());
+		m_save.LoadLocalFile();
+		Assert.True(m_save.GetCarUnlocked(3));
+	}
 }
