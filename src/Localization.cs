@@ -42,7 +42,7 @@ public class Localization
 	}
 
 	private static Localization.XML m_xml;
-	private static Dictionary<string, Localization.XML.Item> m_dictCurrentSet;
+	private static Dictionary<string, Localization.XML.Item> m_dictCurrentSet = new Dictionary<string, Localization.XML.Item>();
 
 	#endregion
 
@@ -52,7 +52,7 @@ public class Localization
 	{
 		loadLocalization(force);
 
-		// If no load has ever succeeded, m_dictCurrentSet is still null here.
+		// If no load has ever succeeded, m_dictCurrentSet is still empty here.
 		string[] ids = m_dictCurrentSet.Keys.ToArray();
 
 		return ids;
