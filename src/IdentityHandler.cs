@@ -208,8 +208,7 @@ public static class IdentityHandler
             UILogin.Instance.ShowLoginWindow();
             return;
         }
-        // Zero bytes are removed after decryption, since the decrypted buffer can carry zero
-        // padding that would corrupt the password string.
+        // Zero bytes are removed after decryption.
         List<byte> list = new List<byte>();
         foreach (byte b in Tools.DecryptBytes(Pass))
         {

@@ -767,7 +767,7 @@ public class Tools
     public static LevelInfo GetInfoFile(ref byte[] bytes)
     {
         byte[] data = DecryptBytes(bytes);
-        string str = Encoding.ASCII.GetString(data);
+        string str = Encoding.UTF8.GetString(data);
 
         //deserialize encrypted bytes.
         XmlDocument document = new XmlDocument();
@@ -930,9 +930,10 @@ public class Tools
 
         byte[] plainBytes = new byte[cipherBytes.Length];
 
-        //decode all bytes (a single Read may return fewer)
+        //decode all bytes (a single Read may return fewer), then drop the room the padding took
         int read = 0, n;
         while ((n = cryptoStream.Read(plainBytes, read, plainBytes.Length - read)) > 0) read += n;
+        Array.Resize(ref plainBytes, read);
         //close used streams
         memStream.Close();
         cryptoStream.Close();

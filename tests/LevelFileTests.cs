@@ -39,7 +39,7 @@ public class LevelFileTests : IDisposable
 		return d;
 	}
 
-	/// <summary>Saves a 4x4 level with tiles on all four layers under a fresh name and returns the editor's LevelData of it.</summary>
+	/// <summary>Saves a 4x4 level with tiles on all four layers under a fresh name (not all ASCII) and returns the editor's LevelData of it.</summary>
 	private LevelData saveLevel()
 	{
 		Level.CreateNew(4, 4, m_plane);
@@ -51,7 +51,7 @@ public class LevelFileTests : IDisposable
 		Assert.True(lv.SetTile((int)Level.ELayer.STREET, 1, 2, new STTileStraight(settings(EEditorSettings.ROTATION, ERotation.TOP))));
 		Assert.True(lv.SetTile((int)Level.ELayer.SPECIAL, 1, 1, new SPTileCheckpoint(settings(EEditorSettings.INT_FIELD, 3))));
 		Assert.True(lv.SetTile((int)Level.ELayer.SPECIAL, 1, 2, new SPTileText(settings(EEditorSettings.TEXT, "Hello", EEditorSettings.COLOR, Color.gray))));
-		string name = "Test" + Guid.NewGuid().ToString("N");
+		string name = "Straße" + Guid.NewGuid().ToString("N");
 		lv.SaveLevel(name);
 		lv.Destroy();
 		return LevelDataManager.GetLevelData(ELevelLocation.EDITOR, true).Single(d => d.Name == name);
