@@ -47,7 +47,7 @@ public class LevelLoaderAsync : MonoBehaviour {
 				yield break;
 			}
 			// The hash is stripped before parsing so the header reads from index 0.
-			Tools.RemoveHash(arrLevel);
+			Tools.RemoveHash(ref arrLevel);
 			#endregion
 		}
 

@@ -379,7 +379,7 @@ public class Tools
         return hashFi == sb.ToString();	//check if both are equal
     }
 
-    public static void RemoveHash(byte[] fromThis)
+    public static void RemoveHash(ref byte[] fromThis)
     {
         byte[] ret = new byte[fromThis.Length - 16];
         Buffer.BlockCopy(fromThis, 0, ret, 0, fromThis.Length - 16);
