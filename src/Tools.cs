@@ -172,15 +172,15 @@ public class Tools
             return txToScale;
         Texture2D ret = new Texture2D(targetWidth, targetHeight, txToScale.format, mipmaps);
 
-        int posXStep = Mathf.FloorToInt((float)txToScale.width / (float)targetWidth);
-        int posYStep = Mathf.FloorToInt((float)txToScale.height / (float)targetHeight);
+        int posXStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.width / (float)targetWidth));
+        int posYStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.height / (float)targetHeight));
         
         for (int x = 0; x < targetWidth; x++)
         {
             for (int y = 0; y < targetHeight; y++)
             {
                 Vector4 avg = Vector4.zero;
-                Color[] arr = txToScale.GetPixels(x*posXStep, y*posYStep, posXStep, posYStep);
+                Color[] arr = txToScale.GetPixels(x*txToScale.width/targetWidth, y*txToScale.height/targetHeight, posXStep, posYStep);
                 foreach(Color raw in arr)
                 {
                     if (raw.a == 0) // ne uzimat u obzir prozirne piksele
