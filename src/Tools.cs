@@ -172,15 +172,15 @@ public class Tools
             return txToScale;
         Texture2D ret = new Texture2D(targetWidth, targetHeight, txToScale.format, mipmaps);
 
-        int posXStep = Mathf.FloorToInt((float)txToScale.width / (float)targetWidth);
-        int posYStep = Mathf.FloorToInt((float)txToScale.height / (float)targetHeight);
+        int posXStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.width / (float)targetWidth));
+        int posYStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.height / (float)targetHeight));
         
         for (int x = 0; x < targetWidth; x++)
         {
             for (int y = 0; y < targetHeight; y++)
             {
                 Vector4 avg = Vector4.zero;
-                Color[] arr = txToScale.GetPixels(x*posXStep, y*posYStep, posXStep, posYStep);
+                Color[] arr = txToScale.GetPixels(x*txToScale.width/targetWidth, y*txToScale.height/targetHeight, posXStep, posYStep);
                 foreach(Color raw in arr)
                 {
                     if (raw.a == 0) // ne uzimat u obzir prozirne piksele
@@ -379,7 +379,7 @@ public class Tools
         return hashFi == sb.ToString();	//check if both are equal
     }
 
-    public static void RemoveHash(byte[] fromThis)
+    public static void RemoveHash(ref byte[] fromThis)
     {
         byte[] ret = new byte[fromThis.Length - 16];
         Buffer.BlockCopy(fromThis, 0, ret, 0, fromThis.Length - 16);
@@ -767,7 +767,7 @@ public class Tools
     public static LevelInfo GetInfoFile(ref byte[] bytes)
     {
         byte[] data = DecryptBytes(bytes);
-        string str = Encoding.ASCII.GetString(data);
+        string str = Encoding.UTF8.GetString(data);
 
         //deserialize encrypted bytes.
         XmlDocument document = new XmlDocument();
@@ -930,9 +930,10 @@ public class Tools
 
         byte[] plainBytes = new byte[cipherBytes.Length];
 
-        //decode all bytes (a single Read may return fewer)
+        //decode all bytes (a single Read may return fewer), then drop the room the padding took
         int read = 0, n;
         while ((n = cryptoStream.Read(plainBytes, read, plainBytes.Length - read)) > 0) read += n;
+        Array.Resize(ref plainBytes, read);
         //close used streams
         memStream.Close();
         cryptoStream.Close();
