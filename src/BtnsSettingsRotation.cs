@@ -32,6 +32,8 @@ public class BtnsSettingsRotation : MonoBehaviour {
 			// required.
 			m_txStandard = m_dictRotBtnMap[ERotation.TOP].renderer.material.GetTexture("_MainTex") as Texture2D;
 			m_uvsStandard = m_dictRotBtnMap[ERotation.TOP].GetUVs();
+			m_txCurrent = m_txStandard;
+			m_uvsCurrent = m_uvsStandard;
 			
 			
 			foreach( UIRadioBtn btn in m_dictRotBtnMap.Values ) {

@@ -50,6 +50,7 @@ public class CharacterMovement : MonoBehaviour {
 		mogaCtrl = GameObject.Find("Controller_Model");
 		mogaCtrlPro = GameObject.Find("Controller_Model_Pro");
 		detectingPlane = GameObject.Find("Detecting");
+		startRotation = mogaCtrl.transform.rotation;
 		
 		//Find our lighting
 		sceneLighting = GameObject.Find("Directional light");

@@ -271,7 +271,7 @@ public class ControlsSetup : MonoBehaviour {
 
 	/// <summary>
 	/// Combines two local coordinates into a sum; callers halve it to get the midpoint, e.g. 4 and
-	/// -2 give 2, so offset 1. Both x1 &lt; x2 negative gives x1 - x2 instead of a sum.
+	/// -2 give 2, so offset 1.
 	/// </summary>
 	private float getCenteredDiff(float x1, float x2)
 	{
@@ -285,7 +285,7 @@ public class ControlsSetup : MonoBehaviour {
 		}
 		else
 		{
-			if( x1 < 0.0f && x2 < 0.0f) diff = x1 - x2;
+			if( x1 < 0.0f && x2 < 0.0f) diff = x1 + x2;
 			else if(x1 < 0.0f && x2 >= 0.0f) diff = x1 + x2;
 			else if(x1 >= 0.0f && x2 >= 0.0f) diff = x2 + x1;
 		}
@@ -363,10 +363,11 @@ public class ControlsSetup : MonoBehaviour {
 		if(colObj.collider != null) Destroy(colObj.collider);
 		
 		// Waiting for the end of the frame lets Destroy finish, since it is deferred and a second
-		// collider can't be added while the old one remains.
+		// collider can't be added while the old one remains. A reset started in the same frame may
+		// have added the new one already.
 		yield return new WaitForEndOfFrame();
 		
-		colObj.AddComponent<BoxCollider>();
+		if(colObj.collider == null) colObj.AddComponent<BoxCollider>();
 		BoxCollider colNew = (BoxCollider)colObj.collider;
 		Vector3 center = colNew.center;
 		// Containers get z -3 and single inputs -1, so the container collider lies in front and
@@ -531,6 +532,8 @@ public class ControlsSetup : MonoBehaviour {
 	{
 		m_btnReset.scriptWithMethodToInvoke = this;
 		m_btnReset.methodToInvoke = "resetToDefaults";
+		// Next adds the input delegates again, so they are removed here.
+		removeEvents();
 		transform.parent.GetComponent<UIPanelManager>().BringInImmediate((int)UIPanelID.PANEL3D_CONTROLS);
 	}
 	

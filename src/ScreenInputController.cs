@@ -171,8 +171,8 @@ public class ScreenInputController : InputControllerBase
 			}
 			else
 			{
-				// Differences past 180° have their sign flipped; the magnitude is left as it is.
-				rotZ = Mathf.Abs(rotZ) > 180 ? -rotZ : rotZ;
+				// Differences past 180° are wrapped by a full turn to the shorter way round.
+				rotZ = Mathf.Abs(rotZ) > 180 ? rotZ - Mathf.Sign(rotZ) * 360 : rotZ;
 			}
 
             SteeringAxis = rotZ;

@@ -26,7 +26,10 @@ public class OptionsTests
 		run("tap BtnReset");
 		Assert.Equal("Joystick", find("OptionsSteering/BtnDisplay").GetComponent<UIStateToggleBtn>().Text);
 		Assert.Equal("Screen", find("OptionsThrottle/BtnDisplay").GetComponent<UIStateToggleBtn>().Text);
-		run("tap OptionsSteering/BtnLeft", "tap BtnNext", "drag 280 360 380 410", "tap 00_BtnContainerSteer/ScaleButton");
+		// Back and Next again: one tap still locks or unlocks, and each box has one collider.
+		run("tap OptionsSteering/BtnLeft", "tap BtnNext", "tap BtnBack", "tap BtnNext");
+		Assert.Single(find("00_BtnContainerSteer").GetComponents<Collider>());
+		run("drag 280 360 380 410", "tap 00_BtnContainerSteer/ScaleButton");
 		Vector3 moved = find("00_BtnContainerSteer").transform.localPosition;
 		Assert.Equal(-3.61f, moved.x, 2);
 		Assert.Equal(0.69f, moved.y, 2);
@@ -34,8 +37,10 @@ public class OptionsTests
 		Assert.NotEqual(1f, scale);
 		run("tap 00_BtnContainerSteer/LockButton");
 		Assert.False(find("SteerLeft").GetComponent<UIScreenSteerInput>().Locked);
-		run("tap SteerLeft/ScaleButton", "tap SteerLeft/LockButton");
+		// Both buttons moved left of the box's centre: relocked, the frame's move icon sits midway between them.
+		run("drag 380 410 310 410", "drag 380 410 240 410", "tap SteerLeft/ScaleButton", "tap SteerLeft/LockButton");
 		Assert.True(find("SteerLeft").GetComponent<UIScreenSteerInput>().Locked);
+		Assert.Equal((find("SteerLeft").transform.localPosition.x + find("SteerRight").transform.localPosition.x) / 2f, find("00_BtnContainerSteer/MoveIcon").transform.localPosition.x, 3);
 		Assert.True(find("00_BtnContainerSteer/LockButton").activeInHierarchy);
 		float own = find("SteerLeft").transform.localScale.x;
 		Assert.NotEqual(0.6f, own);
@@ -87,6 +92,7 @@ public class OptionsTests
 		Assert.Equal("MainMenu", Application.loadedLevelName);
 		Assert.Equal(0.5f, SoundSystem.Instance.MasterVolume);
 		Assert.Equal(0.5f, find("MasterSlider").GetComponent<UISlider>().Value);
+
 	}
 
 	[Fact]
