@@ -58,9 +58,9 @@ public class AmbientBackground : MonoBehaviour {
 				int t = i % 3; 
 				Vector3 rot = t == 0 ? Vector3.up : t == 1 ? Vector3.forward : Vector3.left;
 				m_arrObjects[i].RotateAroundLocal(rot, 0.01f);
-				// scal carries over from the previous cube, so each size depends on the one before
-				// it; with scal = 1 and init 20 the first becomes 30.
-				scal = m_arrInitScales[i] + m_arrInitScales[i] * 0.5f * scal;
+				// Each cube grows by up to half its initial size with its sample; init 20 and sample 1
+				// give 30.
+				scal = m_arrInitScales[i] + m_arrInitScales[i] * 0.5f * m_arrAudioData[i % m_arrAudioData.Length];
 				m_arrObjects[i].localScale = new Vector3(scal, scal, scal);
 			}			
 		}

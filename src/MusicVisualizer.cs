@@ -66,16 +66,15 @@ public class MusicVisualizer : MonoBehaviour {
         var vizualisation = new GameObject("Visualization").transform;
 
         int i = 0, j = 0;
-        // Integer division happens before CeilToInt, so the count rounds down; the extra slot
-        // allocated below covers the final column the loop produces.
-        int widthCount = Mathf.CeilToInt((Screen.width - halfImgLength) / qWidth);
-        int heightCount = Mathf.CeilToInt((Screen.height - halfImgLength) / qWidth);
+        // One slot for each step of the loops below, e.g. 1260 / 40 gives 32 columns.
+        int widthCount = Mathf.CeilToInt((float)(Screen.width - halfImgLength) / qWidth);
+        int heightCount = Mathf.CeilToInt((float)(Screen.height - halfImgLength) / qWidth);
 
-        m_arrBottomLeft = new Transform[widthCount + 1][];
+        m_arrBottomLeft = new Transform[widthCount][];
         for (int wCount = 0; wCount < Screen.width - halfImgLength; wCount += qWidth)
         {
             j = 0;
-            m_arrBottomLeft[i] = new Transform[heightCount + 1];
+            m_arrBottomLeft[i] = new Transform[heightCount];
             for (int hCount = 0; hCount < Screen.height - halfImgLength; hCount += qWidth)
             {
                 GameObject go = (GameObject)Instantiate(m_goVisualizationPlanePrefab,
@@ -119,8 +118,8 @@ public class MusicVisualizer : MonoBehaviour {
 		while (m_iCount < m_iShowNumSamples) 
 		{
 			// sum up the spectrum data belonging to this column
-            m_fAmp = m_arrSpectrumData[i];
-            for (int j = i + 1; j < i + indexer; ++j)
+            m_fAmp = m_arrSpectrumData[m_iCount];
+            for (int j = m_iCount + 1; j < m_iCount + indexer; ++j)
                 m_fAmp += m_arrSpectrumData[j];
 
             col = Color.green;

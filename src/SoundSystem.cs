@@ -489,10 +489,9 @@ public class SoundSystem : MonoBehaviour
             Resources.UnloadAsset(m_currentMusicFile.Clip);
         }
 
-        // The int overload of Random.Range excludes its upper bound, so with Count - 1 the last
-        // remaining entry is never picked while others remain; with 3 entries only indices 0 and 1
+        // The int overload of Random.Range excludes its upper bound, so any remaining entry can
         // come up.
-        int soundIndex = index == -1 ? Random.Range(0, m_liMusicToPlay.Count - 1) : index;
+        int soundIndex = index == -1 ? Random.Range(0, m_liMusicToPlay.Count) : index;
         m_currentMusicFile = m_liMusicToPlay[soundIndex];
 
         m_asMusic.volume = Mathf.Clamp01(m_fMasterVolume * m_fMusicVolume);
@@ -565,8 +564,7 @@ public class SoundSystem : MonoBehaviour
 
 	private void loadSongs()
 	{
-		// Song prefabs are named "Artist,Name"; a name without a comma leaves a null slot in
-		// m_arrMusic.
+		// Song prefabs are named "Artist,Name"; a name without a comma is skipped.
 		GameObject[] objArr = Resources.LoadAll<GameObject>(m_strMusicPath);
 		
 		m_arrMusic = new MusicFile[objArr.Length];
@@ -588,6 +586,7 @@ public class SoundSystem : MonoBehaviour
 			m_arrMusic[i] = new MusicFile(songName, artist, null);
 		}
 		
+		m_arrMusic = m_arrMusic.Where(mf => mf != null).ToArray();
 		Resources.UnloadUnusedAssets();
 
         // The entry named "race.hard" plays first; FindIndex gives -1 when it is missing, which

@@ -93,6 +93,21 @@ public class OptionsTests
 		Assert.Equal(0.5f, SoundSystem.Instance.MasterVolume);
 		Assert.Equal(0.5f, find("MasterSlider").GetComponent<UISlider>().Value);
 
+		// A song named without "Artist," is skipped; race.hard still plays.
+		string res = Directory.CreateTempSubdirectory("res").FullName;
+		foreach (string dir in Directory.GetDirectories(Resources.Folder).Where(d => Path.GetFileName(d) != "Music")) Directory.CreateSymbolicLink(Path.Combine(res, Path.GetFileName(dir)), dir);
+		Directory.CreateDirectory(Path.Combine(res, "Music"));
+		File.Copy(Path.Combine(Resources.Folder, "Music", "Galvomex,race.hard.prefab"), Path.Combine(res, "Music", "Galvomex,race.hard.prefab"));
+		File.WriteAllText(Path.Combine(res, "Music", "Demo.prefab"), "object Demo\ncomponent AudioSource\nset clip res:Music/Demo\n");
+		Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", res);
+		try
+		{
+			Runtime.Reset();
+			Scenes.Start("MainMenu");
+			run("wait 10");
+			Assert.Equal("race.hard", SoundSystem.Instance.GetComponent<AudioSource>().clip.name);
+		}
+		finally { Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", null); }
 	}
 
 	[Fact]
