@@ -53,6 +53,8 @@ public class UILevelContainerBtn : UILevelContainer
 	public override void SetContainer(LevelData levelDat, bool official, ELevelSelectionMethod selectionMethod = ELevelSelectionMethod.NAME, bool localSelected = false, bool displayMedals = true)
 	{
 		base.SetContainer(levelDat, official, selectionMethod, localSelected, displayMedals);
+		if (levelDat == null)
+			return;
 		
 		if (m_btnToggleDelete != null && m_btnDelete != null)
 		{

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using MiniJSON;
 using UnityEngine;
@@ -385,7 +386,7 @@ public class UILevelContainerController : MonoBehaviour
 				{
 					Dictionary<string, object> d = (Dictionary<string, object>) objects[i];
 					int trackId = int.Parse((string) d["TrackId"]);
-					float rating = float.Parse((string)d["Rating"]);
+					float rating = float.Parse((string)d["Rating"], CultureInfo.InvariantCulture);
 					int ratingCount = int.Parse((string) d["RatingCount"]);
 					int playcount = int.Parse((string)d["Playcount"]);
 					items[trackId]= new RatingItem()

@@ -20,6 +20,8 @@ public class UILevelContainerPreview : UILevelContainer
 	public override void SetContainer(LevelData levelDat, bool official, ELevelSelectionMethod selectionMethod = ELevelSelectionMethod.NAME, bool localSelected = false, bool displayMedals = true)
 	{
 		base.SetContainer(levelDat, official, selectionMethod, localSelected, displayMedals);
+		if (levelDat == null)
+			return;
 		
 		if (m_stLevelLaps != null)
 			m_stLevelLaps.Text = levelDat.Laps + " " + Localization.GetLocalizationItem("MENU_DRIVE_LAPS").Text;

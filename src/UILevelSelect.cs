@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Shows the selected level's details, pulls a fresh rating from the server and refreshes the
@@ -20,7 +21,7 @@ public class UILevelSelect : MonoBehaviour {
             LevelData ld = LevelDataManager.SelectedLevelData;
             if (ld != null) {
                 m_levelContainer.SetContainer(ld, LevelDataManager.OfficialSelected, ELevelSelectionMethod.NAME, false, true);
-                MapRequests.GetRating(ld.Id, RatingReceived);
+                MapRequests.GetRating(ld.Id, res => { if (ld == LevelDataManager.SelectedLevelData) RatingReceived(res); });
                 if (m_highscore != null) { m_highscore.Init(); }
             }
         } else {
@@ -30,7 +31,8 @@ public class UILevelSelect : MonoBehaviour {
 
     /// <summary>
     /// The rating arrives on a 0..5 scale and is stored as 0..1, e.g. "3.5" becomes 0.7. A
-    /// malformed reply leaves the old values and still redraws.
+    /// malformed reply leaves the old values and still redraws; a reply for a level no longer
+    /// selected is dropped.
     /// </summary>
     void RatingReceived(string res) {
         LevelData ld = LevelDataManager.SelectedLevelData;
@@ -39,7 +41,7 @@ public class UILevelSelect : MonoBehaviour {
             string dRating = dic["Rating"] as string;
             string dRatingCount = dic["RatingCount"] as string;
             float fRating = 0.0f;
-            float.TryParse(dRating, out fRating);
+            float.TryParse(dRating, NumberStyles.Float, CultureInfo.InvariantCulture, out fRating);
             int iRatingCnt = 0;
             int.TryParse(dRatingCount, out iRatingCnt);
             ld.Rating = fRating / 5f;
@@ -57,7 +59,7 @@ public class UILevelSelect : MonoBehaviour {
         LevelData ld = LevelDataManager.SelectedLevelData;
         if (ld != null) {
             m_levelContainer.SetContainer(ld, LevelDataManager.OfficialSelected, ELevelSelectionMethod.NAME, false, true);
-            MapRequests.GetRating(ld.Id, RatingReceived);
+            MapRequests.GetRating(ld.Id, res => { if (ld == LevelDataManager.SelectedLevelData) RatingReceived(res); });
             if (m_highscore != null) { m_highscore.Init(); }
         }
     }

@@ -105,8 +105,9 @@ public class UILevelSort : MonoBehaviour {
 				m_levelContainerController.EditFilter = Editor;
 
 				switch (i) {
-					case 0: // Official
+					case 0: // Local //Official
 						if (Editor) {
+							m_levelContainerController.LevelLocation = UILevelContainerController.ELevelType.OFFICIAL;
 						} else {
 							m_levelContainerController.LevelLocation = UILevelContainerController.ELevelType.OFFICIAL;
 						}

@@ -220,7 +220,10 @@ public class EditorTests
 		run("tap 01_Editing/BtnMenu", "tap BtnContinue");
 		Assert.True(find("01_Editing").activeInHierarchy);
 		Assert.Same(open, Level.Instance);
-		run("tap 01_Editing/BtnMenu", "tap Sort/SortLocal", "tap Sort/SortNewest");
+		run("tap 01_Editing/BtnMenu", "tap Sort/SortOfficial");
+		Assert.False(find("00_Menu/Loading").activeSelf);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType(typeof(UILevelContainerBtn)).Cast<UILevelContainerBtn>(), c => c.ConnectedLevelData != null && c.ConnectedLevelData.Name == "First Glimpse");
+		run("tap Sort/SortLocal", "tap Sort/SortNewest");
 		tapLevel("Track1");
 		Assert.True(find("01_Editing").activeInHierarchy);
 		Assert.NotSame(open, Level.Instance);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -131,6 +132,9 @@ public class MenuTests
 		Assert.Equal("Sprite/Grayscale, Fast", find("Levels/Level(Clone)/RendPreview#3").GetComponent<Renderer>().material.shader.name);
 		run("tap Level(Clone)/BtnLevelPreview#3");
 		Assert.False(find("Menu/02_Level").activeInHierarchy);
+		UILevelContainerBtn first = find("Levels/Level(Clone)#1").GetComponent<UILevelContainerBtn>();
+		first.SetContainer(null, true);
+		Assert.Equal("First Glimpse", first.ConnectedLevelData.Name);
 
 		run("tap SortNewest", "wait 2");
 		Assert.Equal(new[] { n("a0"), n("b21"), n("b20") }, mine().Take(3));
@@ -160,18 +164,26 @@ public class MenuTests
 		ServerFixture.Start();
 		loginToMenu("bob" + m_tag);
 		string track = upload(n("c0")).ToString();
+		newStart();
+		loginToMenu("carol" + m_tag);
+		MapRequests.RateTrack(int.Parse(track), 5, "");
+		run("wait 1");
 		string data = Directory.CreateTempSubdirectory("game").FullName;
 		newStart(data);
 		loginToMenu("alice" + m_tag);
 		MapRequests.RateTrack(int.Parse(track), 4, "");
 		string hash = Tools.GetHash(Tools.ReadFromZip(File.ReadAllBytes(Path.Combine(Resources.Folder, "Official", "Cargo.bytes")), "level"), true) + n("c0");
 		MapRequests.UploadBestTime(track, 61500, Tools.GetHashedBase64(new byte[64]), r => { }, hash, false);
-		run("wait 1", "tap TileSEARCH/BtnTrackSelection", "type Search/TfSearch " + n("c0"), "tap FilterName", "tap Search/BtnGo", "wait 2", "tap Levels/Level(Clone)/BtnLevelPreview#1", "wait 3");
+		run("wait 1", "tap TileSEARCH/BtnTrackSelection", "type Search/TfSearch " + n("c0"), "tap FilterName", "tap Search/BtnGo", "wait 2");
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try { run("tap Levels/Level(Clone)/BtnLevelPreview#1", "wait 3"); }
+		finally { CultureInfo.CurrentCulture = culture; }
 		Assert.True(find("Menu/02_Level").activeInHierarchy);
 		Assert.Equal(n("c0"), LevelDataManager.SelectedLevelData.Name);
 		Assert.True(find("02_Level/Preview/StLevelName").activeInHierarchy);
 		Assert.Equal(n("c0"), text("02_Level/Preview/StLevelName"));
-		Assert.Equal(0.8f, find("02_Level/Preview/Rating").GetComponent<UIRatingDisplay>().Value, 3);
+		Assert.Equal(0.9f, find("02_Level/Preview/Rating").GetComponent<UIRatingDisplay>().Value, 3);
 		Assert.Equal("alice" + m_tag, text("02_Level/Highscore/Rank0/01_Name"));
 
 		SaveGame.Instance.SaveToFile();
