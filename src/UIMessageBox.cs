@@ -58,7 +58,8 @@ public class UIMessageBox : MonoBehaviour
 	{
 		m_uiPanelManager = this.gameObject.GetComponent<UIPanelManager>();
 
-		// The cancel button is only wired when the box is set up for two buttons.
+		// The cancel button is wired here when the box is set up for two buttons, else when it is
+		// shown with a cancel callback.
 		if(m_type != EType.ONE_BUTTON)
 		{
 			m_btnCancel.scriptWithMethodToInvoke = this;
@@ -109,6 +110,8 @@ public class UIMessageBox : MonoBehaviour
 		}
 		
 		m_type = UIMessageBox.EType.TWO_BUTTONS;
+		m_btnCancel.scriptWithMethodToInvoke = this;
+		m_btnCancel.methodToInvoke = "onCancel";
 		m_btnCancel.gameObject.SetActive(true);
 	}
 
@@ -205,8 +208,10 @@ public class UIMessageBox : MonoBehaviour
 	/// </summary>
 	public static void CloseMessage()
 	{
-		// Closing runs the cancel callback and clears the ok callback; it needs a box already
-		// created.
+		// Closing runs the cancel callback and clears the ok callback; without a box there is
+		// nothing to close.
+		if (m_uimsgStaticCall == null)
+			return;
 		m_uimsgStaticCall.m_uiPanelManager.Dismiss();
 		m_uimsgStaticCall.onCancel();
 	}	

@@ -15,11 +15,11 @@ public class UITutorialBox : UIMessageBox {
 	
 	/// <summary>
 	/// The first box has no back action and the last gets an empty forward action; a box with
-	/// neither neighbour throws, as m_boxNext is null.
+	/// neither neighbour gets an empty forward action alone.
 	/// </summary>
 	public void ShowTutorialBox() {
 		if( m_boxPrevious == null ) {
-			ShowMessageBox( m_boxNext.ShowTutorialBox );
+			ShowMessageBox( m_boxNext != null ? m_boxNext.ShowTutorialBox : (System.Action)delegate {} );
 		}else if( m_boxNext == null ) {
 			ShowMessageBox( m_boxPrevious.ShowTutorialBox, delegate {} );
 		} else {

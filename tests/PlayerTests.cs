@@ -58,7 +58,15 @@ public class PlayerTests
 	public void J9_EscapeOpensAndClosesTheQuitPromptAndAButtonLoadsItsScene()
 	{
 		IdentityHandler.StayOffline = true;
+		UIMessageBox.CloseMessage();
 		Scenes.Start("MainMenu");
+		GameObject box = (GameObject)Resources.Load("GUI/UIMessageBox");
+		SceneBuilder.Set(box.GetComponent<UIMessageBox>(), "m_type", UIMessageBox.EType.ONE_BUTTON);
+		bool cancelled = false;
+		UIMessageBox.ShowMessage("MENU_MESSAGE_DELETE_LVL", () => { }, () => cancelled = true);
+		Resources.UnloadAsset(box);
+		run("tap BtnCancel");
+		Assert.True(cancelled);
 		run("wait 5", "key Escape 1");
 		Assert.True(UIMessageBox.CurrentlyDisplayed());
 		Assert.Equal(Localization.GetLocalizationItem("MAIN_MESSAGE_QUIT_HEADER").Text, find("Header").GetComponent<SpriteText>().Text);
