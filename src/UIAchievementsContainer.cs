@@ -24,8 +24,8 @@ public class UIAchievementsContainer : MonoBehaviour
 			if(m_btnPreview.renderer.material == null)
 			{
 				Shader shader = Shader.Find ("Sprite/Vertex Colored, Fast");
-				m_btnPreview.renderer.material.shader = shader;
 				m_btnPreview.renderer.material = new Material(shader);
+				m_btnPreview.renderer.material.shader = shader;
 			}
 			else
 			{
@@ -39,8 +39,8 @@ public class UIAchievementsContainer : MonoBehaviour
 			if(m_btnPreview.renderer.material == null)
 			{
 				Shader shader = Shader.Find ("Sprite/Grayscale, Fast");
-				m_btnPreview.renderer.material.shader = shader;
 				m_btnPreview.renderer.material = new Material(shader);
+				m_btnPreview.renderer.material.shader = shader;
 			}
 			else
 			{

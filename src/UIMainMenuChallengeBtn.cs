@@ -18,9 +18,8 @@ public class UIMainMenuChallengeBtn : MonoBehaviour {
 	}
 
 	private void OnDestroy() {
-		// Destroys whichever texture is on the material at that moment, including a level's shared
-		// preview.
-		GameObject.Destroy(m_rendImage.material.GetTexture("_MainTex"));
+		// The texture is a level's shared preview, so the tile only lets go of it.
+		m_rendImage.material.SetTexture("_MainTex", null);
 	}
 
 	private void updateImage() {

@@ -101,9 +101,8 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
             case ELevelSort.OFFICIAL:
                 IsRequesting = false;
                 lds = LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL);
-                if (lds != null && lds.Length > 0) {
-                    // Shows the last unlocked official level. If none is unlocked, null reaches
-                    // setImage.
+                if (lds != null && lds.Any(l => l.Unlocked)) {
+                    // Shows the last unlocked official level.
                     setImage(lds.LastOrDefault(l => l.Unlocked));
                 } else {
                     m_psImage.Color = Color.clear;
