@@ -183,9 +183,8 @@ public class ToolSTNarrowAuto : ToolBase
 
 		Tile tile = LevelEditor.Instance.ActiveLayer.GetTile( (int) origin.x, (int) origin.y );
 
-		// The check tests the base type, so any street tile counts as a neighbour, standard or
-		// narrow.
-		return tile is StreetTile;
+		// Only narrow pieces count, so a standard street next to it is left as it is.
+		return tile is NarrowStreetTile;
 	}
 
 	#endregion
