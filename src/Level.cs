@@ -147,9 +147,6 @@ public class Level {
 
 		LevelData = null;
 
-		// Drops every subscriber along with the level, so listeners must subscribe again for each
-		// new level.
-		OnLevelLoadFinished = null;
 		instance = null;
 	}
 

@@ -90,6 +90,14 @@ public class LevelFileTests : IDisposable
 		Assert.Equal((Color32)Color.gray, (Color32)lv.GetTile(3, 1, 2).GetSetting<Color>(EEditorSettings.COLOR));
 		Assert.Null(lv.GetTile(3, 0, 0));
 		Assert.Equal(new[] { cp }, SPTileCheckpoint.CheckpointTiles);
+
+		// Loaded again over the open level, a listener hears of the finished load.
+		int finished = 0;
+		Action onFinished = () => finished++;
+		Level.OnLevelLoadFinished += onFinished;
+		Assert.True(load(dat));
+		Level.OnLevelLoadFinished -= onFinished;
+		Assert.Equal(1, finished);
 	}
 
 	[Fact]
