@@ -28,6 +28,7 @@ public class ToolTRPixelate : ToolBase
 	private void OnDestroy()
 	{
 		EtceteraAndroidManager.albumChooserCancelledEvent -= onAlbumChooserCancelledEvent;
+		EtceteraAndroidManager.albumChooserSucceededEvent -= onImagePickerChoseEvent;
 	}
 	protected override void OnDisableUnity()
 	{

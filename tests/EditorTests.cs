@@ -432,6 +432,14 @@ public class EditorTests
 			run("tap 01_BtnTerrain", "tap ToolTRPixelate", "wait 60");
 			Assert.IsType<DDTileTree>(tile(Level.ELayer.DOODAD, 1, 1));
 			Assert.Equal(new Color32(0, 0, 255, 191), (Color32)tile(Level.ELayer.TERRAIN, 3, 3).GetSetting<Color>(EEditorSettings.COLOR));
+			// Back in the editor from the main menu, a picture reopens the level once.
+			run("tap 01_Editing/BtnMenu", "tap BtnBack", "wait 100", "tap BtnEditor", "wait 100", "tap BtnNew", "wait 60");
+			int loads = 0;
+			Action onLoad = () => loads++;
+			Level.OnLevelLoadFinished += onLoad;
+			run("tap 01_BtnTerrain", "tap ToolTRPixelate", "wait 60");
+			Level.OnLevelLoadFinished -= onLoad;
+			Assert.Equal(1, loads);
 		}
 		finally { Environment.SetEnvironmentVariable("GAME_PICTURE_FILE", null); }
 	}
