@@ -71,11 +71,10 @@ public class LevelEditor : MonoBehaviour
             return m_activeTool;
         }
         set {
-            if (m_activeTool != null)
-                m_activeTool.Deselect();
-            // Deselect runs even when the same tool is set again, but Init then does not run, so
-            // reselecting the current tool leaves it deselected.
+            // Setting the same tool again changes nothing, so it stays selected.
             if (m_activeTool != value) {
+                if (m_activeTool != null)
+                    m_activeTool.Deselect();
                 m_activeTool = value;
 
                 if (m_activeTool != null) {
@@ -248,7 +247,9 @@ public class LevelEditor : MonoBehaviour
     //nulllable
     void OnDestroy()
     {
-        Instance = null;
+        if (Instance == this)
+            Instance = null;
+        Level.OnLevelLoadFinished -= Level_OnLevelLoadFinished;
     }
 
     //function to create level from scratch with default level size

@@ -86,6 +86,13 @@ public class EditorTests
 		Assert.IsType<STTileTCrossing>(tile(Level.ELayer.STREET, 6, 5));
 		click(6, 6);
 		Assert.IsType<STTileCrossing>(tile(Level.ELayer.STREET, 6, 5));
+		// A narrow piece leaves the standard street beside it; its tool, tapped again, stays selected.
+		run("tap 03_BtnStreet", "tap ToolSTNarrowAuto");
+		click(4, 6);
+		Assert.IsType<STTileStraight>(tile(Level.ELayer.STREET, 4, 5));
+		Assert.IsAssignableFrom<NarrowStreetTile>(tile(Level.ELayer.STREET, 4, 6));
+		run("tap 03_BtnStreet", "tap ToolSTNarrowAuto");
+		Assert.True(find("ToolSTNarrowAuto").GetComponent<UIRadioBtn>().Value);
 	}
 
 	[Fact]
