@@ -354,10 +354,14 @@ public class ModeTestDrive : ModeSPLaps
 	private void publishFailed(string error)
 	{
 		m_goLoadingPublishing.SetActive(false);
-		// Any other error only hides the loading overlay and shows no message.
+		// Any other error is shown as the server being out of reach.
 		if (error == "ERROR_ALREADY_SUBMITTED")
 		{
 			PublishErrorMB();
+		}
+		else
+		{
+			UIMessageBox.ShowMessage("GENERAL_MESSAGE_SERVER_ERROR", "EDITOR_MESSAGE_PUBLISH_ERR_SIDE_HEADER", "GENERAL_BTN_OK", new System.Action(() => { }), true);
 		}
 	}
 }
