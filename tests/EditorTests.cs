@@ -86,6 +86,13 @@ public class EditorTests
 		Assert.IsType<STTileTCrossing>(tile(Level.ELayer.STREET, 6, 5));
 		click(6, 6);
 		Assert.IsType<STTileCrossing>(tile(Level.ELayer.STREET, 6, 5));
+		// A narrow piece leaves the standard street beside it; its tool, tapped again, stays selected.
+		run("tap 03_BtnStreet", "tap ToolSTNarrowAuto");
+		click(4, 6);
+		Assert.IsType<STTileStraight>(tile(Level.ELayer.STREET, 4, 5));
+		Assert.IsAssignableFrom<NarrowStreetTile>(tile(Level.ELayer.STREET, 4, 6));
+		run("tap 03_BtnStreet", "tap ToolSTNarrowAuto");
+		Assert.True(find("ToolSTNarrowAuto").GetComponent<UIRadioBtn>().Value);
 	}
 
 	[Fact]
@@ -435,6 +442,14 @@ public class EditorTests
 			run("tap 01_BtnTerrain", "tap ToolTRPixelate", "wait 60");
 			Assert.IsType<DDTileTree>(tile(Level.ELayer.DOODAD, 1, 1));
 			Assert.Equal(new Color32(0, 0, 255, 191), (Color32)tile(Level.ELayer.TERRAIN, 3, 3).GetSetting<Color>(EEditorSettings.COLOR));
+			// Back in the editor from the main menu, a picture reopens the level once.
+			run("tap 01_Editing/BtnMenu", "tap BtnBack", "wait 100", "tap BtnEditor", "wait 100", "tap BtnNew", "wait 60");
+			int loads = 0;
+			Action onLoad = () => loads++;
+			Level.OnLevelLoadFinished += onLoad;
+			run("tap 01_BtnTerrain", "tap ToolTRPixelate", "wait 60");
+			Level.OnLevelLoadFinished -= onLoad;
+			Assert.Equal(1, loads);
 		}
 		finally { Environment.SetEnvironmentVariable("GAME_PICTURE_FILE", null); }
 	}
