@@ -105,7 +105,7 @@ public class UILevelSort : MonoBehaviour {
 				m_levelContainerController.EditFilter = Editor;
 
 				switch (i) {
-					case 0: // Local //Official
+					case 0: // Official
 						if (Editor) {
 							m_levelContainerController.LevelLocation = UILevelContainerController.ELevelType.OFFICIAL;
 						} else {
