@@ -518,9 +518,10 @@ public class RealCarMovementController : MonoBehaviour
     }
 
     private void handleDrift () {
-        // Below FMinDriftSpeed the previous sideslip angle is kept, so the snap-back check in
-        // FixedUpdate uses a stale value.
+        // Below FMinDriftSpeed the sideslip angle counts as zero, so the snap-back check in
+        // FixedUpdate ends the drift.
         if (m_settings.FMinDriftSpeed != null && Mathf.Abs(Speed) < m_settings.FMinDriftSpeed) {
+            m_fSideslipAngle = 0;
             return;
         }
 
@@ -534,7 +535,7 @@ public class RealCarMovementController : MonoBehaviour
         // move a vector in the direction of the steering angle
         // calculate the signed angle between this vector and the velocity.
 
-        Vector3 slipAngleDirection = Quaternion.AngleAxis (m_fSteeringAngle, Vector3.up) * getForward ();
+        Vector3 slipAngleDirection = Quaternion.AngleAxis (m_fSteeringAngle, Vector3.forward) * getForward ();
         float signedSlipAngle = Vector3.Angle (slipAngleDirection, m_v3Velocity);
         int cross2 = Vector3.Cross(slipAngleDirection, m_v3Velocity).y < 0 ? -1 : 1;
 

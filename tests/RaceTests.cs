@@ -237,4 +237,44 @@ public class RaceTests
 		Assert.True(SaveGame.Instance.GetCarDriveCount(CarData.SelectedCar.ID) > 0);
 		Assert.Contains(Localization.GetLocalizationItem("MENU_PROFILE_STATS_TRACKS_DRIVEN").Text + ": 1", text("04_Achievements/Stats"));
 	}
+
+	/// <summary>From a standstill: throttle, then a right turn with a brake-drift; the car's move and turn, in its own frame.</summary>
+	private static (Vector3, float) driftRight()
+	{
+		Transform tr = find("Car").transform;
+		Vector3 from = car;
+		float rot = tr.eulerAngles.z;
+		run("axis Throttle Keyboard 1 25");
+		Input.SetAxis("Steering Keyboard", 1f);
+		Input.SetButton("Throttle Keyboard", true);
+		run("wait 3");
+		Input.SetButton("Throttle Keyboard", false);
+		Input.SetButton("Brake Keyboard", true);
+		run("wait 9");
+		return (Quaternion.Euler(0f, 0f, -rot) * (car - from), (tr.eulerAngles.z - rot + 360f) % 360f);
+	}
+
+	[Fact]
+	public void J14_ADriftTurnsAlikeOnEveryHeadingAndEndsBelowTheDriftSpeed()
+	{
+		// The touch steering buttons (the default joystick caps the turn per step to the stick), so the car drifts wide.
+		PlayerPrefs.SetInt("RAB_SteeringType", (int)ScreenInputController.ETouchSteeringType.BUTTONS);
+		Scenes.Start("InGame");
+		run("wait 100", "tap BtnGo", "wait 160");
+		(Vector3 move, float turn) right = driftRight();
+		Assert.Equal(RealCarMovementController.EMovementState.DRIFT, RealCarMovementController.Instance.MovementState);
+		// Braking on below the drift speed, then letting go: the drift ends.
+		while (RealCarMovementController.Instance.Speed >= RealCarMovementController.Instance.CarSetReadOnly.FMinDriftSpeed) run("wait 1");
+		Input.SetAxis("Steering Keyboard", 0f);
+		Input.SetButton("Brake Keyboard", false);
+		run("wait 2");
+		Assert.Equal(RealCarMovementController.EMovementState.STANDARD, RealCarMovementController.Instance.MovementState);
+
+		// The same from the first checkpoint, heading up: the same move and turn.
+		while (field<int>("m_iCurCheck") == 0) drive(1);
+		run("tap BtnResetToLastCP");
+		run("wait 200");
+		(Vector3 move, float turn) up = driftRight();
+		Assert.True(Vector3.Distance(right.move, up.move) < 0.05f && Math.Abs(right.turn - up.turn) < 0.05f, right + " heading right, " + up + " heading up");
+	}
 }
