@@ -135,6 +135,7 @@ public class BuffUFO : BuffBase
 	private void initUfoLeave() {
 		m_ufoState = EState.LEAVING;
 		m_v3StartPoint = m_trThis.position;
+		m_v3StartPoint.z += Z_OFFSET;
 		// Flies off to a random point 500 units from the origin, kept at the car's depth plus the
 		// offset.
 		m_v3EndPoint = Random.insideUnitSphere.normalized * UFO_LEAVE_RANGE;
@@ -164,13 +165,12 @@ public class BuffUFO : BuffBase
 		Random.seed = ModeSPLaps.InstanceSPLaps.TimeTicks;
 		m_fUFOTime = 0.0f;
 		m_fSpeed = 0.0f;
-		// Needs the saucer to exist, because it is scaled before the null check below.
-		m_trUfo.localScale = m_v3UfoEndScale;
 		m_carMoveStateOverride = RealCarMovementController.EMovementState.NONE;
 		m_ufoState = EState.WAITING;
 		
 		// delete ufo here
 		if(m_trUfo != null) {
+			m_trUfo.localScale = m_v3UfoEndScale;
 			DestroyImmediate(m_trUfo.gameObject);
 		}
 	}
