@@ -146,15 +146,15 @@ public class FXVolcanoFireball : MonoBehaviour
 
         m_trThis.position = Vector3.Lerp(m_v3StartPoint, m_v3EndPoint, fLerp);
 
-        // Both halves use the same rising fLerp. The scale reaches about 25% toward 50 at the
-        // midpoint, then jumps to about 62% on the way back down.
+        // Each half runs its own progress from 0 to 1: the scale grows to 50 at the midpoint and
+        // shrinks back by the end.
         if (m_fTime < TIME * .5f)
         {
-            m_trThis.localScale = Vector3.Lerp(m_v3CurrentScale, m_v3JumpScale, fLerp);
+            m_trThis.localScale = Vector3.Lerp(m_v3CurrentScale, m_v3JumpScale, m_fTime / (TIME * .5f));
         }
         else
         {
-            m_trThis.localScale = Vector3.Lerp(m_v3JumpScale, m_v3CurrentScale, fLerp);
+            m_trThis.localScale = Vector3.Lerp(m_v3JumpScale, m_v3CurrentScale, m_fTime / (TIME * .5f) - 1f);
         }
         
 
