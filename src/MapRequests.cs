@@ -107,7 +107,7 @@ public static class MapRequests
         }
         // Milliseconds to seconds, e.g. 83456 becomes 83.456.
         time /= 1000.0;
-        string t = time.ToString();
+        string t = time.ToString(CultureInfo.InvariantCulture);
         var data_ = new WWWForm();
         data_.AddField("request", "submit_track");
         data_.AddField("name", name);
@@ -151,9 +151,9 @@ public static class MapRequests
     public static void UploadBestTime(string track, double time, string ghost, Action<string> callback, string trackHash, bool official)
     {
         time /= 1000.0;
-        // Nine decimal places, e.g. 83456 ms is sent as 83.456000000, with the decimal separator
-        // of the current culture. The "tc" hash below covers this exact string.
-        string t = string.Format("{0:F9}", time);
+        // Nine decimal places, e.g. 83456 ms is sent as 83.456000000, with a dot in every locale.
+        // The "tc" hash below covers this exact string.
+        string t = string.Format(CultureInfo.InvariantCulture, "{0:F9}", time);
         var data = new WWWForm();
         data.AddField("request", "submit_best_time");
         data.AddField("track", track);
@@ -308,7 +308,7 @@ public static class MapRequests
                 {
                     var obj = o as Dictionary<string, object>;
                     int id = int.Parse(obj["TrackId"] as string);
-                    float rat = float.Parse(obj["Rating"] as string);
+                    float rat = float.Parse(obj["Rating"] as string, CultureInfo.InvariantCulture);
                     int ratingC = int.Parse(obj["RatingCount"] as string);
                     // Playcount stays -1 only when the key is absent. A value that is present but
                     // not a number gives 0, since TryParse writes 0 on failure. MyTime gives 0 in
@@ -360,7 +360,8 @@ public static class MapRequests
         else
         {
             // A reply that is not a JSON list still completes the listing through
-            // ServeRequestedLevelData.
+            // ServeRequestedLevelData, with no tracks.
+            TrackRatingsAndIds = null;
             ServeRequestedLevelData();
         }
     }

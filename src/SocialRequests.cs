@@ -196,9 +196,9 @@ public class SocialRequests
         // The caller passes milliseconds, and the server gets seconds with nine decimals, e.g.
         // 83456 ms becomes "83.456000000".
         time /= 1000.0;
-        // Formatting uses the current culture, so some locales write a comma as the decimal
-        // separator, and the same string is hashed into "tc".
-        string arg = string.Format("{0:F9}", time);
+        // Formatted with the invariant culture (a dot in every locale); the same string is hashed
+        // into "tc".
+        string arg = string.Format(CultureInfo.InvariantCulture, "{0:F9}", time);
         WWWForm wwwform = new WWWForm();
         wwwform.AddField("request", "issue_challenge");
         wwwform.AddField("player", player);
@@ -252,7 +252,7 @@ public class SocialRequests
                     string trackName = dictionary["TrackName"] as string;
                     string playerName = dictionary["PlayerName"] as string;
                     string text = dictionary["ChallengeTime"] as string;
-                    double timeToBeat = double.Parse(dictionary["TrackTime"] as string);
+                    double timeToBeat = double.Parse(dictionary["TrackTime"] as string, CultureInfo.InvariantCulture);
                     string text2 = dictionary["Official"] as string;
                     DateTime changllengeTime = DateTime.MinValue;
                     // If the date cannot be parsed, ChallengeTime stays DateTime.MinValue; parsed
