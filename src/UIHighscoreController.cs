@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
@@ -269,8 +270,8 @@ public class UIHighscoreController : MonoBehaviour
         if (raw != null)
         {
             // Friends' times come back as one full list, sorted ascending so the fastest ranks
-            // first; Double.Parse throws on a time that is not numeric.
-            m_friendTimes = GetHighscoreListFromParsedResponse(raw).OrderBy(fr => Double.Parse(fr.Time)).ToList();
+            // first; a time that is not numeric sorts last.
+            m_friendTimes = GetHighscoreListFromParsedResponse(raw).OrderBy(fr => { double t; return Double.TryParse(fr.Time, NumberStyles.Float, CultureInfo.InvariantCulture, out t) ? t : Double.MaxValue; }).ToList();
         }
 
         if (!m_bTopActive)

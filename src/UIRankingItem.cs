@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -82,7 +83,7 @@ public class UIRankingItem : MonoBehaviour
                 float fTime;
 
                 // Time arrives as seconds in text; text that does not parse shows "??:??:??".
-                if (Single.TryParse(value, out fTime))
+                if (Single.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out fTime))
                 {
                     m_stTime.Text = Tools.GetFormattedTimeInMinutes(fTime);
                 }
