@@ -188,6 +188,10 @@ public class UIChallengeItem : MonoBehaviour
         {
             this.setImage(trackOfAnyType);
         }
+        else
+        {
+            this.IsRequesting = false;
+        }
     }
 
     private void setImage(LevelData ld)
