@@ -58,7 +58,7 @@ public class LevelData {
 		if(Version == 0) Version = 2; // First released version doesn't include version!
 		FilePath = path;
 		Location = loc;
-		double.TryParse(info.AuthorTime, out AuthorTime);
+		double.TryParse(info.AuthorTime, NumberStyles.Float, CultureInfo.InvariantCulture, out AuthorTime);
 		
 		// Check hash with level content for integrity
 		byte[] data = Tools.ReadFromZip(path, "level");

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 
 /// <summary>
@@ -446,7 +447,7 @@ public class UIGameOverAchievedController : MonoBehaviour
             double challengeDiff = 0;
             // A reply that does not parse leaves the difference at 0 but is still treated as a
             // win.
-            double.TryParse(resp, out challengeDiff);
+            double.TryParse(resp, NumberStyles.Float, CultureInfo.InvariantCulture, out challengeDiff);
 
             m_dchallengeTime = m_dGhostTime;
             m_dChallengeDiff = challengeDiff;

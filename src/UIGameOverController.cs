@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 /// <summary>
@@ -228,7 +229,7 @@ public class UIGameOverController : MonoBehaviour
             string ratc = dict["RatingCount"] as string;
 
             float ratV = 0.0f;
-            float.TryParse(rat, out ratV);
+            float.TryParse(rat, NumberStyles.Float, CultureInfo.InvariantCulture, out ratV);
             
             LevelData ld = Application.loadedLevelName == "InGame" ? LevelDataManager.SelectedLevelData : Level.LevelData;
 			// The server sends 0..5; it is stored as 0..1, e.g. "4" becomes 0.8.
@@ -278,7 +279,7 @@ public class UIGameOverController : MonoBehaviour
                 string trackTime = dict["TrackTime"] as string;
 
                 float trkTimeV = 0.0f;
-                float.TryParse(trackTime, out trkTimeV);
+                float.TryParse(trackTime, NumberStyles.Float, CultureInfo.InvariantCulture, out trkTimeV);
 
                 // An existing faster server time (server seconds against LastTime in ms / 1000)
                 // suppresses the upload; any parse error leaves the upload enabled.
