@@ -118,6 +118,7 @@ public class RequestHandler : MonoBehaviour
                 GotResponse(req.text, respHandler);
             }
         }
+        req.Dispose();
         OngoingRequests.Remove(guid);
     }
 

@@ -38,15 +38,14 @@ public class UIChallengeContainer : MonoBehaviour {
 	{
 		m_bFriendsSelected = false;
 		
-		// Every challenge update switches the view back to global, even when friends were
-		// selected.
-		SocialRequests.ChallengesUpdated += onButtonGlobal;
+		// Every challenge update redraws the list with the selected filter.
+		SocialRequests.ChallengesUpdated += onChallengesUpdated;
 		SocialRequests.UpdateChallenges();
 	}
 	
 	void OnDestroy()
 	{
-		SocialRequests.ChallengesUpdated -= onButtonGlobal;
+		SocialRequests.ChallengesUpdated -= onChallengesUpdated;
 	}
 	
 	void OnEnable()
@@ -66,6 +65,11 @@ public class UIChallengeContainer : MonoBehaviour {
 	void onButtonRefresh()
 	{
 		SocialRequests.UpdateChallenges();
+	}
+	
+	void onChallengesUpdated()
+	{
+		updateChallenges(m_bFriendsSelected);
 	}
 	
 	void onButtonGlobal()

@@ -64,6 +64,11 @@ public class UIFriendPopup : MonoBehaviour
         this.m_btnBackground.transform.parent.position = position;
     }
 
+    private void OnDestroy()
+    {
+        SocialRequests.FriendsUpdated -= new Action(this.updateList);
+    }
+
     private void addEvents()
     {
         this.m_btnBackground.scriptWithMethodToInvoke = this;

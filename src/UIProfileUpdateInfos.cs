@@ -75,7 +75,9 @@ public class UIProfileUpdateInfos : MonoBehaviour
             return;
         }
         this.m_pmLoading.BringInImmediate(0);
-        // Subscribed before the request so the result is not missed.
+        // Subscribed before the request so the result is not missed; removed first, as a failed
+        // update leaves it subscribed.
+        IdentityHandler.AccountUpdateComplete -= new Action<IdentityHandler.UpdateResult>(this.onAccountUpdate);
         IdentityHandler.AccountUpdateComplete += new Action<IdentityHandler.UpdateResult>(this.onAccountUpdate);
         IdentityHandler.UpdateAccountInfos(this.m_stCurrentPW.Text, this.m_stNewPW.Text, this.m_stMail.Text);
     }
@@ -85,8 +87,8 @@ public class UIProfileUpdateInfos : MonoBehaviour
         this.m_pmLoading.DismissImmediate();
         switch (result)
         {
-            // Only success unsubscribes here; on errors the handler stays until onButtonBack, so
-            // the user can retry without subscribing twice.
+            // Only success unsubscribes here; on errors the handler stays until onButtonBack or the
+            // next onUpdate, which removes it before subscribing again.
             case IdentityHandler.UpdateResult.SUCCESS:
                 IdentityHandler.AccountUpdateComplete -= new Action<IdentityHandler.UpdateResult>(this.onAccountUpdate);
                 UIMessageBox.ShowMessage("MENU_PROFILE_UPDATE_ACCOUNT_SUCCESS", "MENU_PROFILE_BTN_UPDATE_ACCOUNT", "GENERAL_BTN_OK", delegate
