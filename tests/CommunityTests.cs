@@ -1,6 +1,7 @@
 extern alias ServerStandIn;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -44,7 +45,8 @@ public class CommunityTests
 
 	/// <summary>
 	/// Registers Ann, Bob and ten more racers; Bob saves a level (an official track loaded and saved again with
-	/// Level.SaveLevel) and uploads it; Bob and the racers submit best times of 30 s and more.
+	/// Level.SaveLevel) and uploads it; Bob and the racers submit best times of 30 s and more (every other one a
+	/// quarter second over); Racer0 rates it 5.
 	/// </summary>
 	private static void setup()
 	{
@@ -66,7 +68,8 @@ public class CommunityTests
 		for (int i = 0; i <= racers.Length; i++)
 		{
 			if (i > 0) login(racers[i - 1]);
-			MapRequests.UploadBestTime(id, 30000 + 1000 * i, ghost, r => Assert.Equal("SUCCESS", r), hash, false);
+			if (i == 1) MapRequests.RateTrack(s_track, 5, hash);
+			MapRequests.UploadBestTime(id, 30000 + 1000 * i + 250 * (i % 2), ghost, r => Assert.Equal("SUCCESS", r), hash, false);
 			Commands.Frames(2);
 		}
 	}
@@ -125,6 +128,15 @@ public class CommunityTests
 
 	private static int id(string name) { return server.Players.Single(p => p.Name == name).Id; }
 
+	/// <summary>Runs the steps under a culture that writes a decimal comma (German), then restores the culture.</summary>
+	private static void commaCulture(Action steps)
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try { steps(); }
+		finally { CultureInfo.CurrentCulture = culture; }
+	}
+
 	private static string[] rows() { return Enumerable.Range(0, 10).Select(i => find("Rank" + i)).Where(g => g.activeInHierarchy).Select(g => g.GetComponent<UIRankingItem>().Name).ToArray(); }
 
 	[Fact]
@@ -134,10 +146,11 @@ public class CommunityTests
 		Assert.Equal("Bob's Loop", find("02_GameOver/Preview/StLevelName").GetComponent<SpriteText>().Text);
 		Assert.True(find("02_GameOver/Preview/StLevelName").activeInHierarchy);
 		run("type SlOwnRating 0.8", "tap 02_GameOver/BtnMenu", "wait 100");
-		Assert.Equal(4, server.Ratings.Single(r => r.Track == s_track).Value);
+		Assert.Equal(4, server.Ratings.Single(r => r.Track == s_track && r.Player == IdentityHandler.PlayerId).Value);
 		Assert.Equal(1, SaveGame.Instance.MiscData.Rated);
-		run("tap TileBESTRATED/BtnTrackSelection", "wait 5");
-		Assert.Equal(0.8f, UnityEngine.Object.FindObjectsOfType(typeof(UILevelContainer)).Cast<UILevelContainer>().Single(c => c.ConnectedLevelData != null && c.ConnectedLevelData.Id == s_track).ConnectedLevelData.Rating, 3);
+		// With Racer0's 5 the average is 4.5 (0.9), read as such under a culture that writes a decimal comma too.
+		commaCulture(() => run("tap TileBESTRATED/BtnTrackSelection", "wait 5"));
+		Assert.Equal(0.9f, UnityEngine.Object.FindObjectsOfType(typeof(UILevelContainer)).Cast<UILevelContainer>().Single(c => c.ConnectedLevelData != null && c.ConnectedLevelData.Id == s_track).ConnectedLevelData.Rating, 3);
 	}
 
 	[Fact]
@@ -164,10 +177,18 @@ public class CommunityTests
 		Assert.Equal(10, page.Length);
 		int me = Array.IndexOf(page, Ann); // first, unless a racer beat her ghost (J21)
 		Assert.Equal((me + 1).ToString(), find("Rank" + me).GetComponent<UIRankingItem>().Rank);
+		string[] friends = { "Racer0" + s_suffix, "Racer1" + s_suffix };
+		foreach (string f in friends) run("tap Rank" + Array.IndexOf(page, f), "tap Popup/BtnFollow", "wait 5");
 		run("tap BtnDown", "wait 5");
 		Assert.Equal("Racer9" + s_suffix, rows().Last());
-		run("tap RbFriends", "wait 5");
-		Assert.Equal(new[] { Ann }, rows());
+		// The friends' times (31.25 s, 32 s) rank and show the same under a culture that writes a decimal comma.
+		commaCulture(() => run("tap RbFriends", "wait 5"));
+		string[] board = rows();
+		string time = find("Rank1").GetComponent<UIRankingItem>().Time;
+		foreach (string f in friends) run("tap Rank1", "tap Popup/BtnUnfollow", "wait 5");
+		Assert.Equal(new[] { Ann }.Concat(friends), board);
+		Assert.Equal(Tools.GetFormattedTimeInMinutes(31.25), time);
+		Assert.DoesNotContain(SocialRequests.Friends, f => f.Following);
 	}
 
 	[Fact]
@@ -206,10 +227,14 @@ public class CommunityTests
 	{
 		challenge(3);
 		openChallenge(3);
+		double theirs = server.Challenges.Single(c => c.From == id(Ann) && c.To == id("Racer3" + s_suffix)).Time;
 		run("tap ChallengePopup/BtnChallenge");
-		drive(10);
+		// The server's margin ("-1.0") reads the same under a culture that writes a decimal comma.
+		commaCulture(() => drive(10));
 		Assert.DoesNotContain(server.Challenges, c => c.From == id(Ann) && c.To == id("Racer3" + s_suffix));
 		Assert.Equal(Colors.Gold, find("StScoreOtherTop").GetComponent<SpriteText>().Color);
+		double mine = server.Times.Single(t => t.Key == "t:" + s_track && t.Player == id("Racer3" + s_suffix)).Time;
+		Assert.Equal("-" + Tools.GetFormattedTimeInMinutes(theirs - mine), find("StScoreOtherDiff").GetComponent<SpriteText>().Text);
 	}
 
 	[Fact]
@@ -217,6 +242,7 @@ public class CommunityTests
 	{
 		challenge(1, 2);
 		openChallenge(2);
+		commaCulture(() => run("tap ChallengePopup/BtnCancel", "tap BtnRefresh", "wait 5", "tap ChallengeItem00/BtnThis"));
 		Assert.Equal(Ann, find("ChallengeItem00/StPlayer").GetComponent<SpriteText>().Text);
 		double time = server.Challenges.Single(c => c.From == id(Ann) && c.To == id("Racer2" + s_suffix)).Time;
 		Assert.Equal(Tools.GetFormattedTimeInMinutes(time), find("ChallengeItem00/StTrackTime").GetComponent<SpriteText>().Text);
@@ -233,5 +259,17 @@ public class CommunityTests
 		run("tap ChallengePopup/BtnChallenge", "wait 100");
 		Assert.Equal(new object[] { "InGame", s_track }, new object[] { Application.loadedLevelName, LevelDataManager.SelectedLevelData.Id });
 		Assert.NotNull(GhostController.ChallengeGhost);
+		// A newer challenge on a track the server no longer has does not hold up the next one's: its track is fetched
+		// for the preview (the cache is emptied once the menu's tiles are shown).
+		server.Challenges.Add(new ServerStandIn::Challenge { From = id(Bob), To = id("Racer1" + s_suffix), TrackId = 999999, Key = "t:999999", TrackName = "Gone", Time = 50, Date = DateTime.UtcNow });
+		Runtime.Reset();
+		login("Racer1" + s_suffix);
+		Scenes.Start("MainMenu");
+		run("wait 5");
+		Directory.Delete(Config.LEVEL_PATH + "/cache", true);
+		LevelDataManager.ResetLevelData();
+		run("tap BtnSocial", "wait 60");
+		Assert.Equal("Gone", find("ChallengeItem00/StTrack").GetComponent<SpriteText>().Text);
+		Assert.NotNull(LevelDataManager.GetTrackOfAnyType(s_track));
 	}
 }
