@@ -126,12 +126,12 @@ public class RaceTests
 		UIIngameController hud = find("Ingame").GetComponent<UIIngameController>();
 		GameMode mode = GameMode.Instance;
 		Func<Delegate[]> languageSwitch = () => ((Delegate)typeof(UIButtonSwitchLocalization).GetField("OnLanguageSwitch", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList() ?? new Delegate[0];
-		Assert.Single(Tile.Triggered.GetInvocationList(), d => d.Target == mode);
-		Assert.Single(languageSwitch(), d => d.Target == hud);
+		Assert.Single(Tile.Triggered.GetInvocationList(), d => ReferenceEquals(d.Target, mode));
+		Assert.Single(languageSwitch(), d => ReferenceEquals(d.Target, hud));
 		run("tap 00_MenuButton", "tap 03_EscMenu/BtnMenu", "wait 100");
 		Assert.Equal("MainMenu", Application.loadedLevelName);
-		Assert.DoesNotContain(Tile.Triggered.GetInvocationList(), d => d.Target == mode);
-		Assert.DoesNotContain(languageSwitch(), d => d.Target == hud);
+		Assert.DoesNotContain(Tile.Triggered.GetInvocationList(), d => ReferenceEquals(d.Target, mode));
+		Assert.DoesNotContain(languageSwitch(), d => ReferenceEquals(d.Target, hud));
 	}
 
 	[Fact]
