@@ -105,12 +105,8 @@ public class UILevelSort : MonoBehaviour {
 				m_levelContainerController.EditFilter = Editor;
 
 				switch (i) {
-					case 0: // Official
-						if (Editor) {
-							m_levelContainerController.LevelLocation = UILevelContainerController.ELevelType.OFFICIAL;
-						} else {
-							m_levelContainerController.LevelLocation = UILevelContainerController.ELevelType.OFFICIAL;
-						}
+					case 0: // Official (the editor's list keeps those it may edit)
+						m_levelContainerController.LevelLocation = UILevelContainerController.ELevelType.OFFICIAL;
 						break;
                     case 1: // Published //Local
                         if (Editor)
