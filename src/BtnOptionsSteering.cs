@@ -72,10 +72,10 @@ public class BtnOptionsSteering : MonoBehaviour
 	private void setupStates()
 	{
 		// Steering
-		m_steeringType = (ScreenInputController.ETouchSteeringType)PlayerPrefs.GetInt("RAB_SteeringType", 2);
-		// Both layouts come from PlayerPrefs with a default of 2, cast directly to the enum, so a
-		// saved value is never range-checked.
-		m_throttleType = (ScreenInputController.ETouchThrottleBrakeType)PlayerPrefs.GetInt("RAB_ThrottleType", 2);
+		m_steeringType = (ScreenInputController.ETouchSteeringType)PlayerPrefs.GetInt("RAB_SteeringType", (int)ScreenInputController.ETouchSteeringType.JOYSTICK);
+		// Both layouts come from PlayerPrefs with defaults of JOYSTICK and SCREEN, cast directly to
+		// the enum, so a saved value is never range-checked.
+		m_throttleType = (ScreenInputController.ETouchThrottleBrakeType)PlayerPrefs.GetInt("RAB_ThrottleType", (int)ScreenInputController.ETouchThrottleBrakeType.SCREEN);
 
 		string stateKey = string.Empty;
 		switch (m_steeringType)

@@ -107,9 +107,9 @@ public class ControlsSetup : MonoBehaviour {
 
 		if(Application.loadedLevelName == "ConfigControls")
 		{
-			// Saved types default to 2 when no preference exists yet.
-			m_optionsSteering.Setup((ScreenInputController.ETouchSteeringType)PlayerPrefs.GetInt("RAB_SteeringType", 2));
-			m_optionsThrottleBrake.Setup((ScreenInputController.ETouchThrottleBrakeType)PlayerPrefs.GetInt("RAB_ThrottleType", 2));
+			// Saved types default to JOYSTICK and SCREEN when no preference exists yet.
+			m_optionsSteering.Setup((ScreenInputController.ETouchSteeringType)PlayerPrefs.GetInt("RAB_SteeringType", (int)ScreenInputController.ETouchSteeringType.JOYSTICK));
+			m_optionsThrottleBrake.Setup((ScreenInputController.ETouchThrottleBrakeType)PlayerPrefs.GetInt("RAB_ThrottleType", (int)ScreenInputController.ETouchThrottleBrakeType.SCREEN));
 
 			m_btnNext.scriptWithMethodToInvoke = this;
 			m_btnNext.methodToInvoke = "gotoThis";
@@ -150,12 +150,12 @@ public class ControlsSetup : MonoBehaviour {
 		if(edit) addEvents();
 		else removeEvents();
 
-		// Enum state 1 is the only option that shows the shared container frame; any other choice
+		// BUTTONS is the only option that shows the shared container frame; any other choice
 		// or a non-editable screen keeps it hidden.
-		bool lockIt = edit && m_optionsSteering.GetCurrentEnumState() == 1;
+		bool lockIt = edit && m_optionsSteering.GetCurrentEnumState() == (int)ScreenInputController.ETouchSteeringType.BUTTONS;
 		LockSteeringButtons(lockIt);
 
-		lockIt = edit  && m_optionsThrottleBrake.GetCurrentEnumState() == 1;
+		lockIt = edit  && m_optionsThrottleBrake.GetCurrentEnumState() == (int)ScreenInputController.ETouchThrottleBrakeType.BUTTONS;
 		LockThrottleButtons(lockIt);
 	}
 
@@ -563,10 +563,10 @@ public class ControlsSetup : MonoBehaviour {
 			if(screenType.Active) screenType.ResetPositionAndScale();
 		}
 
-		bool lockIt = m_bEditable && m_optionsSteering.GetCurrentEnumState() == 1;
+		bool lockIt = m_bEditable && m_optionsSteering.GetCurrentEnumState() == (int)ScreenInputController.ETouchSteeringType.BUTTONS;
 		LockSteeringButtons(lockIt);
 		
-		lockIt = m_bEditable  && m_optionsThrottleBrake.GetCurrentEnumState() == 1;
+		lockIt = m_bEditable  && m_optionsThrottleBrake.GetCurrentEnumState() == (int)ScreenInputController.ETouchThrottleBrakeType.BUTTONS;
 		LockThrottleButtons(lockIt);	
 	}
 	

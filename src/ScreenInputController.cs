@@ -94,10 +94,10 @@ public class ScreenInputController : InputControllerBase
 		if(Application.loadedLevelName != "ConfigControls")
 		{
 			// Outside the controls configuration scene the stored player choice overrides
-			// ControlsSetup; a missing key falls back to 2, which is JOYSTICK for steering and
-			// SCREEN for throttle/brake.
-			m_steeringType = (ETouchSteeringType)PlayerPrefs.GetInt("RAB_SteeringType", 2);
-			m_throttleBrakeType = (ETouchThrottleBrakeType) PlayerPrefs.GetInt("RAB_ThrottleType", 2);
+			// ControlsSetup; a missing key falls back to JOYSTICK for steering and SCREEN for
+			// throttle/brake.
+			m_steeringType = (ETouchSteeringType)PlayerPrefs.GetInt("RAB_SteeringType", (int)ETouchSteeringType.JOYSTICK);
+			m_throttleBrakeType = (ETouchThrottleBrakeType) PlayerPrefs.GetInt("RAB_ThrottleType", (int)ETouchThrottleBrakeType.SCREEN);
 		}
 	}
 	
