@@ -413,8 +413,8 @@ public class ControlsSetup : MonoBehaviour {
 		
 		// xFactor flips the horizontal sign so "outward" means growth whichever edge the scale
 		// button is on.
-		float diffX = Mathf.Sign((point.x - scaleBtn.position.x)) * xFactor;
-		float diffY = Mathf.Sign((point.y - scaleBtn.position.y));
+		float diffX = Mathf.Sign(point.x - scaleBtn.position.x) * xFactor;
+		float diffY = Mathf.Sign(point.y - scaleBtn.position.y);
 		float sign = 1.0f;
 
 		// The container shrinks only when the pointer lies left of and below the scale button
@@ -483,7 +483,7 @@ public class ControlsSetup : MonoBehaviour {
 				return;
 			}
 
-			UIStateToggleBtn btn = (UIStateToggleBtn)parent.BtnLock;
+			UIStateToggleBtn btn = parent.BtnLock;
 
 			if(parent is UIScreenThrottleInput)
 				LockThrottleButtons(btn.StateName == "False");

@@ -85,8 +85,8 @@ public class ScreenInputController : InputControllerBase
 	{
 		if(m_controlsSetup != null)
 		{
-			m_steeringType = (ETouchSteeringType)m_controlsSetup.SteerType;
-			m_throttleBrakeType = (ETouchThrottleBrakeType)m_controlsSetup.ThrottleType;
+			m_steeringType = m_controlsSetup.SteerType;
+			m_throttleBrakeType = m_controlsSetup.ThrottleType;
 		}
 		
 		// this changes the controls hugely with number changes
@@ -245,10 +245,10 @@ public class ScreenInputController : InputControllerBase
 			vHitObjNull = vHitObjNull || ptr.targetObj.gameObject != ptr.hitInfo.transform.gameObject;
 		}
 
-		bool isSteerLeft = ReferenceEquals((MonoBehaviour)ptr.targetObj, m_uiBtnSteerLeft);
-		bool isSteerRight = ReferenceEquals((MonoBehaviour)ptr.targetObj, m_uiBtnSteerRight);
-		bool isThrottle = ReferenceEquals((MonoBehaviour)ptr.targetObj, m_uiBtnThrottle);
-		bool isBrake = ReferenceEquals((MonoBehaviour)ptr.targetObj, m_uiBtnBrake);
+		bool isSteerLeft = ReferenceEquals(ptr.targetObj, m_uiBtnSteerLeft);
+		bool isSteerRight = ReferenceEquals(ptr.targetObj, m_uiBtnSteerRight);
+		bool isThrottle = ReferenceEquals(ptr.targetObj, m_uiBtnThrottle);
+		bool isBrake = ReferenceEquals(ptr.targetObj, m_uiBtnBrake);
 
 		if(vHitObjNull == false)
 		{
