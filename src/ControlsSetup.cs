@@ -48,12 +48,12 @@ public class ControlsSetup : MonoBehaviour {
 	{
 		// Returns the first active type; with none active it falls back to SCREEN, and SteerType
 		// falls back to JOYSTICK.
-		get { foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes) if(screenType.Active) return screenType.ThrottleBrakeType; return ScreenInputController.ETouchThrottleBrakeType.SCREEN; }
+		get { foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes) if(screenInput.Active) return screenInput.ThrottleBrakeType; return ScreenInputController.ETouchThrottleBrakeType.SCREEN; }
 	}
 	
 	public ScreenInputController.ETouchSteeringType SteerType
 	{
-		get { foreach(UIScreenSteerInput screenType in m_arrSteeringTypes) if(screenType.Active) return screenType.SteerType; return ScreenInputController.ETouchSteeringType.JOYSTICK; }
+		get { foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes) if(screenInput.Active) return screenInput.SteerType; return ScreenInputController.ETouchSteeringType.JOYSTICK; }
 	}
 
 	#endregion
@@ -123,11 +123,11 @@ public class ControlsSetup : MonoBehaviour {
 			// dragging are turned off and the car reads the chosen types.
 			SetEditable(false);
 
-			foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
-				screenType.Editable = false;
+			foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
+				screenInput.Editable = false;
 			
-			foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
-				screenType.Editable = false;
+			foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
+				screenInput.Editable = false;
 
 			m_uiDragArea.gameObject.SetActive(false);
 
@@ -141,11 +141,11 @@ public class ControlsSetup : MonoBehaviour {
 
 	public void SetEditable(bool edit)
 	{
-		foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
-			screenType.Editable = edit;
+		foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
+			screenInput.Editable = edit;
 		
-		foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
-			screenType.Editable = edit;
+		foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
+			screenInput.Editable = edit;
 
 		if(edit) addEvents();
 		else removeEvents();
@@ -161,8 +161,8 @@ public class ControlsSetup : MonoBehaviour {
 
 	public void LockSteeringButtons(bool lockIt)
 	{
-		foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
-			screenType.Locked = lockIt;
+		foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
+			screenInput.Locked = lockIt;
 
 		m_btnSteeringButtonsContainer.renderer.enabled = lockIt;
 		m_btnSteeringButtonsContainer.controlIsEnabled = lockIt;
@@ -179,8 +179,8 @@ public class ControlsSetup : MonoBehaviour {
 
 	public void LockThrottleButtons(bool lockIt)
 	{
-		foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
-			screenType.Locked = lockIt;
+		foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
+			screenInput.Locked = lockIt;
 
 		m_btnThrottleButtonsContainer.renderer.enabled = lockIt;
 		m_btnThrottleButtonsContainer.controlIsEnabled = lockIt;
@@ -196,24 +196,24 @@ public class ControlsSetup : MonoBehaviour {
 	public void SaveAll()
 	{
 		// "ERROR" is what gets tracked when no type is active.
-		string tbtype = "ERROR";
-		string stype = "ERROR";
+		string throttleBrakeType = "ERROR";
+		string steerType = "ERROR";
 		
-		foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
+		foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
 		{
-			screenType.SaveSettings();
-			if(screenType.Active) stype = screenType.SteerType.ToString();
+			screenInput.SaveSettings();
+			if(screenInput.Active) steerType = screenInput.SteerType.ToString();
 		}
 		
-		foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
+		foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
 		{
-			screenType.SaveSettings();
-			if(screenType.Active) tbtype = screenType.ThrottleBrakeType.ToString();
+			screenInput.SaveSettings();
+			if(screenInput.Active) throttleBrakeType = screenInput.ThrottleBrakeType.ToString();
 		}
 		
 		Dictionary<string,string> inputDict = new Dictionary<string, string>();
-		inputDict.Add("ThrottleBrake", tbtype);
-		inputDict.Add("Steer", stype);
+		inputDict.Add("ThrottleBrake", throttleBrakeType);
+		inputDict.Add("Steer", steerType);
 		AIPluginManager.TrackEvent("Input", inputDict);
 		
 		PlayerPrefs.Save();
@@ -229,16 +229,16 @@ public class ControlsSetup : MonoBehaviour {
 	/// </summary>
 	private void addEvents()
 	{
-		foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
+		foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
 		{
-			if(screenType.BtnScale != null) screenType.BtnScale.AddInputDelegate(onScaleSteeringButtons);
-			if(screenType.BtnLock != null) screenType.BtnLock.AddInputDelegate(onLockButton);
+			if(screenInput.BtnScale != null) screenInput.BtnScale.AddInputDelegate(onScaleSteeringButtons);
+			if(screenInput.BtnLock != null) screenInput.BtnLock.AddInputDelegate(onLockButton);
 		}
 
-		foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
+		foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
 		{
-			if(screenType.BtnScale != null) screenType.BtnScale.AddInputDelegate(onScaleThrottleButtons);
-			if(screenType.BtnLock != null) screenType.BtnLock.AddInputDelegate(onLockButton);
+			if(screenInput.BtnScale != null) screenInput.BtnScale.AddInputDelegate(onScaleThrottleButtons);
+			if(screenInput.BtnLock != null) screenInput.BtnLock.AddInputDelegate(onLockButton);
 		}
 
 		m_btnThrottleButtonsLock.AddInputDelegate(onLockButton);
@@ -250,16 +250,16 @@ public class ControlsSetup : MonoBehaviour {
 
 	private void removeEvents()
 	{
-		foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
+		foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
 		{
-			if(screenType.BtnScale != null) screenType.BtnScale.RemoveInputDelegate(onScaleSteeringButtons);
-			if(screenType.BtnLock != null) screenType.BtnLock.RemoveInputDelegate(onLockButton);
+			if(screenInput.BtnScale != null) screenInput.BtnScale.RemoveInputDelegate(onScaleSteeringButtons);
+			if(screenInput.BtnLock != null) screenInput.BtnLock.RemoveInputDelegate(onLockButton);
 		}
 		
-		foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
+		foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
 		{
-			if(screenType.BtnScale != null) screenType.BtnScale.RemoveInputDelegate(onScaleThrottleButtons);
-			if(screenType.BtnLock != null) screenType.BtnLock.RemoveInputDelegate(onLockButton);
+			if(screenInput.BtnScale != null) screenInput.BtnScale.RemoveInputDelegate(onScaleThrottleButtons);
+			if(screenInput.BtnLock != null) screenInput.BtnLock.RemoveInputDelegate(onLockButton);
 		}
 		
 		m_btnThrottleButtonsLock.RemoveInputDelegate(onLockButton);
@@ -273,24 +273,24 @@ public class ControlsSetup : MonoBehaviour {
 	/// Combines two local coordinates into a sum; callers halve it to get the midpoint, e.g. 4 and
 	/// -2 give 2, so offset 1.
 	/// </summary>
-	private float getCenteredDiff(float x1, float x2)
+	private float getCenteredSum(float x1, float x2)
 	{
-		float diff = 0.0f;
+		float sum = 0.0f;
 
 		if(x1 >= x2)
 		{
-			if(x1 >= 0.0f && x2 >= 0.0f) diff = x1 + x2;
-			else if(x1 >= 0.0f && x2 < 0.0f) diff = x2 + x1;
-			else if(x1 < 0.0f && x2 < 0.0f) diff = x2 + x1;
+			if(x1 >= 0.0f && x2 >= 0.0f) sum = x1 + x2;
+			else if(x1 >= 0.0f && x2 < 0.0f) sum = x2 + x1;
+			else if(x1 < 0.0f && x2 < 0.0f) sum = x2 + x1;
 		}
 		else
 		{
-			if( x1 < 0.0f && x2 < 0.0f) diff = x1 + x2;
-			else if(x1 < 0.0f && x2 >= 0.0f) diff = x1 + x2;
-			else if(x1 >= 0.0f && x2 >= 0.0f) diff = x2 + x1;
+			if( x1 < 0.0f && x2 < 0.0f) sum = x1 + x2;
+			else if(x1 < 0.0f && x2 >= 0.0f) sum = x1 + x2;
+			else if(x1 >= 0.0f && x2 >= 0.0f) sum = x2 + x1;
 		}
 
-		return diff;
+		return sum;
 	}
 
 	private void updateLocks()
@@ -302,17 +302,17 @@ public class ControlsSetup : MonoBehaviour {
 		
 		float width = child1.position.x > child2.position.x ? child1.position.x - child2.position.x : child2.position.x - child1.position.x;
 		float height = child1.position.y > child2.position.y ? child1.position.y - child2.position.y : child2.position.y - child1.position.y;
-		float offsetX = getCenteredDiff(child1.localPosition.x, child2.localPosition.x);
-		float offsetY = getCenteredDiff(child1.localPosition.y, child2.localPosition.y);
+		float offsetX = getCenteredSum(child1.localPosition.x, child2.localPosition.x);
+		float offsetY = getCenteredSum(child1.localPosition.y, child2.localPosition.y);
 		
-		float width1 = child1.renderer.bounds.size.x > child2.renderer.bounds.size.x ? child1.renderer.bounds.size.x : child2.renderer.bounds.size.x;
-		float height1 = child1.renderer.bounds.size.y > child2.renderer.bounds.size.y ? child1.renderer.bounds.size.y : child2.renderer.bounds.size.y;
+		float maxChildWidth = child1.renderer.bounds.size.x > child2.renderer.bounds.size.x ? child1.renderer.bounds.size.x : child2.renderer.bounds.size.x;
+		float maxChildHeight = child1.renderer.bounds.size.y > child2.renderer.bounds.size.y ? child1.renderer.bounds.size.y : child2.renderer.bounds.size.y;
 		
 		// Size is the distance between the two children plus the larger child's bounds, divided by
 		// the container's own scale so the box still covers them once the container scales it back
 		// up.
-		m_btnSteeringButtonsContainer.width = (1.0f / m_btnSteeringButtonsContainer.transform.localScale.x) * (Mathf.Abs(width) + width1);
-		m_btnSteeringButtonsContainer.height = (1.0f / m_btnSteeringButtonsContainer.transform.localScale.y) * (Mathf.Abs(height) + height1);
+		m_btnSteeringButtonsContainer.width = (1.0f / m_btnSteeringButtonsContainer.transform.localScale.x) * (Mathf.Abs(width) + maxChildWidth);
+		m_btnSteeringButtonsContainer.height = (1.0f / m_btnSteeringButtonsContainer.transform.localScale.y) * (Mathf.Abs(height) + maxChildHeight);
 		
 		m_btnSteeringButtonsContainer.offset.x = offsetX / 2.0f;
 		m_btnSteeringButtonsContainer.offset.y = offsetY / 2.0f;
@@ -335,14 +335,14 @@ public class ControlsSetup : MonoBehaviour {
 		
 		width = child1.position.x > child2.position.x ? child1.position.x - child2.position.x : child2.position.x - child1.position.x;
 		height = child1.position.y > child2.position.y ? child1.position.y - child2.position.y : child2.position.y - child1.position.y;
-		offsetX = getCenteredDiff(child1.localPosition.x, child2.localPosition.x);
-		offsetY = getCenteredDiff(child1.localPosition.y, child2.localPosition.y);
+		offsetX = getCenteredSum(child1.localPosition.x, child2.localPosition.x);
+		offsetY = getCenteredSum(child1.localPosition.y, child2.localPosition.y);
 		
-		width1 = child1.renderer.bounds.size.x > child2.renderer.bounds.size.x ? child1.renderer.bounds.size.x : child2.renderer.bounds.size.x;
-		height1 = child1.renderer.bounds.size.y > child2.renderer.bounds.size.y ? child1.renderer.bounds.size.y : child2.renderer.bounds.size.y;
+		maxChildWidth = child1.renderer.bounds.size.x > child2.renderer.bounds.size.x ? child1.renderer.bounds.size.x : child2.renderer.bounds.size.x;
+		maxChildHeight = child1.renderer.bounds.size.y > child2.renderer.bounds.size.y ? child1.renderer.bounds.size.y : child2.renderer.bounds.size.y;
 		
-		m_btnThrottleButtonsContainer.width = (1.0f / m_btnThrottleButtonsContainer.transform.localScale.x) * (Mathf.Abs(width) + width1);
-		m_btnThrottleButtonsContainer.height = (1.0f / m_btnThrottleButtonsContainer.transform.localScale.y) * (Mathf.Abs(height) + height1);
+		m_btnThrottleButtonsContainer.width = (1.0f / m_btnThrottleButtonsContainer.transform.localScale.x) * (Mathf.Abs(width) + maxChildWidth);
+		m_btnThrottleButtonsContainer.height = (1.0f / m_btnThrottleButtonsContainer.transform.localScale.y) * (Mathf.Abs(height) + maxChildHeight);
 		
 		m_btnThrottleButtonsContainer.offset.x =  offsetX / 2.0f;
 		m_btnThrottleButtonsContainer.offset.y =  offsetY / 2.0f;
@@ -413,13 +413,13 @@ public class ControlsSetup : MonoBehaviour {
 		
 		// xFactor flips the horizontal sign so "outward" means growth whichever edge the scale
 		// button is on.
-		float diffX = Mathf.Sign(point.x - scaleBtn.position.x) * xFactor;
-		float diffY = Mathf.Sign(point.y - scaleBtn.position.y);
+		float dirX = Mathf.Sign(point.x - scaleBtn.position.x) * xFactor;
+		float dirY = Mathf.Sign(point.y - scaleBtn.position.y);
 		float sign = 1.0f;
 
 		// The container shrinks only when the pointer lies left of and below the scale button
 		// after the x flip; any other direction grows it.
-		if(diffX < 0.0f && diffY < 0.0f) sign = -1.0f;
+		if(dirX < 0.0f && dirY < 0.0f) sign = -1.0f;
 
 		int iterations = 0;
 		
@@ -511,17 +511,17 @@ public class ControlsSetup : MonoBehaviour {
 		m_btnReset.methodToInvoke = "resetPositionAndScale";
 
 
-		foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
+		foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
 		{
-			screenType.SetState(m_optionsSteering.GetCurrentEnumState());
+			screenInput.SetState(m_optionsSteering.GetCurrentEnumState());
 			// Only active inputs get a fresh collider after SetState changes which type is shown.
-			if(screenType.Active) StartCoroutine(ResetCollider(screenType.gameObject, false));
+			if(screenInput.Active) StartCoroutine(ResetCollider(screenInput.gameObject, false));
 		}
 
-		foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
+		foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
 		{
-			screenType.SetState(m_optionsThrottleBrake.GetCurrentEnumState());
-			if(screenType.Active) StartCoroutine(ResetCollider(screenType.gameObject, false));
+			screenInput.SetState(m_optionsThrottleBrake.GetCurrentEnumState());
+			if(screenInput.Active) StartCoroutine(ResetCollider(screenInput.gameObject, false));
 		}
 
 		m_bEditable = (Application.loadedLevelName == "ConfigControls");
@@ -543,24 +543,24 @@ public class ControlsSetup : MonoBehaviour {
 		m_optionsSteering.Setup(ScreenInputController.ETouchSteeringType.JOYSTICK);
 		m_optionsThrottleBrake.Setup(ScreenInputController.ETouchThrottleBrakeType.SCREEN);
 
-		foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
-			screenType.ResetPositionAndScale();
+		foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
+			screenInput.ResetPositionAndScale();
 
-		foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
-			screenType.ResetPositionAndScale();
+		foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
+			screenInput.ResetPositionAndScale();
 	}
 
 	private void resetPositionAndScale()
 	{
 		Debug.Log("Reset active Pos & Scale");
-		foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
+		foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
 		{
-			if(screenType.Active) screenType.ResetPositionAndScale();
+			if(screenInput.Active) screenInput.ResetPositionAndScale();
 		}
 		
-		foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
+		foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
 		{
-			if(screenType.Active) screenType.ResetPositionAndScale();
+			if(screenInput.Active) screenInput.ResetPositionAndScale();
 		}
 
 		bool lockIt = m_bEditable && m_optionsSteering.GetCurrentEnumState() == (int)ScreenInputController.ETouchSteeringType.BUTTONS;
@@ -607,11 +607,11 @@ public class ControlsSetup : MonoBehaviour {
 
 			// Test driving forces inputs non-editable after SetEditable so they act as live
 			// controls.
-			foreach(UIScreenSteerInput screenType in m_arrSteeringTypes)
-				screenType.Editable = !m_bTestDrive;
+			foreach(UIScreenSteerInput screenInput in m_arrSteeringTypes)
+				screenInput.Editable = !m_bTestDrive;
 			
-			foreach(UIScreenThrottleInput screenType in m_arrThrottleBrakeTypes)
-				screenType.Editable = !m_bTestDrive;
+			foreach(UIScreenThrottleInput screenInput in m_arrThrottleBrakeTypes)
+				screenInput.Editable = !m_bTestDrive;
 
 			RealCarMovementController.Instance.gameObject.GetComponent<ScreenInputController>().UpdateControlTypes();
 		}
