@@ -37,11 +37,11 @@ public class RotatableGuiItem : MonoBehaviour
             UpdateSettings();
         }
 
-        Matrix4x4 temp = GUI.matrix;
+        Matrix4x4 oldMatrix = GUI.matrix;
         GUIUtility.RotateAroundPivot(angle, pivot);
         GUI.DrawTexture(rect, texture);
         // Restores the matrix so the rotation does not spread to later GUI drawing.
-        GUI.matrix = temp;
+        GUI.matrix = oldMatrix;
     }
 	
 }

@@ -239,10 +239,10 @@ public class ScreenInputController : InputControllerBase
 		resetInput();
 
 		// dunno why there is no hitInfo, so test for none too
-		bool vHitObjNull = ptr.hitInfo.collider == null;
+		bool offTarget = ptr.hitInfo.collider == null;
 		if(ptr.hitInfo.transform != null)
 		{
-			vHitObjNull = vHitObjNull || ptr.targetObj.gameObject != ptr.hitInfo.transform.gameObject;
+			offTarget = offTarget || ptr.targetObj.gameObject != ptr.hitInfo.transform.gameObject;
 		}
 
 		bool isSteerLeft = ReferenceEquals(ptr.targetObj, m_uiBtnSteerLeft);
@@ -250,7 +250,7 @@ public class ScreenInputController : InputControllerBase
 		bool isThrottle = ReferenceEquals(ptr.targetObj, m_uiBtnThrottle);
 		bool isBrake = ReferenceEquals(ptr.targetObj, m_uiBtnBrake);
 
-		if(vHitObjNull == false)
+		if(offTarget == false)
 		{
 			if(ptr.evt == POINTER_INFO.INPUT_EVENT.DRAG
 			|| ptr.evt == POINTER_INFO.INPUT_EVENT.PRESS

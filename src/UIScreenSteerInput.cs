@@ -17,9 +17,9 @@ public class UIScreenSteerInput : UIScreenInputBase
 
         // With no saved value, the steering type defaults to Slider, and only the control whose
         // SteerType matches is shown.
-        ScreenInputController.ETouchSteeringType enumType = (ScreenInputController.ETouchSteeringType)PlayerPrefs.GetInt("RAB_SteeringType", (int)ScreenInputController.ETouchSteeringType.SLIDER);
+        ScreenInputController.ETouchSteeringType savedType = (ScreenInputController.ETouchSteeringType)PlayerPrefs.GetInt("RAB_SteeringType", (int)ScreenInputController.ETouchSteeringType.SLIDER);
         
-        Active = SteerType == enumType;
+        Active = SteerType == savedType;
 
         // The joystick collider is refreshed whenever the joystick becomes active or changes
         // scale, so its touch area follows its size.
@@ -33,9 +33,9 @@ public class UIScreenSteerInput : UIScreenInputBase
     {
         base.SetState(enumAsInt);
 
-        ScreenInputController.ETouchSteeringType enumCast = (ScreenInputController.ETouchSteeringType)enumAsInt;
+        ScreenInputController.ETouchSteeringType chosenType = (ScreenInputController.ETouchSteeringType)enumAsInt;
         
-        Active = enumCast == SteerType;
+        Active = chosenType == SteerType;
 
         if (SteerType == ScreenInputController.ETouchSteeringType.JOYSTICK && Active)
         {

@@ -17,18 +17,18 @@ public class UIScreenThrottleInput : UIScreenInputBase
 
         // With no saved value, the throttle type defaults to Screen, and only the matching control
         // stays active.
-        ScreenInputController.ETouchThrottleBrakeType enumType = (ScreenInputController.ETouchThrottleBrakeType)PlayerPrefs.GetInt("RAB_ThrottleType", (int)ScreenInputController.ETouchThrottleBrakeType.SCREEN);
+        ScreenInputController.ETouchThrottleBrakeType savedType = (ScreenInputController.ETouchThrottleBrakeType)PlayerPrefs.GetInt("RAB_ThrottleType", (int)ScreenInputController.ETouchThrottleBrakeType.SCREEN);
 
-        Active = enumType == ThrottleBrakeType;
+        Active = savedType == ThrottleBrakeType;
     }
 
     public override void SetState(int enumAsInt)
     {
         base.SetState(enumAsInt);
 
-        ScreenInputController.ETouchThrottleBrakeType enumCast = (ScreenInputController.ETouchThrottleBrakeType)enumAsInt;
+        ScreenInputController.ETouchThrottleBrakeType chosenType = (ScreenInputController.ETouchThrottleBrakeType)enumAsInt;
 
-        Active = enumCast == ThrottleBrakeType;
+        Active = chosenType == ThrottleBrakeType;
     }
 
     public override void SaveSettings()
