@@ -19,7 +19,7 @@ public class MusicVisualizer : MonoBehaviour {
     private float m_fAlpha;
 	private float m_fAmp;
     private float[] m_arrSpectrumData;
-    private Transform[][] m_arrBottomLeft;
+    private Transform[][] m_arrTiles;
     private bool m_bGridInitialized = false;
 
     private void OnEnable()
@@ -43,10 +43,10 @@ public class MusicVisualizer : MonoBehaviour {
     }
     public void Destroy()
     {
-        for (int i = 0; i < m_arrBottomLeft.Length; ++i)
-            for (int j = 0; j < m_arrBottomLeft[i].Length; ++j)
-                Destroy(m_arrBottomLeft[i][j].gameObject);
-        m_arrBottomLeft = null;
+        for (int i = 0; i < m_arrTiles.Length; ++i)
+            for (int j = 0; j < m_arrTiles[i].Length; ++j)
+                Destroy(m_arrTiles[i][j].gameObject);
+        m_arrTiles = null;
         m_arrSpectrumData = null;
         m_bGridInitialized = false;
     }
@@ -57,32 +57,32 @@ public class MusicVisualizer : MonoBehaviour {
 		Quaternion spawnQuat = Quaternion.Euler(new Vector3(-90.0f,0.0f,0.0f));
         // Tile edge in pixels: Screen.width 1920 with 32 columns gives 60; the prefab is scaled by
         // a tenth of that.
-        int qWidth = Mathf.CeilToInt((float)Screen.width / (float)m_iCircleAmount);
-        float scaleAdjust = qWidth / 10f;
+        int tileWidth = Mathf.CeilToInt((float)Screen.width / m_iCircleAmount);
+        float scaleAdjust = tileWidth / 10f;
         Vector3 scaleVector = new Vector3(scaleAdjust, scaleAdjust, scaleAdjust);
-        int halfImgLength = (qWidth / 2);
+        int halfImgLength = (tileWidth / 2);
         int widthOffset = halfImgLength - (Screen.width / 2);
         int heightOffset = halfImgLength - (Screen.height / 2);
-        var vizualisation = new GameObject("Visualization").transform;
+        var visualization = new GameObject("Visualization").transform;
 
         int i = 0, j = 0;
         // One slot for each step of the loops below, e.g. 1260 / 40 gives 32 columns.
-        int widthCount = Mathf.CeilToInt((float)(Screen.width - halfImgLength) / qWidth);
-        int heightCount = Mathf.CeilToInt((float)(Screen.height - halfImgLength) / qWidth);
+        int widthCount = Mathf.CeilToInt((float)(Screen.width - halfImgLength) / tileWidth);
+        int heightCount = Mathf.CeilToInt((float)(Screen.height - halfImgLength) / tileWidth);
 
-        m_arrBottomLeft = new Transform[widthCount][];
-        for (int wCount = 0; wCount < Screen.width - halfImgLength; wCount += qWidth)
+        m_arrTiles = new Transform[widthCount][];
+        for (int wCount = 0; wCount < Screen.width - halfImgLength; wCount += tileWidth)
         {
             j = 0;
-            m_arrBottomLeft[i] = new Transform[heightCount];
-            for (int hCount = 0; hCount < Screen.height - halfImgLength; hCount += qWidth)
+            m_arrTiles[i] = new Transform[heightCount];
+            for (int hCount = 0; hCount < Screen.height - halfImgLength; hCount += tileWidth)
             {
                 GameObject go = (GameObject)Instantiate(m_goVisualizationPlanePrefab,
                     new Vector3(wCount + widthOffset, hCount + heightOffset, 0), spawnQuat);
                 go.name = wCount + "|" + hCount;
                 go.transform.localScale = scaleVector;
-                go.transform.parent = vizualisation;
-                m_arrBottomLeft[i][j] = go.transform;
+                go.transform.parent = visualization;
+                m_arrTiles[i][j] = go.transform;
                 j++;
             }
             i++;
@@ -109,28 +109,28 @@ public class MusicVisualizer : MonoBehaviour {
 		
 		// loop through the data to visualize
         int i = 0;
-        Transform trans;
+        Transform tile;
         float amp;
-        Color col = new Color(0, 0, 0, 0);
+        Color color = new Color(0, 0, 0, 0);
         // Samples summed per column, e.g. 160 shown over 32 columns gives 5 each.
-        int indexer = m_iShowNumSamples / m_iCircleAmount;
+        int samplesPerColumn = m_iShowNumSamples / m_iCircleAmount;
         Vector3 scale = new Vector3();
 		while (m_iCount < m_iShowNumSamples) 
 		{
 			// sum up the spectrum data belonging to this column
             m_fAmp = m_arrSpectrumData[m_iCount];
-            for (int j = m_iCount + 1; j < m_iCount + indexer; ++j)
+            for (int j = m_iCount + 1; j < m_iCount + samplesPerColumn; ++j)
                 m_fAmp += m_arrSpectrumData[j];
 
-            col = Color.green;
+            color = Color.green;
             // Louder columns shift from green towards red; a summed amplitude of 0.1 or more is
             // fully red.
             float redAmp = Mathf.Clamp01(m_fAmp * 10f);
-            col.r = redAmp;
-            col.g -= redAmp;
+            color.r = redAmp;
+            color.g -= redAmp;
 
             m_iInnerCount = 0;
-            for (m_iInnerCount = 0; m_iInnerCount < m_arrBottomLeft[i].Length; ++m_iInnerCount)
+            for (m_iInnerCount = 0; m_iInnerCount < m_arrTiles[i].Length; ++m_iInnerCount)
             {
                 if (m_iInnerCount != 0)
                     m_fAlpha = Mathf.Clamp01((m_fAmp / (m_iInnerCount * m_iInnerCount)) * m_fAlphaMult);
@@ -138,29 +138,29 @@ public class MusicVisualizer : MonoBehaviour {
 
                 amp = m_fAmp * m_iAmpMulti;
 
-                col.a = m_fAlpha;
+                color.a = m_fAlpha;
                 scale.Set(amp, amp, amp);
 
-                trans = m_arrBottomLeft[i][m_iInnerCount];
+                tile = m_arrTiles[i][m_iInnerCount];
                 // Nearly invisible tiles have their renderer turned off instead of drawing at
                 // near-zero alpha.
                 if (m_fAlpha >= 0.01f)
                 {
-                    if (!trans.renderer.enabled)
-                        trans.renderer.enabled = true;
+                    if (!tile.renderer.enabled)
+                        tile.renderer.enabled = true;
                 }
-                else if (trans.renderer.enabled)
-                    trans.renderer.enabled = false;
+                else if (tile.renderer.enabled)
+                    tile.renderer.enabled = false;
 
-                trans.localScale = scale;
-                trans.renderer.material.SetColor("_TintColor", col);
+                tile.localScale = scale;
+                tile.renderer.material.SetColor("_TintColor", color);
             }			
 			
 			// if at end of rink length, spread visualizations on a new rink
-            i = i + 1 < m_arrBottomLeft.Length ? i + 1 : i;
+            i = i + 1 < m_arrTiles.Length ? i + 1 : i;
 			
 			// add to counters
-            m_iCount += indexer;
+            m_iCount += samplesPerColumn;
 		}
 	}
 }
