@@ -14,7 +14,7 @@ public class SoundSystem : MonoBehaviour
     /// </summary>
     private class MusicFile
     {
-        private AudioClip ac;
+        private AudioClip m_clip;
 
         public MusicFile(string name, string artist, AudioClip clip)
         {
@@ -26,15 +26,15 @@ public class SoundSystem : MonoBehaviour
         {
             get
             {
-                if (ac == null)
+                if (m_clip == null)
                 {
                     // The resource path is rebuilt as "Music/Artist,Name", so it must match the
                     // prefab name that loadSongs split on the comma.
                     GameObject go = Resources.Load("Music/" + Artist + "," + Name) as GameObject;
-                    ac = go.GetComponent<AudioSource>().clip;
+                    m_clip = go.GetComponent<AudioSource>().clip;
                 }
 
-                return ac;
+                return m_clip;
             }
         }
 
@@ -565,23 +565,23 @@ public class SoundSystem : MonoBehaviour
 	private void loadSongs()
 	{
 		// Song prefabs are named "Artist,Name"; a name without a comma is skipped.
-		GameObject[] objArr = Resources.LoadAll<GameObject>(m_strMusicPath);
+		GameObject[] songPrefabs = Resources.LoadAll<GameObject>(m_strMusicPath);
 		
-		m_arrMusic = new MusicFile[objArr.Length];
+		m_arrMusic = new MusicFile[songPrefabs.Length];
 		
 		for(int i = 0; i < m_arrMusic.Length; i++)
 		{
 			//but lets not instantiate the clip yet. load songs when its time to play song
-			string[] infoArr = objArr[i].name.Split(new char[] {','});
+			string[] nameParts = songPrefabs[i].name.Split(new char[] {','});
 			
-			if(infoArr.Length < 2)
+			if(nameParts.Length < 2)
 			{
-				Debug.LogWarning("Skipping song " + objArr[i].name + "...");
+				Debug.LogWarning("Skipping song " + songPrefabs[i].name + "...");
 				continue;
 			}
 
-			string artist = infoArr[0];
-			string songName = infoArr[1];
+			string artist = nameParts[0];
+			string songName = nameParts[1];
 			
 			m_arrMusic[i] = new MusicFile(songName, artist, null);
 		}
