@@ -27,22 +27,22 @@ public class SoundSliderController : MonoBehaviour
 		m_sfxSlider.Value = PlayerPrefs.GetFloat("RAB_SFXVolume",1.0f);
 		m_sfxSlider.defaultValue = PlayerPrefs.GetFloat("RAB_SFXVolume",1.0f);
 		
-		m_masterSlider.SetValueChangedDelegate(masterValueChanged);
+		m_masterSlider.SetValueChangedDelegate(volumeChanged);
 		// All three sliders share one handler, because AdjustVolume always takes the master, music
 		// and sfx values together.
-		m_musicSlider.SetValueChangedDelegate(masterValueChanged);
-		m_sfxSlider.SetValueChangedDelegate(masterValueChanged);
+		m_musicSlider.SetValueChangedDelegate(volumeChanged);
+		m_sfxSlider.SetValueChangedDelegate(volumeChanged);
 	}
 	
 	private void OnDisable()
 	{
-		m_masterSlider.RemoveValueChangedDelegate(masterValueChanged);
-		m_musicSlider.RemoveValueChangedDelegate(masterValueChanged);
-		m_sfxSlider.RemoveValueChangedDelegate(masterValueChanged);
+		m_masterSlider.RemoveValueChangedDelegate(volumeChanged);
+		m_musicSlider.RemoveValueChangedDelegate(volumeChanged);
+		m_sfxSlider.RemoveValueChangedDelegate(volumeChanged);
 
 	}
 	
-	private void masterValueChanged(IUIObject obj)
+	private void volumeChanged(IUIObject obj)
 	{
 		// Instance is not rechecked here; the handlers are only attached when it was non-null at
 		// enable time.
