@@ -57,11 +57,11 @@ public class AIPluginManager : MonoBehaviour
         // 1280x800 = 1024000.
         int pixelCount = Screen.width * Screen.height;
         int qualityLevel = 2;
-        if (pixelCount <= 518400)
+        if (pixelCount <= Config.QUALITY_MAX_LOW_THRESHHOLD)
         {
             qualityLevel = 1;//Low
         }
-        else if (pixelCount > 518400 && pixelCount <= 1024000)
+        else if (pixelCount > Config.QUALITY_MAX_LOW_THRESHHOLD && pixelCount <= Config.QUALITY_MAX_MID_THRESHHOLD)
         {
             qualityLevel = 2;//Med
         }
