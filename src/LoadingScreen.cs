@@ -99,7 +99,7 @@ public class LoadingScreen : MonoBehaviour
 			// for centering the circle & logo
 			transform.position = new Vector3(0.5f, 0.5f, 0f);
 			
-			float screenAspectRatio = ((float)Screen.width / (float)Screen.height);
+			float screenAspectRatio = ((float)Screen.width / Screen.height);
 			
 			// logo
 			GameObject guiLogoArea = new GameObject();
@@ -149,7 +149,7 @@ public class LoadingScreen : MonoBehaviour
 	        m_guiTextureCircle = gameObject.GetComponentInChildren<RotatableGuiItem>();
 			// The spinner is drawn with GUI pixel coordinates, so this puts it 65/60 px in from
 			// the right and bottom edges.
-			m_guiTextureCircle.transform.localPosition = new Vector3((float)(Screen.width - 65),(float)(Screen.height - 60),0f);
+			m_guiTextureCircle.transform.localPosition = new Vector3(Screen.width - 65,Screen.height - 60,0f);
 			m_guiTextureCircle.enabled = false;
 
 			m_strScene = string.Empty;

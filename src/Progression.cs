@@ -387,12 +387,12 @@ public class Progression {
 				// while ID2 needs all 20.
 				float progress = 100.0f * countAnyReward / 20.0f;
 
-				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID1", (float)(progress * 2.0f));
-				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID2", (float)(progress));
+				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID1", progress * 2.0f);
+				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID2", progress);
 
 				progress = 100.0f * countGold / 20.0f;
 
-				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID3", (float)(progress));
+				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID3", progress);
 			}
 
 			// A track not found gives index -1, which unlocks and returns the first official

@@ -172,8 +172,8 @@ public class Tools
             return txToScale;
         Texture2D ret = new Texture2D(targetWidth, targetHeight, txToScale.format, mipmaps);
 
-        int posXStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.width / (float)targetWidth));
-        int posYStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.height / (float)targetHeight));
+        int posXStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.width / targetWidth));
+        int posYStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.height / targetHeight));
         
         for (int x = 0; x < targetWidth; x++)
         {
