@@ -129,11 +129,11 @@ public class LoadingScreen : MonoBehaviour
 			{
 				if(MogaInput.GetControllerSupportedVersion() == 0)
 				{
-					m_guiTextureMOGA.texture = m_txMOGAStd;;
+					m_guiTextureMOGA.texture = m_txMOGAStd;
 				}
 				else if(MogaInput.GetControllerSupportedVersion() == 1)
 				{
-					m_guiTextureMOGA.texture = m_txMOGAPro;;
+					m_guiTextureMOGA.texture = m_txMOGAPro;
 				}
 				m_guiTextureLogo.transform.localPosition = new Vector3(0f,0.3f,1f);	
 
@@ -249,11 +249,11 @@ public class LoadingScreen : MonoBehaviour
 		{
 			if(MogaInput.GetControllerSupportedVersion() == 0)
 			{
-				m_guiTextureMOGA.texture = m_txMOGAStd;;
+				m_guiTextureMOGA.texture = m_txMOGAStd;
 			}
 			else if(MogaInput.GetControllerSupportedVersion() == 1)
 			{
-				m_guiTextureMOGA.texture = m_txMOGAPro;;
+				m_guiTextureMOGA.texture = m_txMOGAPro;
 			}
 			m_guiTextureLogo.transform.localPosition = new Vector3(0f,0.3f,1f);
 		}
