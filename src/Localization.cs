@@ -53,9 +53,7 @@ public class Localization
 		loadLocalization(force);
 
 		// If no load has ever succeeded, m_dictCurrentSet is still empty here.
-		string[] ids = m_dictCurrentSet.Keys.ToArray();
-
-		return ids;
+		return m_dictCurrentSet.Keys.ToArray();
 	}
 
 	public static Localization.XML.Item GetLocalizationItem(string id)

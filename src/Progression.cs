@@ -413,9 +413,7 @@ public class Progression {
 	}
 
 	private static string unlockNewCar(string type, string skin) {
-		var cds = CarData.AllCarData;
-
-		foreach (var cd in cds) {
+		foreach (var cd in CarData.AllCarData) {
 			if (cd.CarType == type && cd.CarName == skin) {
 				cd.Unlocked = true;
 			}

@@ -381,8 +381,7 @@ public class SaveGame
             // breaks loading of existing files.
             data.Add(SaveFileVersion);
 
-            DateTime now = DateTime.UtcNow;
-            long datevalue = now.ToBinary();
+            long datevalue = DateTime.UtcNow.ToBinary();
             data.AddRange(BitConverter.GetBytes(datevalue));
             data.AddRange(Tools.GetBytes(IdentityHandler.Platform));
 
@@ -437,8 +436,7 @@ public class SaveGame
                 return false;
             }
             RawSaveData = data.ToArray();
-            byte[] save = Tools.EncryptBytes(RawSaveData);
-            File.WriteAllBytes(SaveLocation, save);
+            File.WriteAllBytes(SaveLocation, Tools.EncryptBytes(RawSaveData));
             SaveDate = datevalue;
             SavePlatform = IdentityHandler.Platform;
             m_strLastHash = Checksum;
@@ -508,8 +506,7 @@ public class SaveGame
             return;
 
         // Fractional progress is truncated: 42.9 is stored as 42.
-        byte dbVal = (byte)Mathf.Clamp(progress, 0, 100);
-        m_achievementProgress[bKey] = dbVal;
+        m_achievementProgress[bKey] = (byte)Mathf.Clamp(progress, 0, 100);
     }
     public bool GetAchievementCompleted(string id)
     {
