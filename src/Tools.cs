@@ -37,16 +37,14 @@ public class Tools
 		else if (count < 1000000)
 		{
 			count = Mathf.RoundToInt(100f * count / 1000);
-			float newCount = count/100f;
-			sb.Append(newCount);
+			sb.Append(count/100f);
 			sb.Append('k');
 		}
 		//count is bigger than or equal to 1mil, however smaller than 1 billion
 		else
 		{
 			count = Mathf.RoundToInt(100f * count / 1000000);
-			float newCount = count/ 100f;
-			sb.Append(newCount);
+			sb.Append(count/ 100f);
 			sb.Append('m');
 		}
 
@@ -101,8 +99,7 @@ public class Tools
 
 	public static string StripInvalidChars(string text)
 	{
-		char[] charArr = Path.GetInvalidFileNameChars();
-		foreach (char c in charArr)
+		foreach (char c in Path.GetInvalidFileNameChars())
 		{
 			text = text.Replace(c.ToString(), string.Empty);
 		}
@@ -112,9 +109,7 @@ public class Tools
 	
 	public static string GetCulturizedDateTime(DateTime dt)
 	{
-		CultureInfo ci = CultureInfo.CurrentCulture;
-
-		return dt.ToString(ci);
+		return dt.ToString(CultureInfo.CurrentCulture);
 	}
 
     public static bool IsValidEmail(string strIn)
@@ -321,8 +316,7 @@ public class Tools
         SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
         byte[] hash = sha1.ComputeHash(data);
         string hashStr = Convert.ToBase64String(hash);
-        string hashed = fromThisStr + hashStr;
-        return hashed;
+        return fromThisStr + hashStr;
     }
 
     public static string GetHash(byte[] fromThis, bool hashInFile)
@@ -403,9 +397,7 @@ public class Tools
         MD5CryptoServiceProvider md5Hash = new MD5CryptoServiceProvider();
         byte[] hashBytes = md5Hash.ComputeHash(data);
 
-        string sBuilder = BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToLower();
-
-        return sBuilder;
+        return BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToLower();
     }
 
     //Overwrites 
@@ -682,8 +674,7 @@ public class Tools
                 break;
 
             case EEditorSettings.TEXT:
-                string t = (string)value;
-                bytes.AddRange(GetBytes(t));
+                bytes.AddRange(GetBytes((string)value));
                 break;
         }
 
@@ -706,8 +697,7 @@ public class Tools
         }
         else if (version >= 2)
         {
-            Color32 c2 = new Color32(bytes[startIndex], bytes[startIndex + 1], bytes[startIndex + 2], bytes[startIndex + 3]);
-            c = c2;
+            c = new Color32(bytes[startIndex], bytes[startIndex + 1], bytes[startIndex + 2], bytes[startIndex + 3]);
             length = 4;
         }
         return c;
@@ -793,7 +783,7 @@ public class Tools
 
             //if node is not found default value is set for it
 
-            LevelInfo ret = new LevelInfo()
+            return new LevelInfo()
             {
                 Id = id_node != null ? id_node.Value : "0",
                 Name = name_node.Value,
@@ -807,7 +797,6 @@ public class Tools
                 AuthorTime = authorTime_node != null ? authorTime_node.Value : "0",
                 Hash = hash_node.Value,
             };
-            return ret;
         }
         catch (Exception ex)
         {
@@ -847,8 +836,7 @@ public class Tools
         hash_node.InnerText = li.Hash;
 
         //save data
-        byte[] unItems = System.Text.Encoding.UTF8.GetBytes(document.OuterXml);
-        return EncryptBytes(unItems);
+        return EncryptBytes(System.Text.Encoding.UTF8.GetBytes(document.OuterXml));
     }
 
     internal static byte[] EncryptBytes(byte[] plainBytes)
