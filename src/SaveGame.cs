@@ -23,7 +23,7 @@ public class SaveGame
     /// Bytes skipped before hashing: the one-byte version plus the eight-byte date, so two saves
     /// with equal content but different timestamps give the same checksum.
     /// </summary>
-    private const int m_iHeaderLength = 9; // Version + DateTime 
+    private const int HeaderLength = 9; // Version + DateTime 
     private const byte SaveFileVersion = 1;
     #endregion
 
@@ -134,7 +134,7 @@ public class SaveGame
         var sha = new SHA1CryptoServiceProvider();
         // Skip of the first nine bytes; input shorter than that hashes as an empty array rather
         // than failing.
-        var data = rawdata.Skip(m_iHeaderLength).ToArray();
+        var data = rawdata.Skip(HeaderLength).ToArray();
 
         byte[] result = data == null ? new byte[0] : sha.ComputeHash(data);
         return BitConverter.ToString(result).Replace("-", string.Empty).ToLower();
@@ -184,16 +184,16 @@ public class SaveGame
         }
         foreach (var cd in CarData.AllCarData)
         {
-            int bUnlocked = PlayerPrefs.GetInt("RAB_Car_" + cd.CarType + "_" + cd.CarName, 0);
+            int val = PlayerPrefs.GetInt("RAB_Car_" + cd.CarType + "_" + cd.CarName, 0);
             PlayerPrefs.DeleteKey("RAB_Car_" + cd.CarType + "_" + cd.CarName);
 
             // Without a stored unlock the car keeps its default unlocked state from CarData.
-            UnlockCar(cd.ID, bUnlocked > 0 ? true : cd.BUnlocked);
-            bUnlocked = PlayerPrefs.GetInt("RAB_Stats_Car_" + cd.CarType + "_" + cd.CarName, 0);
+            UnlockCar(cd.ID, val > 0 ? true : cd.BUnlocked);
+            val = PlayerPrefs.GetInt("RAB_Stats_Car_" + cd.CarType + "_" + cd.CarName, 0);
             PlayerPrefs.DeleteKey("RAB_Stats_Car_" + cd.CarType + "_" + cd.CarName);
 
-            if (bUnlocked > 0)
-                m_carStats[(byte) cd.ID] = bUnlocked;
+            if (val > 0)
+                m_carStats[(byte) cd.ID] = val;
         }
         float pref_float = PlayerPrefs.GetFloat("RAB_Stats_TimePlayed", 0);
         PlayerPrefs.DeleteKey("RAB_Stats_TimePlayed");
@@ -389,11 +389,11 @@ public class SaveGame
             // rest of the file.
             byte count = (byte)m_carUnlocks.Count;
             data.Add(count);
-            List<byte> carIDs = m_carUnlocks.Keys.ToList();
+            List<byte> keys = m_carUnlocks.Keys.ToList();
             // Keys are sorted so equal content always serializes to the same bytes and the
             // unchanged-data check works.
-            carIDs.Sort();
-            foreach (var id in carIDs)
+            keys.Sort();
+            foreach (var id in keys)
             {
                 data.Add(id);
                 data.Add(Convert.ToByte(m_carUnlocks[id]));
@@ -411,9 +411,9 @@ public class SaveGame
 
             count = (byte)m_achievementProgress.Count;
             data.Add(count);
-            carIDs = m_achievementProgress.Keys.ToList();
-            carIDs.Sort();
-            foreach (var id in carIDs)
+            keys = m_achievementProgress.Keys.ToList();
+            keys.Sort();
+            foreach (var id in keys)
             {
                 data.Add(id);
                 data.Add(m_achievementProgress[id]);
@@ -421,9 +421,9 @@ public class SaveGame
 
             count = (byte)m_carStats.Count;
             data.Add(count);
-            carIDs = m_carStats.Keys.ToList();
-            carIDs.Sort();
-            foreach (var id in carIDs)
+            keys = m_carStats.Keys.ToList();
+            keys.Sort();
+            foreach (var id in keys)
             {
                 data.Add(id);
                 data.AddRange(BitConverter.GetBytes(m_carStats[id]));
