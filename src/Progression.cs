@@ -59,10 +59,10 @@ public class Progression {
 				// display an alert if just got the achievement
 				if (!wasCompleted && value) {
 
-					UIAchievementDisplay uiad = (UIAchievementDisplay)UnityEngine.Object.FindObjectOfType(typeof(UIAchievementDisplay));
+					UIAchievementDisplay display = (UIAchievementDisplay)UnityEngine.Object.FindObjectOfType(typeof(UIAchievementDisplay));
 
-					if (uiad != null)
-						uiad.Show(this, unlockDescription);
+					if (display != null)
+						display.Show(this, unlockDescription);
 				}
 
 				// update progress to max just in case
@@ -128,11 +128,11 @@ public class Progression {
 		/// grants no car.
 		/// </summary>
 		private string checkForUnlocks() {
-			string desc = ID.Split('_')[1];
+			string shortId = ID.Split('_')[1];
 
 			string unlock = string.Empty;
 
-			switch (desc) {
+			switch (shortId) {
 
 				case "ID0":
 					unlock = unlockNewCar("Standard", "Pimped");
@@ -258,7 +258,7 @@ public class Progression {
 			CreateAchievements();
 		}
 
-		AchievementGalvomex ach = m_liAchievements.FirstOrDefault(ach2 => ach2.ID == id);
+		AchievementGalvomex ach = m_liAchievements.FirstOrDefault(achievement => achievement.ID == id);
 
 		if (ach != null) {
 			if (ach.PercentComplete + deltaProgress >= 100) {
@@ -277,7 +277,7 @@ public class Progression {
 			CreateAchievements();
 		}
 
-		AchievementGalvomex ach = m_liAchievements.FirstOrDefault(ach2 => ach2.ID == id);
+		AchievementGalvomex ach = m_liAchievements.FirstOrDefault(achievement => achievement.ID == id);
 
 		if (ach != null) {
 			progress = Mathf.Clamp((float)progress, 0.0f, 100.0f);
@@ -359,9 +359,9 @@ public class Progression {
 		// Only official tracks (id -1) with a bronze to gold rank advance progression.
 		if (lvl.Id == -1 && rank >= ELevelRanking.BRONZE && rank <= ELevelRanking.GOLD) {
 			// get all official levels
-			var ldats = LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL);
+			var officialLevels = LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL);
 
-			int index = ldats.ToList().FindIndex(x => x.Name == lvl.Name);
+			int index = officialLevels.ToList().FindIndex(x => x.Name == lvl.Name);
 
 			// set rank
 			lvl.Ranking = rank;
@@ -373,7 +373,7 @@ public class Progression {
 				int countAnyReward = 0;
 				int countGold = 0;
 
-				foreach (LevelData level in ldats) {
+				foreach (LevelData level in officialLevels) {
 					if (level.Ranking >= ELevelRanking.BRONZE) {
 						countAnyReward++;
 
@@ -397,9 +397,9 @@ public class Progression {
 
 			// A track not found gives index -1, which unlocks and returns the first official
 			// track.
-			if (index + 1 < ldats.Length) {
-				checkAndUnlockTrack(ldats[index + 1]);
-				return ldats[index + 1];
+			if (index + 1 < officialLevels.Length) {
+				checkAndUnlockTrack(officialLevels[index + 1]);
+				return officialLevels[index + 1];
 			}
 		}
 
