@@ -302,9 +302,7 @@ public class Progression {
 		// get id
 		string prefix = "ACHIEVEMENT_";
 
-		string c = carType + "_" + carName;
-
-		switch (c) {
+		switch (carType + "_" + carName) {
 
 			case "Standard_Pimped":
 				return Localization.GetLocalizationItem(prefix + "ID0");
