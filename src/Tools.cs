@@ -74,18 +74,18 @@ public class Tools
 	private static string getFormatedDigits(int time, int numDigits, bool expandIfLonger = false)
 	{
         char[] chars = new char[numDigits];
-        string tmp = time.ToString();
-        int difference = numDigits - tmp.Length;
+        string digits = time.ToString();
+        int difference = numDigits - digits.Length;
         if (difference == 0)
-            return tmp;
-        if (difference < 0 && expandIfLonger) return tmp;
+            return digits;
+        if (difference < 0 && expandIfLonger) return digits;
         difference = difference < 0 ? 0 : difference;
         for (int i = 0; i < numDigits; i++)
         {
             if (i<difference)
                 chars[i] = '0';
             else
-                chars[i] = tmp[i - difference];
+                chars[i] = digits[i - difference];
         }
 		
 
@@ -141,10 +141,10 @@ public class Tools
 
     public static float Angle360(Vector2 pos1, Vector2 pos2)
     {
-        Vector2 diference = pos2 - pos1;
-        Vector2 sign = new Vector2(1,0);
-        float angle = Vector2.Angle(diference, sign);
-        if (Vector3.Cross(diference, sign).z > 0) //clockwise
+        Vector2 difference = pos2 - pos1;
+        Vector2 xAxis = new Vector2(1,0);
+        float angle = Vector2.Angle(difference, xAxis);
+        if (Vector3.Cross(difference, xAxis).z > 0) //clockwise
         {
             angle = 360 - angle;
         }
@@ -355,22 +355,22 @@ public class Tools
 
         MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
         byte[] hash = md5.ComputeHash(ret);
-        byte[] hashF = new byte[16];
-        Buffer.BlockCopy(fromThis, fromThis.Length - 16, hashF, 0, 16);
+        byte[] fileHash = new byte[16];
+        Buffer.BlockCopy(fromThis, fromThis.Length - 16, fileHash, 0, 16);
 
         StringBuilder sb = new StringBuilder();
-        string hashFi;
-        foreach (byte b in hashF)
+        string fileHashText;
+        foreach (byte b in fileHash)
         {
             sb.Append(b.ToString("x2"));
         }
-        hashFi = sb.ToString();
+        fileHashText = sb.ToString();
         sb = new StringBuilder();
         foreach (byte b in hash)
         {
             sb.Append(b.ToString("x2"));
         }
-        return hashFi == sb.ToString();	//check if both are equal
+        return fileHashText == sb.ToString();	//check if both are equal
     }
 
     public static void RemoveHash(ref byte[] fromThis)
@@ -641,9 +641,9 @@ public class Tools
     {
         List<byte> bytes = new List<byte>();
 
-        byte[] array = System.Text.Encoding.ASCII.GetBytes(text);
-        bytes.AddRange(BitConverter.GetBytes(array.Length));
-        bytes.AddRange(array);
+        byte[] textBytes = System.Text.Encoding.ASCII.GetBytes(text);
+        bytes.AddRange(BitConverter.GetBytes(textBytes.Length));
+        bytes.AddRange(textBytes);
         return bytes.ToArray();
     }
 
@@ -851,10 +851,10 @@ public class Tools
             "INFO_FILE_PASSWORD_PLACEHOLDER", null);
 
         //set length of key
-        byte[] GivKey = pdb.GetBytes(32);
+        byte[] key = pdb.GetBytes(32);
 
-        //cipher method, create initialized vector for CBC mode, using GiveKey
-        ICryptoTransform encryptor = cipher.CreateEncryptor(GivKey, cipher.IV);
+        //cipher method, create initialized vector for CBC mode, using key
+        ICryptoTransform encryptor = cipher.CreateEncryptor(key, cipher.IV);
 
         //create memStream to process how to save encoded data...
         MemoryStream memStream = new MemoryStream();
@@ -871,11 +871,11 @@ public class Tools
         cryptoStream.Close();
 
         //get array with cipherBytes
-        byte[] CipherBytes = memStream.ToArray();
+        byte[] cipherBytes = memStream.ToArray();
 
-        byte[] ret = new byte[cipher.IV.Length + CipherBytes.Length];
+        byte[] ret = new byte[cipher.IV.Length + cipherBytes.Length];
         Buffer.BlockCopy(cipher.IV, 0, ret, 0, cipher.IV.Length);
-        Buffer.BlockCopy(CipherBytes, 0, ret, cipher.IV.Length, CipherBytes.Length);
+        Buffer.BlockCopy(cipherBytes, 0, ret, cipher.IV.Length, cipherBytes.Length);
 
         return ret;
     }
@@ -897,7 +897,7 @@ public class Tools
         /* convert initial data to key. The first parameter is the same value
            as used when encrypted.
         */
-        byte[] GivKey = pdb.GetBytes(32);
+        byte[] key = pdb.GetBytes(32);
 
         RijndaelManaged cipher = new RijndaelManaged();
         cipher.Mode = CipherMode.CBC;
@@ -907,13 +907,13 @@ public class Tools
          * second is the grab of beginings of our data. Part where we have stored initial
          * CBC vector.
          */
-        ICryptoTransform encryptor = cipher.CreateDecryptor(GivKey, initVect);
+        ICryptoTransform decryptor = cipher.CreateDecryptor(key, initVect);
 
         //create memStream to process how to save decoded data...
         MemoryStream memStream = new MemoryStream(cipherBytes);
         
         CryptoStream cryptoStream = new CryptoStream(memStream,
-            encryptor,
+            decryptor,
             CryptoStreamMode.Read);
 
         byte[] plainBytes = new byte[cipherBytes.Length];
