@@ -13,10 +13,10 @@ public class XMLParser<T>
 	{
 		try
 		{
-			var xmlR = new XmlSerializer(typeof(T));
+			var serializer = new XmlSerializer(typeof(T));
 			using (System.IO.TextWriter writer = new System.IO.StreamWriter(path))
 			{
-				xmlR.Serialize(writer, element);
+				serializer.Serialize(writer, element);
 				writer.Close();
 			}
 		}
@@ -33,14 +33,14 @@ public class XMLParser<T>
 
 		try
 		{
-			var xmlR = new XmlSerializer(typeof(T));
+			var serializer = new XmlSerializer(typeof(T));
 			using (System.IO.TextReader reader = new System.IO.StreamReader(path))
 			{
 				// XmlResolver is set to null so that external entities and DTD references are not
 				// fetched.
 				using (XmlReader xmlReader = XmlReader.Create(reader, new XmlReaderSettings { XmlResolver = null }))
 				{
-					data = (T)xmlR.Deserialize(xmlReader);
+					data = (T)serializer.Deserialize(xmlReader);
 				}
 				reader.Close();
 			}
@@ -62,12 +62,12 @@ public class XMLParser<T>
 
 		try
 		{
-			var xmlR = new XmlSerializer(typeof(T));
+			var serializer = new XmlSerializer(typeof(T));
 			using (Stream reader = new MemoryStream(xmlData))
 			{
 				using (XmlReader xmlReader = XmlReader.Create(reader, new XmlReaderSettings { XmlResolver = null }))
 				{
-					data = (T)xmlR.Deserialize(xmlReader);
+					data = (T)serializer.Deserialize(xmlReader);
 				}
 				reader.Close();
 			}
