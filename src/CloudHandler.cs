@@ -127,8 +127,8 @@ public class CloudHandler
         {
             // Any malformed reply ends in the catch and is reported as ERROR_INVALID_RESPONSE.
             // That covers a non-object, a missing key, bad base64 or an unparsable date.
-            Dictionary<string, object> obj = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
-            if (obj != null)
+            Dictionary<string, object> response = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
+            if (response != null)
             {
                 CloudItem item = new CloudItem();
 
@@ -138,9 +138,9 @@ public class CloudHandler
                 object platform;
                 object synch;
 
-                if (obj.TryGetValue("Data", out data) && obj.TryGetValue("Head", out head) &&
-                    obj.TryGetValue("SaveDate", out date) && obj.TryGetValue("Platform", out platform) &&
-                    obj.TryGetValue("InSynch", out synch))
+                if (response.TryGetValue("Data", out data) && response.TryGetValue("Head", out head) &&
+                    response.TryGetValue("SaveDate", out date) && response.TryGetValue("Platform", out platform) &&
+                    response.TryGetValue("InSynch", out synch))
                 {
                     item.Checksum = head.ToString();
                     item.Platform = platform.ToString();
