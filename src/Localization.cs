@@ -106,20 +106,20 @@ public class Localization
 			return;
 		}
 
-		UnityEngine.Object res = Resources.Load("Languages/" + lang, typeof(TextAsset));
-		if (res == null)
+		UnityEngine.Object asset = Resources.Load("Languages/" + lang, typeof(TextAsset));
+		if (asset == null)
 		{
 			Debug.LogWarning("No localization data in Languages for lan=" + lang + " found!");
-			Resources.UnloadAsset(res);
+			Resources.UnloadAsset(asset);
 			return;
 		}
 
-		TextAsset txt = (TextAsset)res;
+		TextAsset txt = (TextAsset)asset;
 
 		if (txt.bytes == null || txt.bytes.Length == 0)
 		{
 			Debug.LogWarning("Localization is null or empty! Languages for lan=" + lang);
-			Resources.UnloadAsset(res);
+			Resources.UnloadAsset(asset);
 			return;
 		}
 
@@ -133,7 +133,7 @@ public class Localization
 			{
 				// Duplicate IDs make ToDictionary throw, which lands in the catch below. A missing
 				// items array also throws.
-				m_dictCurrentSet = m_xml.LocalizationItems.ToDictionary(it => it.ID, it2 => it2);
+				m_dictCurrentSet = m_xml.LocalizationItems.ToDictionary(item => item.ID, item => item);
 
 				if (m_dictCurrentSet == null || m_dictCurrentSet.Count == 0)
 					Debug.LogWarning("No localization data found! " + lang);
@@ -151,7 +151,7 @@ public class Localization
 
 		// The TextAsset is only needed while parsing, so it is unloaded after the bytes have been
 		// deserialized.
-		Resources.UnloadAsset(res);
+		Resources.UnloadAsset(asset);
 	}
 
 	#endregion
