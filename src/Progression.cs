@@ -383,12 +383,12 @@ public class Progression {
 
 				// Counts tracks with a medal out of 20; ID1 is doubled, so it completes at 10 tracks
 				// while ID2 needs all 20.
-				float progress = 100.0f * countAnyReward / 20.0f;
+				float progress = 100.0f * countAnyReward / Config.INIT_VERSION_OFFICIAL_LEVEL_COUNT;
 
 				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID1", progress * 2.0f);
 				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID2", progress);
 
-				progress = 100.0f * countGold / 20.0f;
+				progress = 100.0f * countGold / Config.INIT_VERSION_OFFICIAL_LEVEL_COUNT;
 
 				ReportAchievementProgressAbsolute("ACHIEVEMENT_ID3", progress);
 			}
