@@ -127,11 +127,11 @@ public class LoadingScreen : MonoBehaviour
 			// matching controller hint.
 			if(MogaInput.GetControllerState() == MogaController.ControllerState.Connecting)
 			{
-				if(MogaInput.GetControllerSupportedVersion() == 0)
+				if(MogaInput.GetControllerSupportedVersion() == MogaController.VERSION_MOGA)
 				{
 					m_guiTextureMOGA.texture = m_txMOGAStd;
 				}
-				else if(MogaInput.GetControllerSupportedVersion() == 1)
+				else if(MogaInput.GetControllerSupportedVersion() == MogaController.VERSION_MOGA_PRO)
 				{
 					m_guiTextureMOGA.texture = m_txMOGAPro;
 				}
@@ -247,11 +247,11 @@ public class LoadingScreen : MonoBehaviour
 		
 		if(MogaInput.GetControllerState() == MogaController.ControllerState.Connecting)
 		{
-			if(MogaInput.GetControllerSupportedVersion() == 0)
+			if(MogaInput.GetControllerSupportedVersion() == MogaController.VERSION_MOGA)
 			{
 				m_guiTextureMOGA.texture = m_txMOGAStd;
 			}
-			else if(MogaInput.GetControllerSupportedVersion() == 1)
+			else if(MogaInput.GetControllerSupportedVersion() == MogaController.VERSION_MOGA_PRO)
 			{
 				m_guiTextureMOGA.texture = m_txMOGAPro;
 			}
