@@ -231,7 +231,7 @@ public class AIPluginManager : MonoBehaviour
         Prime31.AbstractManager.getPrime31ManagerGameObject();
         // Chartboost takes object values, so the string dictionary is copied. Each event is
         // tracked with the value 1.0.
-        Dictionary<string, object> valueDict = dict.ToDictionary(d => d.Key, v => (object)v.Value);
+        Dictionary<string, object> valueDict = dict.ToDictionary(entry => entry.Key, entry => (object)entry.Value);
         ChartboostAndroid.trackEvent(eventID, 1.0, valueDict);
     }
 }
