@@ -57,11 +57,11 @@ public class AIPluginManager : MonoBehaviour
         // 1280x800 = 1024000.
         int pixelCount = Screen.width * Screen.height;
         int qualityLevel = 2;
-        if (pixelCount <= 518400)
+        if (pixelCount <= Config.QUALITY_MAX_LOW_THRESHHOLD)
         {
             qualityLevel = 1;//Low
         }
-        else if (pixelCount > 518400 && pixelCount <= 1024000)
+        else if (pixelCount > Config.QUALITY_MAX_LOW_THRESHHOLD && pixelCount <= Config.QUALITY_MAX_MID_THRESHHOLD)
         {
             qualityLevel = 2;//Med
         }
@@ -231,7 +231,7 @@ public class AIPluginManager : MonoBehaviour
         Prime31.AbstractManager.getPrime31ManagerGameObject();
         // Chartboost takes object values, so the string dictionary is copied. Each event is
         // tracked with the value 1.0.
-        Dictionary<string, object> valueDict = dict.ToDictionary(d => d.Key, v => (object)v.Value);
+        Dictionary<string, object> valueDict = dict.ToDictionary(entry => entry.Key, entry => (object)entry.Value);
         ChartboostAndroid.trackEvent(eventID, 1.0, valueDict);
     }
 }

@@ -37,16 +37,14 @@ public class Tools
 		else if (count < 1000000)
 		{
 			count = Mathf.RoundToInt(100f * count / 1000);
-			float newCount = count/100f;
-			sb.Append(newCount);
+			sb.Append(count/100f);
 			sb.Append('k');
 		}
 		//count is bigger than or equal to 1mil, however smaller than 1 billion
 		else
 		{
 			count = Mathf.RoundToInt(100f * count / 1000000);
-			float newCount = count/ 100f;
-			sb.Append(newCount);
+			sb.Append(count/ 100f);
 			sb.Append('m');
 		}
 
@@ -76,18 +74,18 @@ public class Tools
 	private static string getFormatedDigits(int time, int numDigits, bool expandIfLonger = false)
 	{
         char[] chars = new char[numDigits];
-        string tmp = time.ToString();
-        int difference = numDigits - tmp.Length;
+        string digits = time.ToString();
+        int difference = numDigits - digits.Length;
         if (difference == 0)
-            return tmp;
-        if (difference < 0 && expandIfLonger) return tmp;
+            return digits;
+        if (difference < 0 && expandIfLonger) return digits;
         difference = difference < 0 ? 0 : difference;
         for (int i = 0; i < numDigits; i++)
         {
             if (i<difference)
                 chars[i] = '0';
             else
-                chars[i] = tmp[i - difference];
+                chars[i] = digits[i - difference];
         }
 		
 
@@ -101,8 +99,7 @@ public class Tools
 
 	public static string StripInvalidChars(string text)
 	{
-		char[] charArr = Path.GetInvalidFileNameChars();
-		foreach (char c in charArr)
+		foreach (char c in Path.GetInvalidFileNameChars())
 		{
 			text = text.Replace(c.ToString(), string.Empty);
 		}
@@ -112,9 +109,7 @@ public class Tools
 	
 	public static string GetCulturizedDateTime(DateTime dt)
 	{
-		CultureInfo ci = CultureInfo.CurrentCulture;
-
-		return dt.ToString(ci);
+		return dt.ToString(CultureInfo.CurrentCulture);
 	}
 
     public static bool IsValidEmail(string strIn)
@@ -146,10 +141,10 @@ public class Tools
 
     public static float Angle360(Vector2 pos1, Vector2 pos2)
     {
-        Vector2 diference = pos2 - pos1;
-        Vector2 sign = new Vector2(1,0);
-        float angle = Vector2.Angle(diference, sign);
-        if (Vector3.Cross(diference, sign).z > 0) //clockwise
+        Vector2 difference = pos2 - pos1;
+        Vector2 xAxis = new Vector2(1,0);
+        float angle = Vector2.Angle(difference, xAxis);
+        if (Vector3.Cross(difference, xAxis).z > 0) //clockwise
         {
             angle = 360 - angle;
         }
@@ -172,8 +167,8 @@ public class Tools
             return txToScale;
         Texture2D ret = new Texture2D(targetWidth, targetHeight, txToScale.format, mipmaps);
 
-        int posXStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.width / (float)targetWidth));
-        int posYStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.height / (float)targetHeight));
+        int posXStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.width / targetWidth));
+        int posYStep = Mathf.Max(1, Mathf.FloorToInt((float)txToScale.height / targetHeight));
         
         for (int x = 0; x < targetWidth; x++)
         {
@@ -321,8 +316,7 @@ public class Tools
         SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
         byte[] hash = sha1.ComputeHash(data);
         string hashStr = Convert.ToBase64String(hash);
-        string hashed = fromThisStr + hashStr;
-        return hashed;
+        return fromThisStr + hashStr;
     }
 
     public static string GetHash(byte[] fromThis, bool hashInFile)
@@ -361,22 +355,22 @@ public class Tools
 
         MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
         byte[] hash = md5.ComputeHash(ret);
-        byte[] hashF = new byte[16];
-        Buffer.BlockCopy(fromThis, fromThis.Length - 16, hashF, 0, 16);
+        byte[] fileHash = new byte[16];
+        Buffer.BlockCopy(fromThis, fromThis.Length - 16, fileHash, 0, 16);
 
         StringBuilder sb = new StringBuilder();
-        string hashFi;
-        foreach (byte b in hashF)
+        string fileHashText;
+        foreach (byte b in fileHash)
         {
             sb.Append(b.ToString("x2"));
         }
-        hashFi = sb.ToString();
+        fileHashText = sb.ToString();
         sb = new StringBuilder();
         foreach (byte b in hash)
         {
             sb.Append(b.ToString("x2"));
         }
-        return hashFi == sb.ToString();	//check if both are equal
+        return fileHashText == sb.ToString();	//check if both are equal
     }
 
     public static void RemoveHash(ref byte[] fromThis)
@@ -403,9 +397,7 @@ public class Tools
         MD5CryptoServiceProvider md5Hash = new MD5CryptoServiceProvider();
         byte[] hashBytes = md5Hash.ComputeHash(data);
 
-        string sBuilder = BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToLower();
-
-        return sBuilder;
+        return BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToLower();
     }
 
     //Overwrites 
@@ -649,9 +641,9 @@ public class Tools
     {
         List<byte> bytes = new List<byte>();
 
-        byte[] array = System.Text.Encoding.ASCII.GetBytes(text);
-        bytes.AddRange(BitConverter.GetBytes(array.Length));
-        bytes.AddRange(array);
+        byte[] textBytes = System.Text.Encoding.ASCII.GetBytes(text);
+        bytes.AddRange(BitConverter.GetBytes(textBytes.Length));
+        bytes.AddRange(textBytes);
         return bytes.ToArray();
     }
 
@@ -682,8 +674,7 @@ public class Tools
                 break;
 
             case EEditorSettings.TEXT:
-                string t = (string)value;
-                bytes.AddRange(GetBytes(t));
+                bytes.AddRange(GetBytes((string)value));
                 break;
         }
 
@@ -706,8 +697,7 @@ public class Tools
         }
         else if (version >= 2)
         {
-            Color32 c2 = new Color32(bytes[startIndex], bytes[startIndex + 1], bytes[startIndex + 2], bytes[startIndex + 3]);
-            c = c2;
+            c = new Color32(bytes[startIndex], bytes[startIndex + 1], bytes[startIndex + 2], bytes[startIndex + 3]);
             length = 4;
         }
         return c;
@@ -793,7 +783,7 @@ public class Tools
 
             //if node is not found default value is set for it
 
-            LevelInfo ret = new LevelInfo()
+            return new LevelInfo()
             {
                 Id = id_node != null ? id_node.Value : "0",
                 Name = name_node.Value,
@@ -807,7 +797,6 @@ public class Tools
                 AuthorTime = authorTime_node != null ? authorTime_node.Value : "0",
                 Hash = hash_node.Value,
             };
-            return ret;
         }
         catch (Exception ex)
         {
@@ -847,8 +836,7 @@ public class Tools
         hash_node.InnerText = li.Hash;
 
         //save data
-        byte[] unItems = System.Text.Encoding.UTF8.GetBytes(document.OuterXml);
-        return EncryptBytes(unItems);
+        return EncryptBytes(System.Text.Encoding.UTF8.GetBytes(document.OuterXml));
     }
 
     internal static byte[] EncryptBytes(byte[] plainBytes)
@@ -863,10 +851,10 @@ public class Tools
             "INFO_FILE_PASSWORD_PLACEHOLDER", null);
 
         //set length of key
-        byte[] GivKey = pdb.GetBytes(32);
+        byte[] key = pdb.GetBytes(32);
 
-        //cipher method, create initialized vector for CBC mode, using GiveKey
-        ICryptoTransform encryptor = cipher.CreateEncryptor(GivKey, cipher.IV);
+        //cipher method, create initialized vector for CBC mode, using key
+        ICryptoTransform encryptor = cipher.CreateEncryptor(key, cipher.IV);
 
         //create memStream to process how to save encoded data...
         MemoryStream memStream = new MemoryStream();
@@ -883,11 +871,11 @@ public class Tools
         cryptoStream.Close();
 
         //get array with cipherBytes
-        byte[] CipherBytes = memStream.ToArray();
+        byte[] cipherBytes = memStream.ToArray();
 
-        byte[] ret = new byte[cipher.IV.Length + CipherBytes.Length];
+        byte[] ret = new byte[cipher.IV.Length + cipherBytes.Length];
         Buffer.BlockCopy(cipher.IV, 0, ret, 0, cipher.IV.Length);
-        Buffer.BlockCopy(CipherBytes, 0, ret, cipher.IV.Length, CipherBytes.Length);
+        Buffer.BlockCopy(cipherBytes, 0, ret, cipher.IV.Length, cipherBytes.Length);
 
         return ret;
     }
@@ -909,7 +897,7 @@ public class Tools
         /* convert initial data to key. The first parameter is the same value
            as used when encrypted.
         */
-        byte[] GivKey = pdb.GetBytes(32);
+        byte[] key = pdb.GetBytes(32);
 
         RijndaelManaged cipher = new RijndaelManaged();
         cipher.Mode = CipherMode.CBC;
@@ -919,13 +907,13 @@ public class Tools
          * second is the grab of beginings of our data. Part where we have stored initial
          * CBC vector.
          */
-        ICryptoTransform encryptor = cipher.CreateDecryptor(GivKey, initVect);
+        ICryptoTransform decryptor = cipher.CreateDecryptor(key, initVect);
 
         //create memStream to process how to save decoded data...
         MemoryStream memStream = new MemoryStream(cipherBytes);
         
         CryptoStream cryptoStream = new CryptoStream(memStream,
-            encryptor,
+            decryptor,
             CryptoStreamMode.Read);
 
         byte[] plainBytes = new byte[cipherBytes.Length];
