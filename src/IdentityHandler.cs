@@ -149,13 +149,13 @@ public static class IdentityHandler
             RegisterFailed("ERROR_INFORMATION_INCOMPLETE");
             return;
         }
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("request", "register_account");
-        wWWForm.AddField("name", name);
-        wWWForm.AddField("platform", Application.platform.ToString());
-        wWWForm.AddField("email", email);
-        wWWForm.AddField("pass", pass);
-        RequestHandler.SendRequest(wWWForm, Registered, RegisterFailed);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "register_account");
+        form.AddField("name", name);
+        form.AddField("platform", Application.platform.ToString());
+        form.AddField("email", email);
+        form.AddField("pass", pass);
+        RequestHandler.SendRequest(form, Registered, RegisterFailed);
     }
 
     /// <summary>
@@ -170,10 +170,10 @@ public static class IdentityHandler
         }
         if (Pass == null)
         {
-            string @string = PlayerPrefs.GetString("RAB_Cardata", string.Empty);
-            if (!string.IsNullOrEmpty(@string))
+            string storedPass = PlayerPrefs.GetString("RAB_Cardata", string.Empty);
+            if (!string.IsNullOrEmpty(storedPass))
             {
-                Pass = Convert.FromBase64String(@string);
+                Pass = Convert.FromBase64String(storedPass);
             }
         }
         if (string.IsNullOrEmpty(PlayerName) || Pass == null)
@@ -191,14 +191,14 @@ public static class IdentityHandler
             return;
         }
         SavePass = savepass;
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("request", "get_session_n");
-        wWWForm.AddField("name", name);
-        wWWForm.AddField("pass", pass);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "get_session_n");
+        form.AddField("name", name);
+        form.AddField("pass", pass);
         // The password is kept encrypted in memory before the reply arrives, so LoggedIn can
         // persist it without seeing the plain text.
         Pass = Tools.EncryptBytes(Encoding.UTF8.GetBytes(pass));
-        RequestHandler.SendRequest(wWWForm, LoggedIn, FailedLogin);
+        RequestHandler.SendRequest(form, LoggedIn, FailedLogin);
     }
 
     public static void Login()
@@ -209,23 +209,23 @@ public static class IdentityHandler
             return;
         }
         // Zero bytes are removed after decryption.
-        List<byte> list = new List<byte>();
+        List<byte> passBytes = new List<byte>();
         foreach (byte b in Tools.DecryptBytes(Pass))
         {
             if (b != 0)
             {
-                list.Add(b);
+                passBytes.Add(b);
             }
         }
-        string pass = Encoding.UTF8.GetString(list.ToArray());
+        string pass = Encoding.UTF8.GetString(passBytes.ToArray());
         // savepass is false here, and the stored copy stays as it was.
         Login(PlayerName, pass, false);
     }
 
     private static void LoggedIn(string json)
     {
-        Dictionary<string, object> dictionary = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
-        if (dictionary == null)
+        Dictionary<string, object> session = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
+        if (session == null)
         {
             FailedLogin("ERROR_INVALID_RESPONSE");
             return;
@@ -234,11 +234,11 @@ public static class IdentityHandler
         {
             // Any missing field throws, and the catch reports a server error; fields assigned
             // before the failure keep their new values.
-            PlayerId = int.Parse(dictionary["PlayerId"].ToString());
-            PlayerName = dictionary["PlayerName"].ToString();
+            PlayerId = int.Parse(session["PlayerId"].ToString());
+            PlayerName = session["PlayerName"].ToString();
             PlayerPrefs.SetString("RAB_PlayerName", PlayerName);
-            Email = dictionary["Email"].ToString();
-            SessionKey = dictionary["Session"].ToString();
+            Email = session["Email"].ToString();
+            SessionKey = session["Session"].ToString();
             UILogin.Instance.ShowWelcomeMessage(true);
             SocialRequests.TrySynchronizeFriends();
             if (SavePass)
@@ -298,15 +298,15 @@ public static class IdentityHandler
 
     public static void ResetPassword(string name)
     {
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("request", "request_password_reset");
-        wWWForm.AddField("name", name);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "request_password_reset");
+        form.AddField("name", name);
         // Both outcomes go to one handler, so an error string and a success reply are mapped the
         // same way.
-        RequestHandler.SendRequest(wWWForm, PaswordResetDone, PaswordResetDone);
+        RequestHandler.SendRequest(form, PasswordResetDone, PasswordResetDone);
     }
 
-    private static void PaswordResetDone(string msg)
+    private static void PasswordResetDone(string msg)
     {
         switch (msg)
         {
@@ -341,12 +341,12 @@ public static class IdentityHandler
 
     public static void UpdateAccountInfos(string pass, string newpass, string email)
     {
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("request", "update_account_info");
-        wWWForm.AddField("pass", pass);
-        wWWForm.AddField("new_pass", newpass);
-        wWWForm.AddField("email", email);
-        RequestHandler.SendRequest(wWWForm, AccountUpdated, AccountUpdated);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "update_account_info");
+        form.AddField("pass", pass);
+        form.AddField("new_pass", newpass);
+        form.AddField("email", email);
+        RequestHandler.SendRequest(form, AccountUpdated, AccountUpdated);
     }
 
     private static void AccountUpdated(string res)
@@ -375,11 +375,11 @@ public static class IdentityHandler
                 bool succeeded = false;
                 try
                 {
-                    Dictionary<string, object> dictionary = MiniJSON.Json.Deserialize(res) as Dictionary<string, object>;
-                    if (dictionary != null)
+                    Dictionary<string, object> changes = MiniJSON.Json.Deserialize(res) as Dictionary<string, object>;
+                    if (changes != null)
                     {
                         object value;
-                        if (dictionary.TryGetValue("pass", out value))
+                        if (changes.TryGetValue("pass", out value))
                         {
                             Pass = Tools.EncryptBytes(Encoding.UTF8.GetBytes(value as string));
                             // The new password is written to storage only if one was already
@@ -389,7 +389,7 @@ public static class IdentityHandler
                                 PlayerPrefs.SetString("RAB_Cardata", Convert.ToBase64String(Pass));
                             }
                         }
-                        if (dictionary.TryGetValue("email", out value))
+                        if (changes.TryGetValue("email", out value))
                         {
                             Email = (value as string);
                         }
@@ -448,14 +448,14 @@ public static class IdentityHandler
 
     public static void Logout()
     {
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("request", "end_session");
-        wWWForm.AddField("id", PlayerId);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "end_session");
+        form.AddField("id", PlayerId);
         // The request is built before local state is cleared below, so it still carries the old id
         // and session.
-        wWWForm.AddField("session", (!string.IsNullOrEmpty(SessionKey)) ? SessionKey : string.Empty);
+        form.AddField("session", (!string.IsNullOrEmpty(SessionKey)) ? SessionKey : string.Empty);
         UILogin.Instance.ShowWelcomeMessage(false);
-        RequestHandler.SendRequest(wWWForm, null, null);
+        RequestHandler.SendRequest(form, null, null);
         Pass = null;
         Email = string.Empty;
         SessionKey = string.Empty;
