@@ -49,16 +49,16 @@ public class SocialRequests
 
     public static void UpdateFriends()
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "get_friends");
-        RequestHandler.SendRequest(wwwform, new Action<string>(GotFriends), new Action<string>(FailedGettingFriends));
+        WWWForm form = new WWWForm();
+        form.AddField("request", "get_friends");
+        RequestHandler.SendRequest(form, new Action<string>(GotFriends), new Action<string>(FailedGettingFriends));
     }
 
     public static void CheckForSocialUpdates()
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "check_social_updates");
-        RequestHandler.SendRequest(wwwform, new Action<string>(SocialUpdatesReceived), null);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "check_social_updates");
+        RequestHandler.SendRequest(form, new Action<string>(SocialUpdatesReceived), null);
     }
 
     /// <summary>
@@ -67,22 +67,22 @@ public class SocialRequests
     /// </summary>
     private static void SocialUpdatesReceived(string json)
     {
-        Dictionary<string, object> dictionary = Json.Deserialize(json) as Dictionary<string, object>;
-        if (dictionary != null)
+        Dictionary<string, object> updates = Json.Deserialize(json) as Dictionary<string, object>;
+        if (updates != null)
         {
-            object value;
-            object value2;
-            int num = 0;
-            int num2 = 0;
-            if (dictionary.TryGetValue("NewFriends", out value))
+            object friendsValue;
+            object challengesValue;
+            int newFriends = 0;
+            int newChallenges = 0;
+            if (updates.TryGetValue("NewFriends", out friendsValue))
             {
-                int.TryParse(value.ToString(), out num);
+                int.TryParse(friendsValue.ToString(), out newFriends);
             }
-            if (dictionary.TryGetValue("NewChallenges", out value2))
+            if (updates.TryGetValue("NewChallenges", out challengesValue))
             {
-                int.TryParse(value2.ToString(), out num2);
+                int.TryParse(challengesValue.ToString(), out newChallenges);
             }
-            if (num > 0)
+            if (newFriends > 0)
             {
                 if (NewFriends != null)
                 {
@@ -92,7 +92,7 @@ public class SocialRequests
                 // array; wait for FriendsUpdated to see the new list.
                 UpdateFriends();
             }
-            if (num2 > 0)
+            if (newChallenges > 0)
             {
                 if (NewChallenges != null)
                 {
@@ -120,26 +120,26 @@ public class SocialRequests
 
     public static void MakeFriend(int playerId)
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "make_friend");
-        wwwform.AddField("player", playerId);
-        RequestHandler.SendRequest(wwwform, new Action<string>(FriendsChanged), null);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "make_friend");
+        form.AddField("player", playerId);
+        RequestHandler.SendRequest(form, new Action<string>(FriendsChanged), null);
     }
 
     public static void Unfriend(int playerId)
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "cancel_friendship");
-        wwwform.AddField("player", playerId);
-        RequestHandler.SendRequest(wwwform, new Action<string>(FriendsChanged), null);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "cancel_friendship");
+        form.AddField("player", playerId);
+        RequestHandler.SendRequest(form, new Action<string>(FriendsChanged), null);
     }
 
     public static void BlockPlayer(int playerId)
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "block_player");
-        wwwform.AddField("player", playerId);
-        RequestHandler.SendRequest(wwwform, new Action<string>(FriendsChanged), null);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "block_player");
+        form.AddField("player", playerId);
+        RequestHandler.SendRequest(form, new Action<string>(FriendsChanged), null);
     }
 
     /// <summary>
@@ -152,13 +152,13 @@ public class SocialRequests
 
     public static void SynchronizeFriends(string[] arrIdents)
     {
-        string value = string.Join(",", arrIdents);
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "synchronize_friends");
-        wwwform.AddField("idents", value);
+        string idents = string.Join(",", arrIdents);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "synchronize_friends");
+        form.AddField("idents", idents);
         // Success and failure both go to FriendsChanged, so the list is refreshed even when the
         // sync request fails.
-        RequestHandler.SendRequest(wwwform, new Action<string>(FriendsChanged), new Action<string>(FriendsChanged));
+        RequestHandler.SendRequest(form, new Action<string>(FriendsChanged), new Action<string>(FriendsChanged));
     }
 
     private static void FailedGettingIOSFriends(string error)
@@ -168,27 +168,27 @@ public class SocialRequests
 
     public static void SearchForPlayers(string name, Action<string> callback, Action<string> errorCallback)
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "search_players");
-        wwwform.AddField("name", name);
-        RequestHandler.SendRequest(wwwform, callback, errorCallback);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "search_players");
+        form.AddField("name", name);
+        RequestHandler.SendRequest(form, callback, errorCallback);
     }
 
     public static void UpdateChallenges()
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "get_challenges");
-        RequestHandler.SendRequest(wwwform, new Action<string>(GotChallenges), new Action<string>(FailedGettingChallenges));
+        WWWForm form = new WWWForm();
+        form.AddField("request", "get_challenges");
+        RequestHandler.SendRequest(form, new Action<string>(GotChallenges), new Action<string>(FailedGettingChallenges));
     }
 
     public static void DeclineChallenge(int player, string track, bool official)
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "delete_challenge");
-        wwwform.AddField("player", player);
-        wwwform.AddField("track", track);
-        wwwform.AddField("official", official.ToString());
-        RequestHandler.SendRequest(wwwform, new Action<string>(ChallengesChanged), null);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "delete_challenge");
+        form.AddField("player", player);
+        form.AddField("track", track);
+        form.AddField("official", official.ToString());
+        RequestHandler.SendRequest(form, new Action<string>(ChallengesChanged), null);
     }
 
     public static void IssueChallenge(int player, string track, string trackHash, bool official, double time, string ghost, Action<string> callback)
@@ -198,33 +198,33 @@ public class SocialRequests
         time /= 1000.0;
         // Formatted with the invariant culture (a dot in every locale); the same string is hashed
         // into "tc".
-        string arg = string.Format(CultureInfo.InvariantCulture, "{0:F9}", time);
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "issue_challenge");
-        wwwform.AddField("player", player);
-        wwwform.AddField("track", track);
-        wwwform.AddField("th", trackHash);
-        wwwform.AddField("official", official.ToString());
-        wwwform.AddField("time", arg);
-        wwwform.AddField("tc", Tools.ComputeTimeHash(track, arg, trackHash));
-        wwwform.AddField("ghost", ghost);
+        string seconds = string.Format(CultureInfo.InvariantCulture, "{0:F9}", time);
+        WWWForm form = new WWWForm();
+        form.AddField("request", "issue_challenge");
+        form.AddField("player", player);
+        form.AddField("track", track);
+        form.AddField("th", trackHash);
+        form.AddField("official", official.ToString());
+        form.AddField("time", seconds);
+        form.AddField("tc", Tools.ComputeTimeHash(track, seconds, trackHash));
+        form.AddField("ghost", ghost);
         // The caller's callback runs first, then ChallengesChanged refreshes the list; the
         // combined delegate is also used as the error handler, so the refresh happens even on
         // failure.
         callback = (Action<string>)Delegate.Combine(callback, new Action<string>(ChallengesChanged));
-        RequestHandler.SendRequest(wwwform, callback, callback);
+        RequestHandler.SendRequest(form, callback, callback);
     }
 
     public static void GetChallengeGhost(int player, string track, bool official, Action<string> callback)
     {
-        WWWForm wwwform = new WWWForm();
-        wwwform.AddField("request", "get_challenge_ghost");
-        wwwform.AddField("player", player);
-        wwwform.AddField("track", track);
-        wwwform.AddField("official", official.ToString());
+        WWWForm form = new WWWForm();
+        form.AddField("request", "get_challenge_ghost");
+        form.AddField("player", player);
+        form.AddField("track", track);
+        form.AddField("official", official.ToString());
         // One callback serves both outcomes, so it receives either the ghost data or an error
         // string and must tell them apart itself.
-        RequestHandler.SendRequest(wwwform, callback, callback);
+        RequestHandler.SendRequest(form, callback, callback);
     }
 
     private static void ChallengesChanged(string response)
@@ -238,37 +238,37 @@ public class SocialRequests
     /// </summary>
     private static void GotChallenges(string json)
     {
-        List<object> list = Json.Deserialize(json) as List<object>;
-        List<ChallengeItem> list2 = new List<ChallengeItem>();
-        if (list != null)
+        List<object> records = Json.Deserialize(json) as List<object>;
+        List<ChallengeItem> challenges = new List<ChallengeItem>();
+        if (records != null)
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < records.Count; i++)
             {
                 try
                 {
-                    Dictionary<string, object> dictionary = list[i] as Dictionary<string, object>;
-                    int player = int.Parse(dictionary["PlayerId"] as string);
-                    int track = int.Parse(dictionary["TrackId"] as string);
-                    string trackName = dictionary["TrackName"] as string;
-                    string playerName = dictionary["PlayerName"] as string;
-                    string text = dictionary["ChallengeTime"] as string;
-                    double timeToBeat = double.Parse(dictionary["TrackTime"] as string, CultureInfo.InvariantCulture);
-                    string text2 = dictionary["Official"] as string;
-                    DateTime changllengeTime = DateTime.MinValue;
+                    Dictionary<string, object> record = records[i] as Dictionary<string, object>;
+                    int player = int.Parse(record["PlayerId"] as string);
+                    int track = int.Parse(record["TrackId"] as string);
+                    string trackName = record["TrackName"] as string;
+                    string playerName = record["PlayerName"] as string;
+                    string challengeTimeText = record["ChallengeTime"] as string;
+                    double timeToBeat = double.Parse(record["TrackTime"] as string, CultureInfo.InvariantCulture);
+                    string official = record["Official"] as string;
+                    DateTime challengeTime = DateTime.MinValue;
                     // If the date cannot be parsed, ChallengeTime stays DateTime.MinValue; parsed
                     // values are read as UTC.
-                    DateTime.TryParseExact(text, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out changllengeTime);
+                    DateTime.TryParseExact(challengeTimeText, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out challengeTime);
                     ChallengeItem item = new ChallengeItem
                     {
                         Challenger = player,
                         Track = track,
                         TrackName = trackName,
                         PlayerName = playerName,
-                        ChallengeTime = changllengeTime,
+                        ChallengeTime = challengeTime,
                         TimeToBeat = timeToBeat,
-                        OfficialTrack = (text2 == "1")
+                        OfficialTrack = (official == "1")
                     };
-                    list2.Add(item);
+                    challenges.Add(item);
                 }
                 catch
                 {
@@ -277,7 +277,7 @@ public class SocialRequests
         }
         // The whole array is replaced, never merged, so challenges missing from this reply
         // disappear.
-        Challenges = list2.ToArray();
+        Challenges = challenges.ToArray();
         if (ChallengesUpdated != null)
         {
             ChallengesUpdated();
@@ -300,21 +300,21 @@ public class SocialRequests
     /// </summary>
     private static void GotFriends(string json)
     {
-        List<object> list = Json.Deserialize(json) as List<object>;
-        List<FriendItem> list2 = new List<FriendItem>();
-        if (list != null)
+        List<object> records = Json.Deserialize(json) as List<object>;
+        List<FriendItem> friends = new List<FriendItem>();
+        if (records != null)
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < records.Count; i++)
             {
                 try
                 {
-                    Dictionary<string, object> dictionary = list[i] as Dictionary<string, object>;
-                    int id = int.Parse(dictionary["PlayerId"] as string);
-                    string name = dictionary["PlayerName"] as string;
+                    Dictionary<string, object> record = records[i] as Dictionary<string, object>;
+                    int id = int.Parse(record["PlayerId"] as string);
+                    string name = record["PlayerName"] as string;
                     // Only the exact string "1" counts as true; numeric JSON values fail the
                     // string cast and read as false.
-                    bool following = dictionary["Following"] as string == "1";
-                    bool followed = dictionary["Followed"] as string == "1";
+                    bool following = record["Following"] as string == "1";
+                    bool followed = record["Followed"] as string == "1";
                     FriendItem item = new FriendItem
                     {
                         Id = id,
@@ -322,14 +322,14 @@ public class SocialRequests
                         Following = following,
                         Followed = followed
                     };
-                    list2.Add(item);
+                    friends.Add(item);
                 }
                 catch
                 {
                 }
             }
         }
-        Friends = list2.ToArray();
+        Friends = friends.ToArray();
         if (FriendsUpdated != null)
         {
             FriendsUpdated();
