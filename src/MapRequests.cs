@@ -107,45 +107,45 @@ public static class MapRequests
         }
         // Milliseconds to seconds, e.g. 83456 becomes 83.456.
         time /= 1000.0;
-        string t = time.ToString(CultureInfo.InvariantCulture);
-        var data_ = new WWWForm();
-        data_.AddField("request", "submit_track");
-        data_.AddField("name", name);
-        data_.AddField("hash", hash);
-        data_.AddField("laps", laps);
-        data_.AddField("cps", cps);
-        data_.AddField("version", 2);
-        data_.AddField("time", t);
-        // The time hash covers the same string t that is sent as "time", so both must stay in one
+        string seconds = time.ToString(CultureInfo.InvariantCulture);
+        var form = new WWWForm();
+        form.AddField("request", "submit_track");
+        form.AddField("name", name);
+        form.AddField("hash", hash);
+        form.AddField("laps", laps);
+        form.AddField("cps", cps);
+        form.AddField("version", 2);
+        form.AddField("time", seconds);
+        // The time hash covers the same seconds string that is sent as "time", so both must stay in one
         // format. The track argument is "0" here, while UploadBestTime passes the track id.
-        data_.AddField("tc", Tools.ComputeTimeHash("0", t, hash));
-        data_.AddField("ghost", ghost);
-        data_.AddField("edit", (int)editFlag);
-        data_.AddBinaryData("data", data);
+        form.AddField("tc", Tools.ComputeTimeHash("0", seconds, hash));
+        form.AddField("ghost", ghost);
+        form.AddField("edit", (int)editFlag);
+        form.AddBinaryData("data", data);
 
-        RequestHandler.SendRequest(data_, callback, error);
+        RequestHandler.SendRequest(form, callback, error);
     }
 
     public static void ReportTrackPlayed(int track, string hash)
     {
-        var data = new WWWForm();
-        data.AddField("request", "track_played");
-        data.AddField("track", track);
-        data.AddField("th", hash);
+        var form = new WWWForm();
+        form.AddField("request", "track_played");
+        form.AddField("track", track);
+        form.AddField("th", hash);
 
-        RequestHandler.SendRequest(data, null, null);
+        RequestHandler.SendRequest(form, null, null);
     }
 
     public static void ReportTrack(int track, string hash, EReportCategories category, string description)
     {
-        var data = new WWWForm();
-        data.AddField("request", "report_track");
-        data.AddField("track", track);
-        data.AddField("th", hash);
-        data.AddField("cat", category.ToString());
-        data.AddField("desc", description);
+        var form = new WWWForm();
+        form.AddField("request", "report_track");
+        form.AddField("track", track);
+        form.AddField("th", hash);
+        form.AddField("cat", category.ToString());
+        form.AddField("desc", description);
 
-        RequestHandler.SendRequest(data, null, null);
+        RequestHandler.SendRequest(form, null, null);
     }
 
     public static void UploadBestTime(string track, double time, string ghost, Action<string> callback, string trackHash, bool official)
@@ -153,105 +153,105 @@ public static class MapRequests
         time /= 1000.0;
         // Nine decimal places, e.g. 83456 ms is sent as 83.456000000, with a dot in every locale.
         // The "tc" hash below covers this exact string.
-        string t = string.Format(CultureInfo.InvariantCulture, "{0:F9}", time);
-        var data = new WWWForm();
-        data.AddField("request", "submit_best_time");
-        data.AddField("track", track);
-        data.AddField("time", t);
-        data.AddField("ghost", ghost);
-        data.AddField("th", trackHash);
-        data.AddField("tc", Tools.ComputeTimeHash(track, t, trackHash));
-        data.AddField("official", official.ToString());
+        string seconds = string.Format(CultureInfo.InvariantCulture, "{0:F9}", time);
+        var form = new WWWForm();
+        form.AddField("request", "submit_best_time");
+        form.AddField("track", track);
+        form.AddField("time", seconds);
+        form.AddField("ghost", ghost);
+        form.AddField("th", trackHash);
+        form.AddField("tc", Tools.ComputeTimeHash(track, seconds, trackHash));
+        form.AddField("official", official.ToString());
 
         // Success and failure both go to the same callback, which receives the error text on
         // failure, so it must tell an error reply from a normal one.
-        RequestHandler.SendRequest(data, callback, callback);
+        RequestHandler.SendRequest(form, callback, callback);
     }
 
     public static void GetBestTimes(string track, int pos, int count, Action<string> callback, bool official)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_best_times");
-        data.AddField("track", track);
-        data.AddField("pos", pos);
-        data.AddField("count", count);
-        data.AddField("official", official.ToString());
+        var form = new WWWForm();
+        form.AddField("request", "get_best_times");
+        form.AddField("track", track);
+        form.AddField("pos", pos);
+        form.AddField("count", count);
+        form.AddField("official", official.ToString());
 
-        RequestHandler.SendRequest(data, callback, null);
+        RequestHandler.SendRequest(form, callback, null);
     }
 
     public static void GetBestTimesFriends(string track, string pIds, Action<string> callback, bool official)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_best_times_friends");
-        data.AddField("track", track);
-        data.AddField("ids", pIds);
-        data.AddField("official", official.ToString());
-        RequestHandler.SendRequest(data, callback, null);
+        var form = new WWWForm();
+        form.AddField("request", "get_best_times_friends");
+        form.AddField("track", track);
+        form.AddField("ids", pIds);
+        form.AddField("official", official.ToString());
+        RequestHandler.SendRequest(form, callback, null);
     }
 
     public static void GetOwnRanking(string track, Action<string> callback, bool official)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_ranking");
-        data.AddField("track", track);
-        data.AddField("official", official.ToString());
-        RequestHandler.SendRequest(data, callback, callback);
+        var form = new WWWForm();
+        form.AddField("request", "get_ranking");
+        form.AddField("track", track);
+        form.AddField("official", official.ToString());
+        RequestHandler.SendRequest(form, callback, callback);
     }
 
     public static void GetOwnFriendsRanking(string track, string pids, Action<string> callback, bool official)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_friends_ranking");
-        data.AddField("track", track);
-        data.AddField("ids", pids);
-        data.AddField("official", official.ToString());
-        RequestHandler.SendRequest(data, callback, callback);
+        var form = new WWWForm();
+        form.AddField("request", "get_friends_ranking");
+        form.AddField("track", track);
+        form.AddField("ids", pids);
+        form.AddField("official", official.ToString());
+        RequestHandler.SendRequest(form, callback, callback);
     }
 
     public static void GetOwnRating(int track, Action<string> callback)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_rating_player");
-        data.AddField("track", track);
-        RequestHandler.SendRequest(data, callback, callback);
+        var form = new WWWForm();
+        form.AddField("request", "get_rating_player");
+        form.AddField("track", track);
+        RequestHandler.SendRequest(form, callback, callback);
     }
 
     public static void GetRating(int track, Action<string> callback)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_rating");
-        data.AddField("track", track);
-        RequestHandler.SendRequest(data, callback, callback);
+        var form = new WWWForm();
+        form.AddField("request", "get_rating");
+        form.AddField("track", track);
+        RequestHandler.SendRequest(form, callback, callback);
     }
 
     public static void RateTrack(int track, int rating, string hash)
     {
-        var data = new WWWForm();
-        data.AddField("request", "rate_track");
-        data.AddField("track", track);
-        data.AddField("rating", rating);
-        data.AddField("th", hash);
+        var form = new WWWForm();
+        form.AddField("request", "rate_track");
+        form.AddField("track", track);
+        form.AddField("rating", rating);
+        form.AddField("th", hash);
 
-        RequestHandler.SendRequest(data, null, null);
+        RequestHandler.SendRequest(form, null, null);
     }
 
     public static void GetGhost(string track, int player, Action<string> callback, bool official)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_ghost");
-        data.AddField("player", player);
-        data.AddField("track", track);
-        data.AddField("official", official.ToString());
-        RequestHandler.SendRequest(data, callback, null);
+        var form = new WWWForm();
+        form.AddField("request", "get_ghost");
+        form.AddField("player", player);
+        form.AddField("track", track);
+        form.AddField("official", official.ToString());
+        RequestHandler.SendRequest(form, callback, null);
     }
 
     public static void GetDynamicTrackInfos(string ids, Action<string> callback)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_track_infos");
-        data.AddField("ids", ids);
-        RequestHandler.SendRequest(data, callback, null);
+        var form = new WWWForm();
+        form.AddField("request", "get_track_infos");
+        form.AddField("ids", ids);
+        RequestHandler.SendRequest(form, callback, null);
     }
 
     /// <summary>
@@ -260,31 +260,31 @@ public static class MapRequests
     /// </summary>
     private static void GetTrackIds(ELevelSelectionMethod sel, string order, int pos, int amount, bool editor)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_track_ids");
-        data.AddField("sort", GetSelectionMethod(sel));
-        data.AddField("pos", pos);
-        data.AddField("count", amount);
-        data.AddField("editor", editor.ToString());
+        var form = new WWWForm();
+        form.AddField("request", "get_track_ids");
+        form.AddField("sort", GetSelectionMethod(sel));
+        form.AddField("pos", pos);
+        form.AddField("count", amount);
+        form.AddField("editor", editor.ToString());
         switch (sel)
         {
             case ELevelSelectionMethod.PLAYER_IDS:
-                data.AddField("players", order);
+                form.AddField("players", order);
                 break;
 
             case ELevelSelectionMethod.NAME:
             case ELevelSelectionMethod.PLAYERNAME:
-                data.AddField("name", order);
+                form.AddField("name", order);
                 break;
 
             default:
-                data.AddField("dir", order);
+                form.AddField("dir", order);
                 break;
         }
 
         // Stored so a later listing can cancel it. The error handler is null, so a failed or
         // cancelled id request never reaches RequestCallback.
-        ReqGuid = RequestHandler.SendRequest(data, OnIdsReceived, null);
+        ReqGuid = RequestHandler.SendRequest(form, OnIdsReceived, null);
     }
 
     /// <summary>
@@ -306,37 +306,37 @@ public static class MapRequests
                 // A malformed entry is skipped, and its track is left out of the listing.
                 try
                 {
-                    var obj = o as Dictionary<string, object>;
-                    int id = int.Parse(obj["TrackId"] as string);
-                    float rat = float.Parse(obj["Rating"] as string, CultureInfo.InvariantCulture);
-                    int ratingC = int.Parse(obj["RatingCount"] as string);
+                    var track = o as Dictionary<string, object>;
+                    int id = int.Parse(track["TrackId"] as string);
+                    float rating = float.Parse(track["Rating"] as string, CultureInfo.InvariantCulture);
+                    int ratingCount = int.Parse(track["RatingCount"] as string);
                     // Playcount stays -1 only when the key is absent. A value that is present but
                     // not a number gives 0, since TryParse writes 0 on failure. MyTime gives 0 in
                     // both cases.
                     int plays = -1, time = 0;
                     object playcount;
-                    obj.TryGetValue("Playcount", out playcount);
-                    object mytime;
-                    obj.TryGetValue("MyTime", out mytime);
-                    string lastPlays = null;
-                    object lastPl;
-                    obj.TryGetValue("LastPlayed", out lastPl);
+                    track.TryGetValue("Playcount", out playcount);
+                    object myTime;
+                    track.TryGetValue("MyTime", out myTime);
+                    string lastPlayed = null;
+                    object lastPlayedValue;
+                    track.TryGetValue("LastPlayed", out lastPlayedValue);
                     if (playcount != null)
                     {
                         string pStr = playcount.ToString();
                         int.TryParse(pStr, out plays);
                     }
-                    if (mytime != null)
+                    if (myTime != null)
                     {
-                        string pStr = mytime.ToString();
+                        string pStr = myTime.ToString();
                         int.TryParse(pStr, out time);
                     }
-                    if (lastPl != null)
+                    if (lastPlayedValue != null)
                     {
-                        lastPlays = lastPl.ToString();
+                        lastPlayed = lastPlayedValue.ToString();
                     }
                     // The server rating is divided by 5, e.g. 4 becomes 0.8.
-                    TrackRatingsAndIds[id] = new RatingItem { Rating = rat / 5f, RatingCount = ratingC, Playcount = plays, MyTime = time, LastPlayed = lastPlays };
+                    TrackRatingsAndIds[id] = new RatingItem { Rating = rating / 5f, RatingCount = ratingCount, Playcount = plays, MyTime = time, LastPlayed = lastPlayed };
                     // Only tracks missing from the cache are downloaded. Cached ones are read from
                     // there when served.
                     if (LevelDataManager.GetTrack(ELevelLocation.CACHE, id) == null)
@@ -368,11 +368,11 @@ public static class MapRequests
 
     public static void GetTrackData(string ids, Action<string> callback)
     {
-        var data = new WWWForm();
-        data.AddField("request", "get_tracks");
-        data.AddField("tracks", ids);
+        var form = new WWWForm();
+        form.AddField("request", "get_tracks");
+        form.AddField("tracks", ids);
         // Overwrites ReqGuid, so cancelling a listing also cancels this second stage.
-        ReqGuid = RequestHandler.SendRequest(data, callback, null);
+        ReqGuid = RequestHandler.SendRequest(form, callback, null);
     }
 
     public static void CacheTracksFromResponse(string json)
@@ -386,11 +386,11 @@ public static class MapRequests
             {
                 try
                 {
-                    var tinfo = response[i] as Dictionary<string, object>;
+                    var entry = response[i] as Dictionary<string, object>;
 
                     byte[] levelData, infoData, ghostData;
 
-                    GetTrackInfoFromResponse(tinfo, out levelData, out infoData, out ghostData);
+                    GetTrackInfoFromResponse(entry, out levelData, out infoData, out ghostData);
 
                     trackData[i] = new byte[][] { levelData, infoData, ghostData };
                 }
@@ -437,16 +437,16 @@ public static class MapRequests
         resp.TryGetValue("InfoVersion", out infoVerObj);
         object uploadTime;
         resp.TryGetValue("UploadTime", out uploadTime);
-        object authortime;
-        resp.TryGetValue("AuthorTime", out authortime);
+        object authorTime;
+        resp.TryGetValue("AuthorTime", out authorTime);
 
         int infoVer;
         // Info version 2 or above selects the v2 hash. An unparsable version counts as older.
-        bool is_v2 = int.TryParse(infoVerObj.ToString(), out infoVer) && (infoVer >= 2);
+        bool isV2 = int.TryParse(infoVerObj.ToString(), out infoVer) && (infoVer >= 2);
 
         // The hash is computed locally over the "level" entry unzipped from the track data, not
         // over the raw download.
-        var levelData_ = Tools.ReadFromZip(levelData, "level");
+        var level = Tools.ReadFromZip(levelData, "level");
 
         var info = new LevelInfo
         {
@@ -459,8 +459,8 @@ public static class MapRequests
             Checkpoints = cpCount.ToString(),
             Version = infoVerObj.ToString(),
             UploadTime = uploadTime.ToString(),
-            AuthorTime = authortime.ToString(),
-            Hash = Tools.GetHash(levelData_, is_v2),
+            AuthorTime = authorTime.ToString(),
+            Hash = Tools.GetHash(level, isV2),
         };
 
         infoData = Tools.ConstructInfoFile(info);
@@ -469,8 +469,8 @@ public static class MapRequests
     private static void ServeRequestedLevelData()
     {
         // True as soon as at least one track id was parsed.
-        bool twoOrMoreTracks = TrackRatingsAndIds != null && TrackRatingsAndIds.Count > 0;
-        if (!twoOrMoreTracks)
+        bool anyTracks = TrackRatingsAndIds != null && TrackRatingsAndIds.Count > 0;
+        if (!anyTracks)
         {
             RequestCallback(new LevelData[0]);
         }
@@ -483,16 +483,16 @@ public static class MapRequests
             {
                 if (track != null)
                 {
-                    RatingItem ri = TrackRatingsAndIds[track.Id];
-                    track.Rating = ri.Rating;
-                    track.RatingCount = ri.RatingCount;
-                    track.Playcount = ri.Playcount;
-                    track.MyTime = ri.MyTime;
-                    DateTime last;
+                    RatingItem rating = TrackRatingsAndIds[track.Id];
+                    track.Rating = rating.Rating;
+                    track.RatingCount = rating.RatingCount;
+                    track.Playcount = rating.Playcount;
+                    track.MyTime = rating.MyTime;
+                    DateTime lastPlayed;
                     // The text is read as UTC and converted to local time. A missing or unparsable
                     // value leaves DateTime.MinValue.
-                    DateTime.TryParseExact(ri.LastPlayed, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out last);
-                    track.LastPlayed = last;
+                    DateTime.TryParseExact(rating.LastPlayed, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out lastPlayed);
+                    track.LastPlayed = lastPlayed;
                 }
             }
             if (RequestCallback != null)
