@@ -323,13 +323,11 @@ public static class MapRequests
                     track.TryGetValue("LastPlayed", out lastPlayedValue);
                     if (playcount != null)
                     {
-                        string pStr = playcount.ToString();
-                        int.TryParse(pStr, out plays);
+                        int.TryParse(playcount.ToString(), out plays);
                     }
                     if (myTime != null)
                     {
-                        string pStr = myTime.ToString();
-                        int.TryParse(pStr, out time);
+                        int.TryParse(myTime.ToString(), out time);
                     }
                     if (lastPlayedValue != null)
                     {
@@ -412,8 +410,7 @@ public static class MapRequests
     /// </summary>
     private static void GetTrackInfoFromResponse(Dictionary<string, object> resp, out byte[] levelData, out byte[] infoData, out byte[] ghostData)
     {
-        string levelDataStr = resp["TrackData"].ToString();
-        levelData = Convert.FromBase64String(levelDataStr);
+        levelData = Convert.FromBase64String(resp["TrackData"].ToString());
 
         string ghostDataStr = resp["MyGhost"].ToString();
         // An empty MyGhost means no ghost and gives a null array.

@@ -175,8 +175,7 @@ public class UIChallengePopup : MonoBehaviour
         {
             return;
         }
-        byte[] ghost = Convert.FromBase64String(strGhost);
-        GhostController.ChallengeGhost = ghost;
+        GhostController.ChallengeGhost = Convert.FromBase64String(strGhost);
         Level.LevelToLoadPath = LevelDataManager.SelectedLevelData.FilePath;
         LoadingScreen.Load("InGame");
     }

@@ -164,8 +164,7 @@ public class UIHighscorePopup : MonoBehaviour
     private void GhostDataReceived(string strGhost)
     {
         // The ghost is kept for the InGame scene, and the level path is set before loading it.
-        byte[] bGhost = System.Convert.FromBase64String(strGhost);
-        GhostController.ChallengeGhost = bGhost;
+        GhostController.ChallengeGhost = System.Convert.FromBase64String(strGhost);
         Level.LevelToLoadPath = LevelDataManager.SelectedLevelData.FilePath;
         LoadingScreen.Load("InGame");
     }
