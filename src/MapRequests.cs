@@ -114,7 +114,7 @@ public static class MapRequests
         form.AddField("hash", hash);
         form.AddField("laps", laps);
         form.AddField("cps", cps);
-        form.AddField("version", 2);
+        form.AddField("version", Config.INFO_VERSION);
         form.AddField("time", seconds);
         // The time hash covers the same seconds string that is sent as "time", so both must stay in one
         // format. The track argument is "0" here, while UploadBestTime passes the track id.
@@ -334,7 +334,7 @@ public static class MapRequests
                         lastPlayed = lastPlayedValue.ToString();
                     }
                     // The server rating is divided by 5, e.g. 4 becomes 0.8.
-                    TrackRatingsAndIds[id] = new RatingItem { Rating = rating / 5f, RatingCount = ratingCount, Playcount = plays, MyTime = time, LastPlayed = lastPlayed };
+                    TrackRatingsAndIds[id] = new RatingItem { Rating = rating / Config.LEVEL_MAX_RATING, RatingCount = ratingCount, Playcount = plays, MyTime = time, LastPlayed = lastPlayed };
                     // Only tracks missing from the cache are downloaded. Cached ones are read from
                     // there when served.
                     if (LevelDataManager.GetTrack(ELevelLocation.CACHE, id) == null)

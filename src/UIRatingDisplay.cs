@@ -49,7 +49,7 @@ public class UIRatingDisplay : MonoBehaviour {
 
             // Scales to 0..5 and rounds to the nearest half, e.g. 0.7 becomes 3.5, giving three
             // full hearts and one half.
-            float ratingTemp = Mathf.RoundToInt((m_fValue * 5) * 2.0f) / 2.0f;
+            float ratingTemp = Mathf.RoundToInt((m_fValue * Config.LEVEL_MAX_RATING) * 2.0f) / 2.0f;
             for (int i = 1; i <= 5; i++) {
                 if (i <= ratingTemp) {
                     GameObject goFull = Instantiate(m_goHeartFull) as GameObject;

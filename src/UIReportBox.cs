@@ -39,12 +39,12 @@ public class UIReportBox : UIMessageBox
         }
 
         // Category is the index of the first checked radio button, so button order must match
-        // EReportCategories; with none checked it falls back to category 4.
+        // EReportCategories; with none checked it falls back to OTHER.
         int iRadioBtnIndex = m_arrCategories.ToList().FindIndex(btn => btn.Value);
 
         if (iRadioBtnIndex == -1)
         {
-            iRadioBtnIndex = 4;
+            iRadioBtnIndex = (int)EReportCategories.OTHER;
         }
 
         MapRequests.ReportTrack(LevelDataManager.SelectedLevelData.Id, LevelDataManager.SelectedLevelData.Hash, (EReportCategories)iRadioBtnIndex, m_tfDescription.Text);
