@@ -26,11 +26,11 @@ public class UIChallengeContainer : MonoBehaviour {
 	
 	void Awake()
 	{
-		Transform t = transform.FindChild("02b_Scrollbar");
+		Transform scrollbar = transform.FindChild("02b_Scrollbar");
 		
-		if(t != null)
+		if(scrollbar != null)
 		{
-			t.gameObject.SetActive(false);
+			scrollbar.gameObject.SetActive(false);
 		}
 	}
 	
@@ -93,17 +93,17 @@ public class UIChallengeContainer : MonoBehaviour {
 		int count = 0;
 		UIMainMenuChallengeItems currItem = null;
 
-	    ChallengeItem[] ci = SocialRequests.Challenges;
+	    ChallengeItem[] challenges = SocialRequests.Challenges;
 
-	    if (friends && ci != null)
+	    if (friends && challenges != null)
 	    {
 	        // Friends mode keeps only challenges whose challenger the player follows.
-	        ci = ci.Where(item => SocialRequests.Following(item.Challenger)).ToArray();    
+	        challenges = challenges.Where(item => SocialRequests.Following(item.Challenger)).ToArray();    
 	    }
 
         // When there are no challenges or none are left after filtering, an info text is shown
         // instead of the list.
-        if (ci == null || ci.Length == 0)
+        if (challenges == null || challenges.Length == 0)
 	    {
             m_stChallengeInfo.gameObject.SetActive(true);
             return;
@@ -113,25 +113,25 @@ public class UIChallengeContainer : MonoBehaviour {
             m_stChallengeInfo.gameObject.SetActive(false);
 	    }
         
-	    foreach(ChallengeItem c in ci)
+	    foreach(ChallengeItem challenge in challenges)
 	    {
     	    // Each list row holds two challenges; even entries create a new row and hide its
     	    // second slot, and odd entries fill that slot. For example, 3 challenges give 2 rows,
     	    // with the second row half empty.
     	    if(count % 2 == 0)
         	{
-            	GameObject go = Instantiate(m_uiChallengeItem.gameObject) as GameObject;
-            	m_uiChallengeList.AddItem(go);
-            	currItem = go.GetComponent<UIMainMenuChallengeItems>();
+            	GameObject row = Instantiate(m_uiChallengeItem.gameObject) as GameObject;
+            	m_uiChallengeList.AddItem(row);
+            	currItem = row.GetComponent<UIMainMenuChallengeItems>();
             
-            	currItem.ChallengeItem00.Setup(c.Challenger, c.PlayerName, c.Track, c.TrackName, Tools.GetFormattedTimeInMinutes(c.TimeToBeat), c.ChallengeTime, c.OfficialTrack);
+            	currItem.ChallengeItem00.Setup(challenge.Challenger, challenge.PlayerName, challenge.Track, challenge.TrackName, Tools.GetFormattedTimeInMinutes(challenge.TimeToBeat), challenge.ChallengeTime, challenge.OfficialTrack);
             
             	currItem.ChallengeItem01.gameObject.SetActive(false);
         	}
         	else
         	{
             	currItem.ChallengeItem01.gameObject.SetActive(true);
-            	currItem.ChallengeItem01.Setup(c.Challenger, c.PlayerName, c.Track, c.TrackName, Tools.GetFormattedTimeInMinutes(c.TimeToBeat), c.ChallengeTime, c.OfficialTrack);
+            	currItem.ChallengeItem01.Setup(challenge.Challenger, challenge.PlayerName, challenge.Track, challenge.TrackName, Tools.GetFormattedTimeInMinutes(challenge.TimeToBeat), challenge.ChallengeTime, challenge.OfficialTrack);
         	}
             
         	count++;

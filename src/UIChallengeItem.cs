@@ -28,7 +28,7 @@ public class UIChallengeItem : MonoBehaviour
     [SerializeField]
     private Renderer m_rendTrack;
 
-    private UIChallengePopup m_uiPopoup;
+    private UIChallengePopup m_uiPopup;
 
     private int m_iConnectedPlayerID;
 
@@ -121,7 +121,7 @@ public class UIChallengeItem : MonoBehaviour
 
     private void Start()
     {
-        this.m_uiPopoup = (UIChallengePopup)UnityEngine.Object.FindObjectOfType(typeof(UIChallengePopup));
+        this.m_uiPopup = (UIChallengePopup)UnityEngine.Object.FindObjectOfType(typeof(UIChallengePopup));
     }
 
     public void Setup(int playerID, string playerName, int trackID, string trackName, string trackTime, DateTime time, bool official)
@@ -183,10 +183,10 @@ public class UIChallengeItem : MonoBehaviour
     {
         // Caches the response first so the lookup below can find the track.
         MapRequests.CacheTracksFromResponse(json);
-        LevelData trackOfAnyType = LevelDataManager.GetTrackOfAnyType(this.m_iConnectedTrackID);
-        if (trackOfAnyType != null)
+        LevelData track = LevelDataManager.GetTrackOfAnyType(this.m_iConnectedTrackID);
+        if (track != null)
         {
-            this.setImage(trackOfAnyType);
+            this.setImage(track);
         }
         else
         {
@@ -240,6 +240,6 @@ public class UIChallengeItem : MonoBehaviour
 
     private void onItemHit()
     {
-        this.m_uiPopoup.ShowPopup(this);
+        this.m_uiPopup.ShowPopup(this);
     }
 }

@@ -37,9 +37,9 @@ public class UIChallengePopup : MonoBehaviour
         this.closePopup();
     }
 
-    public void ShowPopup(UIChallengeItem ri)
+    public void ShowPopup(UIChallengeItem item)
     {
-        this.m_challengeItem = ri;
+        this.m_challengeItem = item;
         this.showOther();
     }
 
@@ -51,9 +51,9 @@ public class UIChallengePopup : MonoBehaviour
         this.m_btnChallenge.gameObject.SetActive(true);
         this.m_btnIgnore.gameObject.SetActive(true);
         // Shows only one of Follow or Unfollow, chosen by the current follow state.
-        bool flag = SocialRequests.Following(this.m_challengeItem.ID);
-        this.m_btnFollow.gameObject.SetActive(!flag);
-        this.m_btnUnfollow.gameObject.SetActive(flag);
+        bool following = SocialRequests.Following(this.m_challengeItem.ID);
+        this.m_btnFollow.gameObject.SetActive(!following);
+        this.m_btnUnfollow.gameObject.SetActive(following);
         this.m_btnCancel.gameObject.SetActive(true);
     }
 
@@ -102,21 +102,21 @@ public class UIChallengePopup : MonoBehaviour
         // nothing happens.
         if (this.m_challengeItem.OfficialTrack)
         {
-            LevelData[] levelData = LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL, false);
-            for (int i = 0; i < levelData.Length; i++)
+            LevelData[] officialTracks = LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL, false);
+            for (int i = 0; i < officialTracks.Length; i++)
             {
-                LevelData levelData2 = levelData[i];
-                if (levelData2.Name == this.m_challengeItem.TrackName)
+                LevelData track = officialTracks[i];
+                if (track.Name == this.m_challengeItem.TrackName)
                 {
-                    this.MapDataReceived(levelData2);
+                    this.MapDataReceived(track);
                     break;
                 }
             }
         }
         else
         {
-            LevelData trackOfAnyType = LevelDataManager.GetTrackOfAnyType(this.m_challengeItem.TrackID);
-            if (trackOfAnyType == null)
+            LevelData track = LevelDataManager.GetTrackOfAnyType(this.m_challengeItem.TrackID);
+            if (track == null)
             {
                 // Unknown custom tracks are fetched and cached first; the challenge goes on in
                 // MapResponseReceived.
@@ -124,7 +124,7 @@ public class UIChallengePopup : MonoBehaviour
             }
             else
             {
-                this.MapDataReceived(trackOfAnyType);
+                this.MapDataReceived(track);
             }
         }
     }
@@ -151,18 +151,18 @@ public class UIChallengePopup : MonoBehaviour
     private void MapResponseReceived(string json)
     {
         MapRequests.CacheTracksFromResponse(json);
-        LevelData trackOfAnyType = LevelDataManager.GetTrackOfAnyType(this.m_challengeItem.TrackID);
-        if (trackOfAnyType != null)
+        LevelData track = LevelDataManager.GetTrackOfAnyType(this.m_challengeItem.TrackID);
+        if (track != null)
         {
-            this.MapDataReceived(trackOfAnyType);
+            this.MapDataReceived(track);
         }
     }
 
-    private void MapDataReceived(LevelData dat)
+    private void MapDataReceived(LevelData track)
     {
         // Sets the selected level first, because OfficialSelected below is read from it.
-        LevelDataManager.SelectedLevelData = dat;
-        Debug.Log("Chall: " + dat.Name + "; " + LevelDataManager.OfficialSelected);
+        LevelDataManager.SelectedLevelData = track;
+        Debug.Log("Chall: " + track.Name + "; " + LevelDataManager.OfficialSelected);
         string challengeTrack = (!LevelDataManager.OfficialSelected) ? LevelDataManager.SelectedLevelData.Id.ToString() : LevelDataManager.SelectedLevelData.Name;
         SocialRequests.GetChallengeGhost(this.m_challengeItem.ID, challengeTrack, LevelDataManager.OfficialSelected, new Action<string>(this.GhostDataReceived));
         this.closePopup();
