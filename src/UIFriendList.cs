@@ -77,13 +77,13 @@ public class UIFriendList : MonoBehaviour
         this.m_bFollowing = true;
         this.m_friendSearch.Enable(false);
         this.m_uiFriendList.ClearList(true);
-        foreach (FriendItem current in SocialRequests.Friends)
+        foreach (FriendItem friend in SocialRequests.Friends)
         {
-            if (current.Following)
+            if (friend.Following)
             {
-                GameObject gameObject = UnityEngine.Object.Instantiate(this.m_uiFriendItem.gameObject) as GameObject;
-                this.m_uiFriendList.AddItem(gameObject);
-                gameObject.GetComponent<UIFriendItem>().Setup(current.Id, current.Name, current.Following, current.Followed);
+                GameObject row = UnityEngine.Object.Instantiate(this.m_uiFriendItem.gameObject) as GameObject;
+                this.m_uiFriendList.AddItem(row);
+                row.GetComponent<UIFriendItem>().Setup(friend.Id, friend.Name, friend.Following, friend.Followed);
             }
         }
     }
@@ -96,13 +96,13 @@ public class UIFriendList : MonoBehaviour
         this.m_bFollowing = false;
         this.m_friendSearch.Enable(false);
         this.m_uiFriendList.ClearList(true);
-        foreach (FriendItem current in SocialRequests.Friends)
+        foreach (FriendItem friend in SocialRequests.Friends)
         {
-            if (current.Followed)
+            if (friend.Followed)
             {
-                GameObject gameObject = UnityEngine.Object.Instantiate(this.m_uiFriendItem.gameObject) as GameObject;
-                this.m_uiFriendList.AddItem(gameObject);
-                gameObject.GetComponent<UIFriendItem>().Setup(current.Id, current.Name, current.Following, current.Followed);
+                GameObject row = UnityEngine.Object.Instantiate(this.m_uiFriendItem.gameObject) as GameObject;
+                this.m_uiFriendList.AddItem(row);
+                row.GetComponent<UIFriendItem>().Setup(friend.Id, friend.Name, friend.Following, friend.Followed);
             }
         }
     }
@@ -116,19 +116,19 @@ public class UIFriendList : MonoBehaviour
     private void onReceivedSearch(string json)
     {
         // Expects a JSON array of objects holding "PlayerId" as a numeric string and "PlayerName".
-        List<object> list = Json.Deserialize(json) as List<object>;
-        List<FriendItem> list2 = new List<FriendItem>();
-        if (list != null)
+        List<object> records = Json.Deserialize(json) as List<object>;
+        List<FriendItem> players = new List<FriendItem>();
+        if (records != null)
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < records.Count; i++)
             {
                 // Any entry that is malformed or has a missing key is skipped without stopping the
                 // rest.
                 try
                 {
-                    Dictionary<string, object> dictionary = list[i] as Dictionary<string, object>;
-                    int id = int.Parse(dictionary["PlayerId"] as string);
-                    string name = dictionary["PlayerName"] as string;
+                    Dictionary<string, object> record = records[i] as Dictionary<string, object>;
+                    int id = int.Parse(record["PlayerId"] as string);
+                    string name = record["PlayerName"] as string;
                     bool following = SocialRequests.Following(id);
                     bool followed = SocialRequests.FollowedBy(id);
                     FriendItem item = new FriendItem
@@ -138,7 +138,7 @@ public class UIFriendList : MonoBehaviour
                         Following = following,
                         Followed = followed
                     };
-                    list2.Add(item);
+                    players.Add(item);
                 }
                 catch
                 {
@@ -148,11 +148,11 @@ public class UIFriendList : MonoBehaviour
         // An empty or unreadable response still closes the search box and shows an empty list.
         this.m_friendSearch.Enable(false);
         this.m_uiFriendList.ClearList(true);
-        foreach (FriendItem current in list2)
+        foreach (FriendItem friend in players)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate(this.m_uiFriendItem.gameObject) as GameObject;
-            this.m_uiFriendList.AddItem(gameObject);
-            gameObject.GetComponent<UIFriendItem>().Setup(current.Id, current.Name, current.Following, current.Followed);
+            GameObject row = UnityEngine.Object.Instantiate(this.m_uiFriendItem.gameObject) as GameObject;
+            this.m_uiFriendList.AddItem(row);
+            row.GetComponent<UIFriendItem>().Setup(friend.Id, friend.Name, friend.Following, friend.Followed);
         }
     }
 

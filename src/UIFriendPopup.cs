@@ -34,9 +34,9 @@ public class UIFriendPopup : MonoBehaviour
         this.closePopup();
     }
 
-    public void ShowPopup(UIFriendItem ri)
+    public void ShowPopup(UIFriendItem item)
     {
-        this.m_friendItem = ri;
+        this.m_friendItem = item;
         // Looked up on every show, because the list this popup refreshes may have been rebuilt.
         this.m_friendList = (UIFriendList)UnityEngine.Object.FindObjectOfType(typeof(UIFriendList));
         this.showOther();
@@ -49,9 +49,9 @@ public class UIFriendPopup : MonoBehaviour
         this.m_btnBackground.gameObject.SetActive(true);
         // Block is offered only to players who follow you.
         this.m_btnBlock.gameObject.SetActive(SocialRequests.FollowedBy(this.m_friendItem.ID));
-        bool flag = SocialRequests.Following(this.m_friendItem.ID);
-        this.m_btnFollow.gameObject.SetActive(!flag);
-        this.m_btnUnfollow.gameObject.SetActive(flag);
+        bool following = SocialRequests.Following(this.m_friendItem.ID);
+        this.m_btnFollow.gameObject.SetActive(!following);
+        this.m_btnUnfollow.gameObject.SetActive(following);
         this.m_btnCancel.gameObject.SetActive(true);
     }
 
