@@ -20,15 +20,15 @@ public class RequestHandler : MonoBehaviour
         {
             // Any earlier "Network" object is destroyed first, so it is not left beside the new
             // handler.
-            GameObject obj = GameObject.Find("Network");
-            if (obj != null)
+            GameObject network = GameObject.Find("Network");
+            if (network != null)
             {
-                DestroyImmediate(obj);
+                DestroyImmediate(network);
             }
-            obj = new GameObject("Network");
+            network = new GameObject("Network");
             // AddComponent runs Awake at once, so OngoingRequests exists before the first Request.
-            ReqHandler = obj.AddComponent<RequestHandler>();
-            obj.hideFlags = HideFlags.DontSave;
+            ReqHandler = network.AddComponent<RequestHandler>();
+            network.hideFlags = HideFlags.DontSave;
         }
     }
 

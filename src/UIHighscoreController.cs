@@ -449,15 +449,15 @@ public class UIHighscoreController : MonoBehaviour
     {
         // Entries with missing or malformed fields become null here and are removed below instead
         // of failing the whole list.
-        List<HighscoreEntry> menus = raw.Select(he =>
+        List<HighscoreEntry> entries = raw.Select(he =>
         {
             try
             {
-                Dictionary<string, object> times = he as Dictionary<string, object>;
+                Dictionary<string, object> record = he as Dictionary<string, object>;
 
-                int iPlayer = Int32.Parse(times["Player"] as string);
-                string strTime = times["TrackTime"] as string;
-                string strName = times["PlayerName"] as string;
+                int iPlayer = Int32.Parse(record["Player"] as string);
+                string strTime = record["TrackTime"] as string;
+                string strName = record["PlayerName"] as string;
                 return new HighscoreEntry { Player = iPlayer, Time = strTime, Name = strName };
             }
             catch { }
@@ -465,8 +465,8 @@ public class UIHighscoreController : MonoBehaviour
             return null;
         }).ToList();
 
-        menus.RemoveAll(he => he == null);
-        return menus;
+        entries.RemoveAll(he => he == null);
+        return entries;
     }
 
     /// <summary>

@@ -27,28 +27,28 @@ public class UIProfile : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder stats = new StringBuilder();
         string newLine = Environment.NewLine;
         Localization.XML.Item localizationItem = Localization.GetLocalizationItem("MENU_PROFILE_STATS_TIME_OVERALL");
-        stringBuilder.Append(localizationItem.Text + ": " + Tools.GetFormattedTimeInHours(Statistics.TimeOverall) + newLine);
+        stats.Append(localizationItem.Text + ": " + Tools.GetFormattedTimeInHours(Statistics.TimeOverall) + newLine);
         localizationItem = Localization.GetLocalizationItem("MENU_PROFILE_STATS_TIME_PLAYED");
-        stringBuilder.Append(localizationItem.Text + ": " + Tools.GetFormattedTimeInHours(Statistics.TimePlayed) + newLine);
+        stats.Append(localizationItem.Text + ": " + Tools.GetFormattedTimeInHours(Statistics.TimePlayed) + newLine);
         localizationItem = Localization.GetLocalizationItem("MENU_PROFILE_STATS_TIME_EDITED");
-        stringBuilder.Append(localizationItem.Text + ": " + Tools.GetFormattedTimeInHours(Statistics.TimeEdited) + newLine);
+        stats.Append(localizationItem.Text + ": " + Tools.GetFormattedTimeInHours(Statistics.TimeEdited) + newLine);
         localizationItem = Localization.GetLocalizationItem("MENU_PROFILE_STATS_TRACKS_DRIVEN");
-        stringBuilder.Append(localizationItem.Text + ": " + Statistics.TracksDriven + newLine);
+        stats.Append(localizationItem.Text + ": " + Statistics.TracksDriven + newLine);
         localizationItem = Localization.GetLocalizationItem("MENU_PROFILE_STATS_TIME_RESTARTED");
-        stringBuilder.Append(localizationItem.Text + ": " + Statistics.TracksRestarted + newLine);
+        stats.Append(localizationItem.Text + ": " + Statistics.TracksRestarted + newLine);
         localizationItem = Localization.GetLocalizationItem("MENU_PROFILE_STATS_CAR");
         // FavouriteCar is two parts joined by '#', shown as "first, second".
-        string[] array = Statistics.FavouriteCar.Split(new char[]
+        string[] carParts = Statistics.FavouriteCar.Split(new char[]
 		{
 			'#'
 		});
-        stringBuilder.Append(localizationItem.Text + ": " + array[0] + ", " + array[1] + newLine);
+        stats.Append(localizationItem.Text + ": " + carParts[0] + ", " + carParts[1] + newLine);
         localizationItem = Localization.GetLocalizationItem("MENU_PROFILE_STATS_TIMES_DIED");
-        stringBuilder.Append(localizationItem.Text + ": " + Statistics.TimesDied + newLine);
-        this.m_stStats.Text = stringBuilder.ToString();
+        stats.Append(localizationItem.Text + ": " + Statistics.TimesDied + newLine);
+        this.m_stStats.Text = stats.ToString();
         // Mail, password and the account edit button are shown only while logged in.
         this.m_stMail.gameObject.SetActive(IdentityHandler.IsLoggedIn);
         this.m_stPW.gameObject.SetActive(IdentityHandler.IsLoggedIn);
