@@ -51,14 +51,14 @@ public class SocialRequests
     {
         WWWForm form = new WWWForm();
         form.AddField("request", "get_friends");
-        RequestHandler.SendRequest(form, new Action<string>(GotFriends), new Action<string>(FailedGettingFriends));
+        RequestHandler.SendRequest(form, GotFriends, FailedGettingFriends);
     }
 
     public static void CheckForSocialUpdates()
     {
         WWWForm form = new WWWForm();
         form.AddField("request", "check_social_updates");
-        RequestHandler.SendRequest(form, new Action<string>(SocialUpdatesReceived), null);
+        RequestHandler.SendRequest(form, SocialUpdatesReceived, null);
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ public class SocialRequests
         WWWForm form = new WWWForm();
         form.AddField("request", "make_friend");
         form.AddField("player", playerId);
-        RequestHandler.SendRequest(form, new Action<string>(FriendsChanged), null);
+        RequestHandler.SendRequest(form, FriendsChanged, null);
     }
 
     public static void Unfriend(int playerId)
@@ -131,7 +131,7 @@ public class SocialRequests
         WWWForm form = new WWWForm();
         form.AddField("request", "cancel_friendship");
         form.AddField("player", playerId);
-        RequestHandler.SendRequest(form, new Action<string>(FriendsChanged), null);
+        RequestHandler.SendRequest(form, FriendsChanged, null);
     }
 
     public static void BlockPlayer(int playerId)
@@ -139,7 +139,7 @@ public class SocialRequests
         WWWForm form = new WWWForm();
         form.AddField("request", "block_player");
         form.AddField("player", playerId);
-        RequestHandler.SendRequest(form, new Action<string>(FriendsChanged), null);
+        RequestHandler.SendRequest(form, FriendsChanged, null);
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ public class SocialRequests
         form.AddField("idents", idents);
         // Success and failure both go to FriendsChanged, so the list is refreshed even when the
         // sync request fails.
-        RequestHandler.SendRequest(form, new Action<string>(FriendsChanged), new Action<string>(FriendsChanged));
+        RequestHandler.SendRequest(form, FriendsChanged, FriendsChanged);
     }
 
     private static void FailedGettingIOSFriends(string error)
@@ -178,7 +178,7 @@ public class SocialRequests
     {
         WWWForm form = new WWWForm();
         form.AddField("request", "get_challenges");
-        RequestHandler.SendRequest(form, new Action<string>(GotChallenges), new Action<string>(FailedGettingChallenges));
+        RequestHandler.SendRequest(form, GotChallenges, FailedGettingChallenges);
     }
 
     public static void DeclineChallenge(int player, string track, bool official)
@@ -188,7 +188,7 @@ public class SocialRequests
         form.AddField("player", player);
         form.AddField("track", track);
         form.AddField("official", official.ToString());
-        RequestHandler.SendRequest(form, new Action<string>(ChallengesChanged), null);
+        RequestHandler.SendRequest(form, ChallengesChanged, null);
     }
 
     public static void IssueChallenge(int player, string track, string trackHash, bool official, double time, string ghost, Action<string> callback)

@@ -169,7 +169,7 @@ public class UIChallengeItem : MonoBehaviour
               select btn).Any<UIChallengeItem>())
         {
             this.IsRequesting = true;
-            MapRequests.GetTrackData(this.m_iConnectedTrackID.ToString(), new Action<string>(this.onTrackLoaded));
+            MapRequests.GetTrackData(this.m_iConnectedTrackID.ToString(), this.onTrackLoaded);
             return;
         }
         // An item that is itself requesting does not queue a retry.

@@ -120,7 +120,7 @@ public class UIChallengePopup : MonoBehaviour
             {
                 // Unknown custom tracks are fetched and cached first; the challenge goes on in
                 // MapResponseReceived.
-                MapRequests.GetTrackData(this.m_challengeItem.TrackID.ToString(), new Action<string>(this.MapResponseReceived));
+                MapRequests.GetTrackData(this.m_challengeItem.TrackID.ToString(), this.MapResponseReceived);
             }
             else
             {
@@ -164,7 +164,7 @@ public class UIChallengePopup : MonoBehaviour
         LevelDataManager.SelectedLevelData = track;
         Debug.Log("Chall: " + track.Name + "; " + LevelDataManager.OfficialSelected);
         string challengeTrack = (!LevelDataManager.OfficialSelected) ? LevelDataManager.SelectedLevelData.Id.ToString() : LevelDataManager.SelectedLevelData.Name;
-        SocialRequests.GetChallengeGhost(this.m_challengeItem.ID, challengeTrack, LevelDataManager.OfficialSelected, new Action<string>(this.GhostDataReceived));
+        SocialRequests.GetChallengeGhost(this.m_challengeItem.ID, challengeTrack, LevelDataManager.OfficialSelected, this.GhostDataReceived);
         this.closePopup();
     }
 

@@ -69,7 +69,7 @@ public class UIFriendList : MonoBehaviour
 
     public void SearchAndUpdate(string text)
     {
-        SocialRequests.SearchForPlayers(text, new Action<string>(this.onReceivedSearch), new Action<string>(this.onSearchError));
+        SocialRequests.SearchForPlayers(text, this.onReceivedSearch, this.onSearchError);
     }
 
     private void onButtonFollowing()

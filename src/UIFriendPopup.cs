@@ -66,7 +66,7 @@ public class UIFriendPopup : MonoBehaviour
 
     private void OnDestroy()
     {
-        SocialRequests.FriendsUpdated -= new Action(this.updateList);
+        SocialRequests.FriendsUpdated -= this.updateList;
     }
 
     private void addEvents()
@@ -96,21 +96,21 @@ public class UIFriendPopup : MonoBehaviour
     private void blockPlayer()
     {
         // Subscribes before sending, so the list refreshes when the friend data comes back.
-        SocialRequests.FriendsUpdated += new Action(this.updateList);
+        SocialRequests.FriendsUpdated += this.updateList;
         SocialRequests.BlockPlayer(this.m_friendItem.ID);
         this.closePopup();
     }
 
     private void followPlayer()
     {
-        SocialRequests.FriendsUpdated += new Action(this.updateList);
+        SocialRequests.FriendsUpdated += this.updateList;
         SocialRequests.MakeFriend(this.m_friendItem.ID);
         this.closePopup();
     }
 
     private void unfollowPlayer()
     {
-        SocialRequests.FriendsUpdated += new Action(this.updateList);
+        SocialRequests.FriendsUpdated += this.updateList;
         SocialRequests.Unfriend(this.m_friendItem.ID);
         this.closePopup();
     }
@@ -118,7 +118,7 @@ public class UIFriendPopup : MonoBehaviour
     private void updateList()
     {
         // Unsubscribes on the first update, so each action refreshes the list once.
-        SocialRequests.FriendsUpdated -= new Action(this.updateList);
+        SocialRequests.FriendsUpdated -= this.updateList;
         this.m_friendList.UpdateCurrent();
     }
 }

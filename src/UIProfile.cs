@@ -71,7 +71,7 @@ public class UIProfile : MonoBehaviour
         IdentityHandler.Logout();
         LoadingScreen.ForceLoading = false;
         // The login window is opened after the Login scene has loaded.
-        LoadingScreen.Load("Login", new Action(this.showLoginAfterLogout));
+        LoadingScreen.Load("Login", this.showLoginAfterLogout);
     }
 
     private void showLoginAfterLogout()

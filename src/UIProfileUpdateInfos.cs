@@ -77,8 +77,8 @@ public class UIProfileUpdateInfos : MonoBehaviour
         this.m_pmLoading.BringInImmediate(0);
         // Subscribed before the request so the result is not missed; removed first, as a failed
         // update leaves it subscribed.
-        IdentityHandler.AccountUpdateComplete -= new Action<IdentityHandler.UpdateResult>(this.onAccountUpdate);
-        IdentityHandler.AccountUpdateComplete += new Action<IdentityHandler.UpdateResult>(this.onAccountUpdate);
+        IdentityHandler.AccountUpdateComplete -= this.onAccountUpdate;
+        IdentityHandler.AccountUpdateComplete += this.onAccountUpdate;
         IdentityHandler.UpdateAccountInfos(this.m_stCurrentPW.Text, this.m_stNewPW.Text, this.m_stMail.Text);
     }
 
@@ -90,7 +90,7 @@ public class UIProfileUpdateInfos : MonoBehaviour
             // Only success unsubscribes here; on errors the handler stays until onButtonBack or the
             // next onUpdate, which removes it before subscribing again.
             case IdentityHandler.UpdateResult.SUCCESS:
-                IdentityHandler.AccountUpdateComplete -= new Action<IdentityHandler.UpdateResult>(this.onAccountUpdate);
+                IdentityHandler.AccountUpdateComplete -= this.onAccountUpdate;
                 UIMessageBox.ShowMessage("MENU_PROFILE_UPDATE_ACCOUNT_SUCCESS", "MENU_PROFILE_BTN_UPDATE_ACCOUNT", "GENERAL_BTN_OK", delegate
                 {
                     this.onButtonBack();
@@ -113,7 +113,7 @@ public class UIProfileUpdateInfos : MonoBehaviour
     {
         // Removing the handler when it is not subscribed does nothing, so this is fine after
         // success too.
-        IdentityHandler.AccountUpdateComplete -= new Action<IdentityHandler.UpdateResult>(this.onAccountUpdate);
+        IdentityHandler.AccountUpdateComplete -= this.onAccountUpdate;
         this.m_pmMain.BringInImmediate("96_Profile");
     }
 }

@@ -16,7 +16,7 @@ public class UISocialBtnHideMain : MonoBehaviour
         this.m_btnThis = base.GetComponent<UIBtnChangePanel>();
         this.m_goExclamation = base.transform.FindChild("03b_Exclamation").gameObject;
         this.m_goExclamation.SetActive(false);
-        SocialRequests.NewFriends += new Action(this.onSocialUpdate);
+        SocialRequests.NewFriends += this.onSocialUpdate;
         // First check runs at once, then every SOCIAL_UPDATE_TIME seconds.
         base.InvokeRepeating("checkForUpdates", 0f, Config.SOCIAL_UPDATE_TIME);
     }
@@ -27,7 +27,7 @@ public class UISocialBtnHideMain : MonoBehaviour
     private void OnDestroy()
     {
         base.CancelInvoke("checkForUpdates");
-        SocialRequests.NewFriends -= new Action(this.onSocialUpdate);
+        SocialRequests.NewFriends -= this.onSocialUpdate;
     }
 
     private void checkForUpdates()
