@@ -222,7 +222,7 @@ public class UIChallengeItem : MonoBehaviour
     private IEnumerator fadeImage()
     {
         int ticks = 15;
-        float alphaAdd = 1f / (float)ticks;
+        float alphaAdd = 1f / ticks;
         Color col = Color.white;
         col.a = 0f;
         this.m_psImage.Color = col;
