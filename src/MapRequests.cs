@@ -180,12 +180,12 @@ public static class MapRequests
         RequestHandler.SendRequest(form, callback, null);
     }
 
-    public static void GetBestTimesFriends(string track, string pIds, Action<string> callback, bool official)
+    public static void GetBestTimesFriends(string track, string playerIds, Action<string> callback, bool official)
     {
         var form = new WWWForm();
         form.AddField("request", "get_best_times_friends");
         form.AddField("track", track);
-        form.AddField("ids", pIds);
+        form.AddField("ids", playerIds);
         form.AddField("official", official.ToString());
         RequestHandler.SendRequest(form, callback, null);
     }
@@ -199,12 +199,12 @@ public static class MapRequests
         RequestHandler.SendRequest(form, callback, callback);
     }
 
-    public static void GetOwnFriendsRanking(string track, string pids, Action<string> callback, bool official)
+    public static void GetOwnFriendsRanking(string track, string playerIds, Action<string> callback, bool official)
     {
         var form = new WWWForm();
         form.AddField("request", "get_friends_ranking");
         form.AddField("track", track);
-        form.AddField("ids", pids);
+        form.AddField("ids", playerIds);
         form.AddField("official", official.ToString());
         RequestHandler.SendRequest(form, callback, callback);
     }
@@ -255,10 +255,10 @@ public static class MapRequests
     }
 
     /// <summary>
-    /// order carries one of three things depending on sel: the player id list, the name filter, or
+    /// filter carries one of three things depending on sel: the player id list, the name filter, or
     /// the ASC/DESC direction.
     /// </summary>
-    private static void GetTrackIds(ELevelSelectionMethod sel, string order, int pos, int amount, bool editor)
+    private static void GetTrackIds(ELevelSelectionMethod sel, string filter, int pos, int amount, bool editor)
     {
         var form = new WWWForm();
         form.AddField("request", "get_track_ids");
@@ -269,16 +269,16 @@ public static class MapRequests
         switch (sel)
         {
             case ELevelSelectionMethod.PLAYER_IDS:
-                form.AddField("players", order);
+                form.AddField("players", filter);
                 break;
 
             case ELevelSelectionMethod.NAME:
             case ELevelSelectionMethod.PLAYERNAME:
-                form.AddField("name", order);
+                form.AddField("name", filter);
                 break;
 
             default:
-                form.AddField("dir", order);
+                form.AddField("dir", filter);
                 break;
         }
 
