@@ -138,9 +138,9 @@ public class UIChallengeItem : MonoBehaviour
         // server; other tracks are looked up by ID.
         if (official)
         {
-            levelData = (from dat in LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL, false)
-                         where dat.Name == trackName
-                         select dat).FirstOrDefault<LevelData>();
+            levelData = (from track in LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL, false)
+                         where track.Name == trackName
+                         select track).FirstOrDefault<LevelData>();
         }
         else
         {
