@@ -28,7 +28,7 @@ public class UIChallengeItem : MonoBehaviour
     [SerializeField]
     private Renderer m_rendTrack;
 
-    private UIChallengePopup m_uiPopoup;
+    private UIChallengePopup m_uiPopup;
 
     private int m_iConnectedPlayerID;
 
@@ -121,7 +121,7 @@ public class UIChallengeItem : MonoBehaviour
 
     private void Start()
     {
-        this.m_uiPopoup = (UIChallengePopup)UnityEngine.Object.FindObjectOfType(typeof(UIChallengePopup));
+        this.m_uiPopup = (UIChallengePopup)UnityEngine.Object.FindObjectOfType(typeof(UIChallengePopup));
     }
 
     public void Setup(int playerID, string playerName, int trackID, string trackName, string trackTime, DateTime time, bool official)
@@ -138,9 +138,9 @@ public class UIChallengeItem : MonoBehaviour
         // server; other tracks are looked up by ID.
         if (official)
         {
-            levelData = (from dat in LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL, false)
-                         where dat.Name == trackName
-                         select dat).FirstOrDefault<LevelData>();
+            levelData = (from track in LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL, false)
+                         where track.Name == trackName
+                         select track).FirstOrDefault<LevelData>();
         }
         else
         {
@@ -169,7 +169,7 @@ public class UIChallengeItem : MonoBehaviour
               select btn).Any<UIChallengeItem>())
         {
             this.IsRequesting = true;
-            MapRequests.GetTrackData(this.m_iConnectedTrackID.ToString(), new Action<string>(this.onTrackLoaded));
+            MapRequests.GetTrackData(this.m_iConnectedTrackID.ToString(), this.onTrackLoaded);
             return;
         }
         // An item that is itself requesting does not queue a retry.
@@ -183,10 +183,10 @@ public class UIChallengeItem : MonoBehaviour
     {
         // Caches the response first so the lookup below can find the track.
         MapRequests.CacheTracksFromResponse(json);
-        LevelData trackOfAnyType = LevelDataManager.GetTrackOfAnyType(this.m_iConnectedTrackID);
-        if (trackOfAnyType != null)
+        LevelData track = LevelDataManager.GetTrackOfAnyType(this.m_iConnectedTrackID);
+        if (track != null)
         {
-            this.setImage(trackOfAnyType);
+            this.setImage(track);
         }
         else
         {
@@ -222,7 +222,7 @@ public class UIChallengeItem : MonoBehaviour
     private IEnumerator fadeImage()
     {
         int ticks = 15;
-        float alphaAdd = 1f / (float)ticks;
+        float alphaAdd = 1f / ticks;
         Color col = Color.white;
         col.a = 0f;
         this.m_psImage.Color = col;
@@ -240,6 +240,6 @@ public class UIChallengeItem : MonoBehaviour
 
     private void onItemHit()
     {
-        this.m_uiPopoup.ShowPopup(this);
+        this.m_uiPopup.ShowPopup(this);
     }
 }

@@ -34,9 +34,9 @@ public class UIFriendPopup : MonoBehaviour
         this.closePopup();
     }
 
-    public void ShowPopup(UIFriendItem ri)
+    public void ShowPopup(UIFriendItem item)
     {
-        this.m_friendItem = ri;
+        this.m_friendItem = item;
         // Looked up on every show, because the list this popup refreshes may have been rebuilt.
         this.m_friendList = (UIFriendList)UnityEngine.Object.FindObjectOfType(typeof(UIFriendList));
         this.showOther();
@@ -49,9 +49,9 @@ public class UIFriendPopup : MonoBehaviour
         this.m_btnBackground.gameObject.SetActive(true);
         // Block is offered only to players who follow you.
         this.m_btnBlock.gameObject.SetActive(SocialRequests.FollowedBy(this.m_friendItem.ID));
-        bool flag = SocialRequests.Following(this.m_friendItem.ID);
-        this.m_btnFollow.gameObject.SetActive(!flag);
-        this.m_btnUnfollow.gameObject.SetActive(flag);
+        bool following = SocialRequests.Following(this.m_friendItem.ID);
+        this.m_btnFollow.gameObject.SetActive(!following);
+        this.m_btnUnfollow.gameObject.SetActive(following);
         this.m_btnCancel.gameObject.SetActive(true);
     }
 
@@ -66,7 +66,7 @@ public class UIFriendPopup : MonoBehaviour
 
     private void OnDestroy()
     {
-        SocialRequests.FriendsUpdated -= new Action(this.updateList);
+        SocialRequests.FriendsUpdated -= this.updateList;
     }
 
     private void addEvents()
@@ -96,21 +96,21 @@ public class UIFriendPopup : MonoBehaviour
     private void blockPlayer()
     {
         // Subscribes before sending, so the list refreshes when the friend data comes back.
-        SocialRequests.FriendsUpdated += new Action(this.updateList);
+        SocialRequests.FriendsUpdated += this.updateList;
         SocialRequests.BlockPlayer(this.m_friendItem.ID);
         this.closePopup();
     }
 
     private void followPlayer()
     {
-        SocialRequests.FriendsUpdated += new Action(this.updateList);
+        SocialRequests.FriendsUpdated += this.updateList;
         SocialRequests.MakeFriend(this.m_friendItem.ID);
         this.closePopup();
     }
 
     private void unfollowPlayer()
     {
-        SocialRequests.FriendsUpdated += new Action(this.updateList);
+        SocialRequests.FriendsUpdated += this.updateList;
         SocialRequests.Unfriend(this.m_friendItem.ID);
         this.closePopup();
     }
@@ -118,7 +118,7 @@ public class UIFriendPopup : MonoBehaviour
     private void updateList()
     {
         // Unsubscribes on the first update, so each action refreshes the list once.
-        SocialRequests.FriendsUpdated -= new Action(this.updateList);
+        SocialRequests.FriendsUpdated -= this.updateList;
         this.m_friendList.UpdateCurrent();
     }
 }
