@@ -101,12 +101,12 @@ public class UILevelContainer : MonoBehaviour
 		if (m_rendPreview != null)
 			m_rendPreview.material.SetTexture("_MainTex", levelDat.Preview);
 
-		bool official_or_editor = (levelDat.Location == ELevelLocation.EDITOR || levelDat.Location == ELevelLocation.OFFICIAL);
+		bool officialOrEditor = (levelDat.Location == ELevelLocation.EDITOR || levelDat.Location == ELevelLocation.OFFICIAL);
 
 		m_stLevelName.Text = levelDat.Name;
 		// Ratings only exist for community levels; official and editor tiles hide the rating
 		// display.
-		if (!official_or_editor)
+		if (!officialOrEditor)
 		{
 			m_rdLevelRating.gameObject.SetActive(true);
 			m_rdLevelRating.Value = levelDat.Rating;

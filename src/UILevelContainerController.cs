@@ -253,9 +253,9 @@ public class UILevelContainerController : MonoBehaviour
 		m_pageSelector.MaxValue = maxPages > 0 ? maxPages : 1;
 		m_pageSelector.Value = page + 1;
 		
-		int container = m_iCountX*m_iCountY;
-		int start = page * container;
-		int end   = start + container;
+		int containerCount = m_iCountX*m_iCountY;
+		int start = page * containerCount;
+		int end   = start + containerCount;
 
 		//make sure we do not cross the array range of available levels
 		//end is exclusive and handling to small countX*countY values
@@ -279,20 +279,20 @@ public class UILevelContainerController : MonoBehaviour
 	private void loadEditorLevels(int page)
 	{
 		//get all editor levels (is stored in local list of manager component)
-		LevelData[] officialLevels = LevelDataManager.GetLevelData(ELevelLocation.EDITOR);
+		LevelData[] editorLevels = LevelDataManager.GetLevelData(ELevelLocation.EDITOR);
 
 		//filter local array of level datas when only showing the user edited ones
-		if (officialLevels != null && EditFilter)
+		if (editorLevels != null && EditFilter)
 		{
-			officialLevels = officialLevels.Where(d => d.EditFlag == EditFlags.EVERYPONY ||
+			editorLevels = editorLevels.Where(d => d.EditFlag == EditFlags.EVERYPONY ||
 													  (d.EditFlag == EditFlags.FRIENDS && SocialRequests.FollowedBy(d.Author)) ||
 													   d.Author == IdentityHandler.PlayerId).ToArray();
 		}
 		
-		int officialCount = officialLevels == null ? 0 : officialLevels.Length;
+		int editorCount = editorLevels == null ? 0 : editorLevels.Length;
 		
 		//calculate how many pages we have
-		int maxPages = Mathf.CeilToInt((float)officialCount / (float)(m_iCountX * m_iCountY));
+		int maxPages = Mathf.CeilToInt((float)editorCount / (float)(m_iCountX * m_iCountY));
 		
 		//activate and setup page selector
 		m_pageSelector.gameObject.SetActive(true);
@@ -300,23 +300,23 @@ public class UILevelContainerController : MonoBehaviour
 		m_pageSelector.MaxValue = maxPages > 0 ? maxPages : 1;
 		m_pageSelector.Value = page + 1;
 		
-		int container = m_iCountX*m_iCountY;
-		int start = page * container;
-		int end   = start + container;
+		int containerCount = m_iCountX*m_iCountY;
+		int start = page * containerCount;
+		int end   = start + containerCount;
 
 		//make sure we do not cross the array range of available levels
 		//end is exclusive and handling to small countX*countY values
-		end = officialCount < end ? officialCount : end;
+		end = editorCount < end ? editorCount : end;
 		
 		//no levels loaded yet...
 		m_stLoading.gameObject.SetActive(false);
 		
-		if (officialLevels == null)
+		if (editorLevels == null)
 		    return;
 		
 		for (int i = start; i < end; ++i)
 		{
-			elementLoaded(officialLevels[i], true);
+			elementLoaded(editorLevels[i], true);
 		}
 	}
 
@@ -326,15 +326,15 @@ public class UILevelContainerController : MonoBehaviour
 		m_pageSelector.MinValue = 1;
 		m_pageSelector.Value = page + 1;
 		
-		int container = m_iCountX*m_iCountY;
-		int start = page * container;
+		int containerCount = m_iCountX*m_iCountY;
+		int start = page * containerCount;
 		
         // Searches by name or player use the filter text; all other methods ask the server for an
         // ordered list.
         if (m_selectionMethod == ELevelSelectionMethod.PLAYER_IDS || m_selectionMethod == ELevelSelectionMethod.PLAYERNAME || m_selectionMethod == ELevelSelectionMethod.NAME)
-		    MapRequests.GetTracksFiltered(m_selectionMethod, m_strFilter, start, container, OnCommunityLevelsLoaded, EditFilter);
+		    MapRequests.GetTracksFiltered(m_selectionMethod, m_strFilter, start, containerCount, OnCommunityLevelsLoaded, EditFilter);
         else
-            MapRequests.GetTracksOrdered(m_selectionMethod, m_order, start, container, OnCommunityLevelsLoaded);
+            MapRequests.GetTracksOrdered(m_selectionMethod, m_order, start, containerCount, OnCommunityLevelsLoaded);
     }
     
     private void OnCommunityLevelsLoaded(LevelData[] tracks)
