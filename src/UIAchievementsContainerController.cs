@@ -83,9 +83,9 @@ public class UIAchievementsContainerController : MonoBehaviour
 	
 	void activateContainerElements(bool active)
 	{
-		foreach(UIAchievementsContainer containers in m_liAchievementContainers)
+		foreach(UIAchievementsContainer uiac in m_liAchievementContainers)
 		{
-			containers.gameObject.SetActive(active);	
+			uiac.gameObject.SetActive(active);	
 		}
 	}
 	
@@ -94,12 +94,12 @@ public class UIAchievementsContainerController : MonoBehaviour
 		List<Progression.AchievementGalvomex> achievements = Progression.GetAchievements();
 		int totalCount = achievements.Count;
 		// 6 * 3
-		int areaCount = m_iCountX * m_iCountY;
+		int containerCount = m_iCountX * m_iCountY;
 		
 		// Page slices have a fixed size, e.g. page 1 with 18 slots covers indices 18 to 35,
 		// clipped to the list length.
-		int startIndex = page * areaCount;
-		int endIndex = startIndex + areaCount;
+		int startIndex = page * containerCount;
+		int endIndex = startIndex + containerCount;
 		endIndex = totalCount < endIndex ? totalCount : endIndex;
 		
 		for(int i = startIndex; i < endIndex; i++)

@@ -164,20 +164,20 @@ public class UICarContainer : MonoBehaviour
 		}		
 
 		// set unlockstring from progression manager
-		Localization.XML.Item it = Progression.GetCarUnlockText(m_cdData.CarType, m_cdData.gameObject.name);		
+		Localization.XML.Item item = Progression.GetCarUnlockText(m_cdData.CarType, m_cdData.gameObject.name);		
 
-		if (it != null)
+		if (item != null)
 		{
 			if (!m_cdData.Unlocked)
 			{
 				// The unlock text is quoted and, for locked cars, followed by the tooltip.
 				m_stCarUnlockText.Text =
-				string.Format(Localization.GetLocalizationItem("MENU_CAR_UNLOCK").Text, '"' + it.Text + '"', it.Tooltip);
+				string.Format(Localization.GetLocalizationItem("MENU_CAR_UNLOCK").Text, '"' + item.Text + '"', item.Tooltip);
 			}
 			else
 			{
 				m_stCarUnlockText.Text =
-				string.Format(Localization.GetLocalizationItem("MENU_CAR_UNLOCKED").Text, '"' + it.Text + '"');
+				string.Format(Localization.GetLocalizationItem("MENU_CAR_UNLOCKED").Text, '"' + item.Text + '"');
 			}
 		}
 		else

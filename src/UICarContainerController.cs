@@ -65,10 +65,10 @@ public class UICarContainerController : MonoBehaviour
 
 				// Each cell is copied from the prefab and offset from its position; for example
 				// the cell at x 2, y 1 with the default spacing sits 268 right and 134 down.
-				UICarContainer uictContainer = (GameObject.Instantiate(m_uiccPrefab.gameObject, v3NextPos, Quaternion.identity) as GameObject).GetComponent<UICarContainer>();
-				uictContainer.transform.parent = m_uiccPrefab.transform.parent;
+				UICarContainer uicc = (GameObject.Instantiate(m_uiccPrefab.gameObject, v3NextPos, Quaternion.identity) as GameObject).GetComponent<UICarContainer>();
+				uicc.transform.parent = m_uiccPrefab.transform.parent;
 
-				m_liCarContainers.Add(uictContainer);
+				m_liCarContainers.Add(uicc);
 			}
 		}
 	}
@@ -81,10 +81,10 @@ public class UICarContainerController : MonoBehaviour
 	{
 		m_iCount = 0;
 
-		foreach (UICarContainer uicli in m_liCarContainers)
+		foreach (UICarContainer uicc in m_liCarContainers)
 		{
 			// Every container first takes the prefab's car data, then is hidden until filled.
-			uicli.ConnectedCarData = m_uiccPrefab.ConnectedCarData;
+			uicc.ConnectedCarData = m_uiccPrefab.ConnectedCarData;
 		}
 	}
 
@@ -103,9 +103,9 @@ public class UICarContainerController : MonoBehaviour
 
 	private void activateContainerElements(bool active)
 	{
-		foreach (UICarContainer uicli in m_liCarContainers)
+		foreach (UICarContainer uicc in m_liCarContainers)
 		{
-			uicli.gameObject.SetActive(active);
+			uicc.gameObject.SetActive(active);
 		}
 	}	
 
@@ -130,9 +130,9 @@ public class UICarContainerController : MonoBehaviour
 		// Guards against filling more containers than the grid holds.
 		if (m_iCount < m_iCountX * m_iCountY)
 		{
-			UICarContainer uictInst = m_liCarContainers[m_iCount];
-			uictInst.gameObject.SetActive(true);
-			uictInst.ConnectedCarData = data;
+			UICarContainer uicc = m_liCarContainers[m_iCount];
+			uicc.gameObject.SetActive(true);
+			uicc.ConnectedCarData = data;
 			m_iCount++;
 		}
 	}
