@@ -11,10 +11,10 @@ public class UIBtnResetSettings : MonoBehaviour
 {
 	void Awake ()
 	{
-        UIButton m_btnThis = gameObject.GetComponent<UIButton>();
-        m_btnThis.scriptWithMethodToInvoke = this;
+        UIButton btn = gameObject.GetComponent<UIButton>();
+        btn.scriptWithMethodToInvoke = this;
 
-        m_btnThis.methodToInvoke = "onButton";
+        btn.methodToInvoke = "onButton";
 		
 	}
 

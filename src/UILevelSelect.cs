@@ -38,12 +38,12 @@ public class UILevelSelect : MonoBehaviour {
         LevelData ld = LevelDataManager.SelectedLevelData;
         try {
             var dic = MiniJSON.Json.Deserialize(res) as Dictionary<string, object>;
-            string dRating = dic["Rating"] as string;
-            string dRatingCount = dic["RatingCount"] as string;
+            string strRating = dic["Rating"] as string;
+            string strRatingCount = dic["RatingCount"] as string;
             float fRating = 0.0f;
-            float.TryParse(dRating, NumberStyles.Float, CultureInfo.InvariantCulture, out fRating);
+            float.TryParse(strRating, NumberStyles.Float, CultureInfo.InvariantCulture, out fRating);
             int iRatingCnt = 0;
-            int.TryParse(dRatingCount, out iRatingCnt);
+            int.TryParse(strRatingCount, out iRatingCnt);
             ld.Rating = fRating / 5f;
             ld.RatingCount = iRatingCnt;
         } catch { }
