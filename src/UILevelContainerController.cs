@@ -245,7 +245,7 @@ public class UILevelContainerController : MonoBehaviour
 		int officialCount = officialLevels == null ? 0 : officialLevels.Length;
 		
 		//calculate how many pages we have
-		int maxPages = Mathf.CeilToInt((float)officialCount / (float)(m_iCountX * m_iCountY));
+		int maxPages = Mathf.CeilToInt((float)officialCount / (m_iCountX * m_iCountY));
 		
 		//activate and setup page selector
 		m_pageSelector.gameObject.SetActive(true);
@@ -292,7 +292,7 @@ public class UILevelContainerController : MonoBehaviour
 		int editorCount = editorLevels == null ? 0 : editorLevels.Length;
 		
 		//calculate how many pages we have
-		int maxPages = Mathf.CeilToInt((float)editorCount / (float)(m_iCountX * m_iCountY));
+		int maxPages = Mathf.CeilToInt((float)editorCount / (m_iCountX * m_iCountY));
 		
 		//activate and setup page selector
 		m_pageSelector.gameObject.SetActive(true);
@@ -342,7 +342,7 @@ public class UILevelContainerController : MonoBehaviour
 		//activate and setup page selector
 		m_pageSelector.gameObject.SetActive(true);		
 		// The page count comes from the server's total, not from the returned batch.
-		m_pageSelector.MaxValue = Mathf.CeilToInt((float)MapRequests.TotalTrackCount / (float)(m_iCountX*m_iCountY));
+		m_pageSelector.MaxValue = Mathf.CeilToInt((float)MapRequests.TotalTrackCount / (m_iCountX*m_iCountY));
 
 		//no levels loaded yet...
 		m_stLoading.gameObject.SetActive(false);
