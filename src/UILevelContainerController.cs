@@ -391,7 +391,7 @@ public class UILevelContainerController : MonoBehaviour
 					int playcount = int.Parse((string)d["Playcount"]);
 					items[trackId]= new RatingItem()
 					{
-						Rating = rating / 5.0f,
+						Rating = rating / Config.LEVEL_MAX_RATING,
 						RatingCount = ratingCount,
 						Playcount = playcount
 					};

@@ -44,7 +44,7 @@ public class UILevelSelect : MonoBehaviour {
             float.TryParse(strRating, NumberStyles.Float, CultureInfo.InvariantCulture, out fRating);
             int iRatingCnt = 0;
             int.TryParse(strRatingCount, out iRatingCnt);
-            ld.Rating = fRating / 5f;
+            ld.Rating = fRating / Config.LEVEL_MAX_RATING;
             ld.RatingCount = iRatingCnt;
         } catch { }
 
