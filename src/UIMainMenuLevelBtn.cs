@@ -90,7 +90,6 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
     private void updateImage() {
         m_fLastUpdated = Time.realtimeSinceStartup;
         IsRequesting = true;
-        int iIndex = 0;
         LevelData[] lds;
         List<LevelData> liLevelData = LevelDataManager.GetLevelData(ELevelLocation.CACHE).ToList();
         ELevelSelectionMethod filter = ELevelSelectionMethod.NAME;
@@ -135,8 +134,7 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
                 IsRequesting = false;
                 if (liLevelData != null && liLevelData.Count > 0) {
                     // Upper bound is exclusive, so the last cached level never shows.
-                    iIndex = Random.Range(0, liLevelData.Count - 1);
-                    setImage(liLevelData[iIndex]);
+                    setImage(liLevelData[Random.Range(0, liLevelData.Count - 1)]);
                 } else {
                     m_psImage.Color = Color.clear;
                 }

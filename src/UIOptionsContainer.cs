@@ -30,8 +30,7 @@ public class UIOptionsContainer : MonoBehaviour {
             // placeholder [""] are left out.
             if (m_arrStateNamesDoNotUse == null)
             {
-                string[] stateLabels = m_btnDisplay.stateLabels;
-                m_arrStateNamesDoNotUse = stateLabels.Where((sl) => sl != @"[""]").ToArray();
+                m_arrStateNamesDoNotUse = m_btnDisplay.stateLabels.Where((sl) => sl != @"[""]").ToArray();
             }
 
             return m_arrStateNamesDoNotUse;

@@ -51,8 +51,7 @@ public class UITextFieldCenter : MonoBehaviour
 		m_v3ScaleSteps = Vector3.one * (startScale * Time.fixedDeltaTime / scaleTime);
 		
 		// Setup
-		Vector3 startScaleVec = Vector3.one * startScale;
-		m_trThis.localScale = startScaleVec;
+		m_trThis.localScale = Vector3.one * startScale;
 		m_stThis.Text = text;
 		m_stThis.Color = Color.black;
 		setAlpha(1f);
