@@ -92,9 +92,9 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
         IsRequesting = true;
         LevelData[] lds;
         List<LevelData> liLevelData = LevelDataManager.GetLevelData(ELevelLocation.CACHE).ToList();
-        ELevelSelectionMethod filter = ELevelSelectionMethod.NAME;
+        ELevelSelectionMethod selectionMethod = ELevelSelectionMethod.NAME;
         EOrder order = EOrder.DESCENDING;
-        string args = string.Empty;
+        string filter = string.Empty;
         bool editFilter = Application.loadedLevelName == "LevelEditor";
         switch (m_levelSort) {
             case ELevelSort.OFFICIAL:
@@ -108,24 +108,24 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
                 }
                 return;
             case ELevelSort.NEWEST:
-                filter = ELevelSelectionMethod.DATE;
+                selectionMethod = ELevelSelectionMethod.DATE;
                 break;
             case ELevelSort.BEST_RATED:
-                filter = ELevelSelectionMethod.RATING;
+                selectionMethod = ELevelSelectionMethod.RATING;
                 break;
             case ELevelSort.MOST_PLAYED:
-                filter = ELevelSelectionMethod.PLAYCOUNT;
+                selectionMethod = ELevelSelectionMethod.PLAYCOUNT;
                 break;
             case ELevelSort.FRIENDS:
-                filter = ELevelSelectionMethod.PLAYER_IDS;
-                args = SocialRequests.FriendFilter;
+                selectionMethod = ELevelSelectionMethod.PLAYER_IDS;
+                filter = SocialRequests.FriendFilter;
                 break;
             case ELevelSort.DATE_PLAYED:
-                filter = ELevelSelectionMethod.DATE_PLAYED;
+                selectionMethod = ELevelSelectionMethod.DATE_PLAYED;
                 break;
             case ELevelSort.SELF_PUBLISHED:
-                filter = ELevelSelectionMethod.PLAYER_IDS;
-                args = IdentityHandler.PlayerId.ToString();
+                selectionMethod = ELevelSelectionMethod.PLAYER_IDS;
+                filter = IdentityHandler.PlayerId.ToString();
                 // Own published tracks are looked up without the editor filter, even inside the
                 // editor scene.
                 editFilter = false;
@@ -151,10 +151,10 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
                 return;
         }
 
-        if (filter == ELevelSelectionMethod.PLAYER_IDS || filter == ELevelSelectionMethod.PLAYERNAME || filter == ELevelSelectionMethod.NAME) {
-            MapRequests.GetTracksFiltered(filter, args, 0, 1, onTrackLoaded, editFilter);
+        if (selectionMethod == ELevelSelectionMethod.PLAYER_IDS || selectionMethod == ELevelSelectionMethod.PLAYERNAME || selectionMethod == ELevelSelectionMethod.NAME) {
+            MapRequests.GetTracksFiltered(selectionMethod, filter, 0, 1, onTrackLoaded, editFilter);
         } else {
-            MapRequests.GetTracksOrdered(filter, order, 0, 1, onTrackLoaded);
+            MapRequests.GetTracksOrdered(selectionMethod, order, 0, 1, onTrackLoaded);
         }
     }
 
@@ -217,7 +217,7 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
             m_pmMain.BringIn(1);
         }
         bool editor = Application.loadedLevelName == "LevelEditor";
-        bool isStandardHeader = true;
+        bool showLevelContainer = true;
         string strPrefix = "MENU_DRIVE_LVL_";
         string strSuffix = "OFFICIAL";
         if (m_searchBox != null) { m_searchBox.Enable(false); }
@@ -251,7 +251,7 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
                 break;
             case ELevelSort.SEARCH:
                 // Search hides the level container in favour of the search box.
-                isStandardHeader = false;
+                showLevelContainer = false;
                 m_searchBox.Enable(true);
                 strSuffix = "SEARCH";
                 break;
@@ -271,7 +271,7 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
                 break;
         }
 
-        m_levelContainerController.gameObject.SetActive(isStandardHeader);
+        m_levelContainerController.gameObject.SetActive(showLevelContainer);
         m_stLevelSelectionHeader.Text = Localization.GetLocalizationItem(strPrefix + strSuffix).Text;
     }
 }
