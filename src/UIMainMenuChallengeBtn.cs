@@ -33,9 +33,9 @@ public class UIMainMenuChallengeBtn : MonoBehaviour {
 				return;
 			}
 		} else if (m_levelLocation == ELevelLocation.EDITOR) {
-			LevelData[] ldLocal = LevelDataManager.GetLevelData(ELevelLocation.EDITOR);
-			if (ldLocal != null && ldLocal.Length > 0) {				
-				m_rendImage.material.SetTexture("_MainTex", ldLocal[Random.Range(0,ldLocal.Length-1)].Preview);
+			LevelData[] ldEditor = LevelDataManager.GetLevelData(ELevelLocation.EDITOR);
+			if (ldEditor != null && ldEditor.Length > 0) {				
+				m_rendImage.material.SetTexture("_MainTex", ldEditor[Random.Range(0,ldEditor.Length-1)].Preview);
 				return;
 			}
 		}
