@@ -27,7 +27,7 @@ public class UIOptionsContainer : MonoBehaviour {
         get
         {
             // The labels are filtered only once and then cached; entries whose label is the
-            // placeholder [""] are left out.
+            // placeholder ["] are left out.
             if (m_arrStateNamesDoNotUse == null)
             {
                 m_arrStateNamesDoNotUse = m_btnDisplay.stateLabels.Where((sl) => sl != @"[""]").ToArray();

@@ -254,7 +254,7 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 {
 	/// <summary>The names of the states (inspector wiring); StateName is the current one.</summary>
 	public string[] stateNames = { "False", "True" };
-	/// <summary>The label shown per state; <c>[""]</c> keeps the text as it is.</summary>
+	/// <summary>The label shown per state; <c>["]</c> keeps the text as it is.</summary>
 	public string[] stateLabels = new string[0];
 
 	public string StateName { get { return m_iState >= 0 && m_iState < stateNames.Length ? stateNames[m_iState] : null; } }
