@@ -27,11 +27,10 @@ public class UIOptionsContainer : MonoBehaviour {
         get
         {
             // The labels are filtered only once and then cached; entries whose label is the
-            // placeholder [""] are left out.
+            // placeholder ["] are left out.
             if (m_arrStateNamesDoNotUse == null)
             {
-                string[] stateLabels = m_btnDisplay.stateLabels;
-                m_arrStateNamesDoNotUse = stateLabels.Where((sl) => sl != @"[""]").ToArray();
+                m_arrStateNamesDoNotUse = m_btnDisplay.stateLabels.Where((sl) => sl != @"[""]").ToArray();
             }
 
             return m_arrStateNamesDoNotUse;
