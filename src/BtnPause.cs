@@ -68,7 +68,7 @@ public class BtnPause : BtnBase
 			// Restores the physics step to 1/30 s before time runs again.
 			Time.fixedDeltaTime = 0.033333335f;
 
-			Time.timeScale = 1;
+			Time.timeScale = Config.DEFAULT_TIME_SCALE;
 
 			if (SoundSystem.Instance != null)
 			{ SoundSystem.Instance.Mute(false); }

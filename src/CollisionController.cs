@@ -262,7 +262,7 @@ public partial class CollisionController : MonoBehaviour {
 			if(t == null && !underCarMoved)
 			{
 				Statistics.IncreasteFallDownCount();
-				EnteredVoid(1);
+				EnteredVoid(Config.PENALTY_VOID);
 			}
 			else if(t != null && !underCarMoved)
 			{

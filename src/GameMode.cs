@@ -37,7 +37,7 @@ public class GameMode : MonoBehaviour
         // The most recently awakened GameMode replaces any earlier instance.
         Instance = this;
 
-        Time.timeScale = 1f;
+        Time.timeScale = Config.DEFAULT_TIME_SCALE;
         // A 30 Hz physics step. The car and fireball timings depend on it, and DRIVING resets it.
         Time.fixedDeltaTime = 1f / 30f;
 
@@ -160,7 +160,7 @@ public class GameMode : MonoBehaviour
 
                     Time.fixedDeltaTime = 1f / 30f;
 
-                    Time.timeScale = 1f;
+                    Time.timeScale = Config.DEFAULT_TIME_SCALE;
 
                     OnDrivingStart();
                 }

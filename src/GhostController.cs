@@ -400,7 +400,7 @@ public class GhostController : MonoBehaviour {
 			if(m_iFramesSkipWrite > 1)
 				m_iFramesSkipWrite--;
 			else {
-				m_iFramesSkipWrite = 4;
+				m_iFramesSkipWrite = Config.GHOST_FRAME_STEP;
 				addGhostData();
 			}
 
@@ -536,7 +536,7 @@ public class GhostController : MonoBehaviour {
 			
 			// Must match the write interval of 4 in FixedUpdate, or replays would play at the
 			// wrong speed.
-			arrGhost.Add((byte)4);
+			arrGhost.Add(Config.GHOST_FRAME_STEP);
 		
 			// times
 			foreach (double time in m_liRecordCheckpointTimes) {
@@ -939,7 +939,7 @@ public class GhostController : MonoBehaviour {
 		for(int i = 0; i < m_arrRendGhostCar.Length; i++){
 			if(m_arrRendGhostCar[i].material.HasProperty("_Color")){
 				Color fakeColorA = m_arrRendGhostCar[i].material.GetColor("_Color");
-				fakeColorA.a *= 0.25f;
+				fakeColorA.a *= Config.GHOST_ALPHA;
 				m_arrRendGhostCar[i].material.SetColor("_Color", fakeColorA);
 			}
 		}

@@ -127,7 +127,7 @@ public class ModeSPLaps : GameMode
         // resetToCheckpoint uses the same offset.
         car.x += 40.96f;
         car.y += 40.96f;
-        car.z = -90.0f; // put the cars at this Z position so that there is no overlap with other tiles
+        car.z = Config.DEFAULT_CAR_POS_Z; // put the cars at this Z position so that there is no overlap with other tiles
         m_ghostController.transform.position = car;
         RealCarMovementController.Instance.transform.position = car;
         RealCarMovementController.Instance.transform.localScale = Config.DEFAULT_CAR_SCALE;
@@ -325,7 +325,7 @@ public class ModeSPLaps : GameMode
     /// </summary>
     private void onResetCheckpointButton()
     {
-        ResetCar(2.0f);
+        ResetCar(Config.PENALTY_MANUAL_RESET);
         m_btnResetToLastCP.controlIsEnabled = false;
     }
 

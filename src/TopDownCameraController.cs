@@ -49,7 +49,7 @@ public class TopDownCameraController : MonoBehaviour {
 	void FixedUpdate()
 	{
         // The zoom is forced to 200 every physics step, so other code cannot change it for long.
-        m_camMain.orthographicSize = 200.0f;
+        m_camMain.orthographicSize = Config.CAMERA_ORTOGRAPHIC_SIZE;
 		
 		// The camera moves a fixed share of the remaining distance each step. With a 0.02 s step
 		// and speed 7.5, that is 15% of the gap per step.

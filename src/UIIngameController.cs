@@ -306,7 +306,7 @@ public class UIIngameController : MonoBehaviour
 		}
 		
 		// Find angle
-		checkPos += Vector2.one * 64 * 1.28f / 2; //Offset, make it the center.
+		checkPos += Vector2.one * Config.LEVEL_TILE_SIZE * Config.LEVEL_SCALE / 2; //Offset, make it the center.
 		// Minus 90 degrees because the arrow sprite points up when its rotation is 0.
 		float angle = Tools.Angle360(carPos, checkPos) - 90f;
 		

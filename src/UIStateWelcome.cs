@@ -95,7 +95,7 @@ public class UIStateWelcome : MonoBehaviour
 		if (isPlayback)
 		{
 			// Index 4 is used as the OTHER button during playback.
-			firstBtnToSelect = 4;
+			firstBtnToSelect = (int)EGhostSelection.OTHER;
 		}
 		
 		// Start with the highest valid button.
