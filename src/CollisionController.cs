@@ -159,21 +159,21 @@ public partial class CollisionController : MonoBehaviour {
 		localBounds.SetMinMax(m_trCarCollision.TransformPoint(carBounds.min), m_trCarCollision.TransformPoint(carBounds.max));
 		
 		List<Tile> collidingTiles = new List<Tile>();
-		// Starts at layer 1, so the i == 0 case below never fires; the ground layer is read only
+		// Starts at layer 1 (DOODAD), so the TERRAIN case below never fires; the ground layer is read only
 		// in checkGround.
 		for(int i = 1; i < Level.Instance.LayerCount; i++ )
 		{
-			if(i == 1 && (CollisionFlags & CollisionDisabledFlags.RIGHT_SURFACE) == CollisionDisabledFlags.RIGHT_SURFACE)
+			if(i == (int)Level.ELayer.DOODAD && (CollisionFlags & CollisionDisabledFlags.RIGHT_SURFACE) == CollisionDisabledFlags.RIGHT_SURFACE)
 			{
 				continue;
 			}
 			
-			if((i == 0 || i == 2) && (CollisionFlags & CollisionDisabledFlags.LEFT_SURFACE) == CollisionDisabledFlags.LEFT_SURFACE)
+			if((i == (int)Level.ELayer.TERRAIN || i == (int)Level.ELayer.STREET) && (CollisionFlags & CollisionDisabledFlags.LEFT_SURFACE) == CollisionDisabledFlags.LEFT_SURFACE)
 			{
 				continue;
 			}
 			
-			if(i == 3 && (CollisionFlags & CollisionDisabledFlags.BACKGROUND) == CollisionDisabledFlags.BACKGROUND)
+			if(i == (int)Level.ELayer.SPECIAL && (CollisionFlags & CollisionDisabledFlags.BACKGROUND) == CollisionDisabledFlags.BACKGROUND)
 			{
 				continue;
 			}
@@ -256,7 +256,7 @@ public partial class CollisionController : MonoBehaviour {
 		
 		if(!streetCollision)
 		{
-			Tile t = Level.Instance.GetTile(0, new Vector2(curPos.x, curPos.y));
+			Tile t = Level.Instance.GetTile((int)Level.ELayer.TERRAIN, new Vector2(curPos.x, curPos.y));
 			// No ground tile under the centre, off the street, counts as a fall, once per frame in
 			// which the car moves.
 			if(t == null && !underCarMoved)

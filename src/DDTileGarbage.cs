@@ -17,8 +17,8 @@ public class DDTileGarbage : DoodadTile {
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer)
 	{
 		//Occurs when on top other collidable tile or multitile -> draw nothing
-		Tile t1 = Level.Instance.GetTile(2, gridX, gridY);
-		// An occupied layer 2 cell at this grid point suppresses drawing.
+		Tile t1 = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
+		// An occupied street cell at this grid point suppresses drawing.
 		if(t1!= null)
 			return false;
 		

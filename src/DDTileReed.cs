@@ -47,9 +47,9 @@ public class DDTileReed : DoodadTile {
 
             RealCarMovementController.Instance.AddDirForce(-RealCarMovementController.Instance.Velocity, INVERSED_VELOCITY_FACTOR);
             
-			// Recorded as deleted in game before the cell on layer 1 is cleared.
+			// Recorded as deleted in game before the cell on the doodad layer is cleared.
 			Tile.AddIngameDeletedTile(this);
-            Level.Instance.SetTile(1, GridX, GridY, null, true);
+            Level.Instance.SetTile((int)Level.ELayer.DOODAD, GridX, GridY, null, true);
         }
         else
         {

@@ -27,7 +27,7 @@ public class DDTileTNT : DoodadTile {
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layerChunkTx)
 	{
 		//Occurs when on top other collidable tile or multitile -> draw nothing
-		Tile t1 = Level.Instance.GetTile(2, gridX, gridY);
+		Tile t1 = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
 		if(t1 !=null)
 			return false;
 		
@@ -38,7 +38,7 @@ public class DDTileTNT : DoodadTile {
 
 	public override void OnCollisionEnter (CollisionController cc)
 	{
-		// The explosion effect spawns before the tile is removed from layer 1.
+		// The explosion effect spawns before the tile is removed from the doodad layer.
 		spawnParticleEffectSelfDestroy(m_goParticlePrefab);
 		
 		if (m_buffBurn == null)
@@ -46,8 +46,8 @@ public class DDTileTNT : DoodadTile {
 		// Uses the burn buff's default duration, unlike the fountain's two seconds.
 		m_buffBurn.SetupAndActivate();
 
-		// Marked as deleted in game so it can be tracked, then cleared from layer 1.
+		// Marked as deleted in game so it can be tracked, then cleared from the doodad layer.
 		Tile.AddIngameDeletedTile(this);
-		Level.Instance.SetTile((int)1, GridX, GridY, null, true);
+		Level.Instance.SetTile((int)Level.ELayer.DOODAD, GridX, GridY, null, true);
 	}
 }

@@ -108,8 +108,8 @@ public class DDTileVolcano : DoodadTile {
 
                         for (int j = 1; j < 3; j++)
                         {
-                            // Layer 2 is skipped when layer 3 holds a tile at the target.
-                            if (j == 2 && Level.Instance.GetTile(3, px, pyY) != null)
+                            // The street layer is skipped when the special layer holds a tile at the target.
+                            if (j == (int)Level.ELayer.STREET && Level.Instance.GetTile((int)Level.ELayer.SPECIAL, px, pyY) != null)
                                 continue;
 
                             Tile t1 = Level.Instance.GetTile(j, px, pyY);

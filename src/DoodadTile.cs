@@ -19,12 +19,12 @@ public abstract class DoodadTile : Tile {
 	}
 
 	/// <summary>
-	/// Doodads may only sit off the track: any tile on layer 2 at this cell makes the draw fail and
+	/// Doodads may only sit off the track: any tile on the street layer at this cell makes the draw fail and
 	/// return false. The four branches pick the drawTile overload from which of ROTATION and
 	/// OUTLINE are set; COLOR is read in every case.
 	/// </summary>
 	public override bool DrawTile(int gridX, int gridY, ref Color32[] layerChunkTx) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
 		if (track != null) return false;
 		if ((DictSettings.ContainsKey(EEditorSettings.ROTATION))) 
 		{
