@@ -248,9 +248,9 @@ public partial class CollisionController : MonoBehaviour {
 		localBounds.SetMinMax(m_trCarCollision.TransformPoint(carBounds.min), m_trCarCollision.TransformPoint(carBounds.max));
 
 		Vector2 curPos = localBounds.center;
-		// True when the centre has not changed since the last check, despite the name; ground
-		// effects and the void fall are then skipped.
-		bool underCarMoved = curPos == m_lastPos;
+		// True when the centre has not changed since the last check; ground effects and the void
+		// fall are then skipped.
+		bool carStill = curPos == m_lastPos;
 		
 		m_lastPos = curPos;
 		
@@ -259,12 +259,12 @@ public partial class CollisionController : MonoBehaviour {
 			Tile t = Level.Instance.GetTile((int)Level.ELayer.TERRAIN, new Vector2(curPos.x, curPos.y));
 			// No ground tile under the centre, off the street, counts as a fall, once per frame in
 			// which the car moves.
-			if(t == null && !underCarMoved)
+			if(t == null && !carStill)
 			{
 				Statistics.IncreasteFallDownCount();
 				EnteredVoid(Config.PENALTY_VOID);
 			}
-			else if(t != null && !underCarMoved)
+			else if(t != null && !carStill)
 			{
 				m_carSettings = t.CarSettings;
 				
@@ -277,7 +277,7 @@ public partial class CollisionController : MonoBehaviour {
 				t.OnTrigger();
 			}
 		}
-		else if(!underCarMoved)
+		else if(!carStill)
 		{
 			// On the street the state is passed as null.
 			m_buffGround.SetSettings(m_carSettings, null, m_carFXType, m_carFXColor);
@@ -295,7 +295,7 @@ public partial class CollisionController : MonoBehaviour {
 		
 		m_curPizza = new CollisionPizza(m_trCar);
 		
-		Vector2 _scanpos = new Vector2(-1, -1);
+		Vector2 scanPos = new Vector2(-1, -1);
 		
 		foreach(Tile t in collidingTiles)
 		{
@@ -319,9 +319,9 @@ public partial class CollisionController : MonoBehaviour {
 			}
 			else
 			{
-				// _scanpos keeps its last value for tiles without a mask, so their collision
+				// scanPos keeps its last value for tiles without a mask, so their collision
 				// points can carry -1 or an earlier tile's position.
-				shouldCollide = IsColliding(t, out _scanpos);
+				shouldCollide = IsColliding(t, out scanPos);
 			}
 			
 			
@@ -353,35 +353,35 @@ public partial class CollisionController : MonoBehaviour {
 				
 				// A tile also in last frame's list is a stay; removing it leaves only tiles no
 				// longer touched, which get OnCollisionExit below.
-				CollisionPoint colp = m_liLastCollisions.FirstOrDefault(p => { return ReferenceEquals(p.CollisionTile, t); } );
-				if(colp != null)
+				CollisionPoint lastCollision = m_liLastCollisions.FirstOrDefault(p => { return ReferenceEquals(p.CollisionTile, t); } );
+				if(lastCollision != null)
 				{
 					// oncollisionstay
 					subsequentCollisions.Add(new CollisionPoint() { 
 						CollisionTile = t,
-						PosX = (int)_scanpos.x,
-						PosY = (int)_scanpos.y
+						PosX = (int)scanPos.x,
+						PosY = (int)scanPos.y
 					});
 					newCollisions.Add(new CollisionPoint() { 
 						CollisionTile = t,
-						PosX = (int)_scanpos.x,
-						PosY = (int)_scanpos.y
+						PosX = (int)scanPos.x,
+						PosY = (int)scanPos.y
 					});
 					
-					m_liLastCollisions.Remove(colp);
+					m_liLastCollisions.Remove(lastCollision);
 				}
 				else
 				{
 					// oncollisionenter
 					firstCollisions.Add(new CollisionPoint() { 
 						CollisionTile = t,
-						PosX = (int)_scanpos.x,
-						PosY = (int)_scanpos.y
+						PosX = (int)scanPos.x,
+						PosY = (int)scanPos.y
 					});
 					newCollisions.Add(new CollisionPoint() { 
 						CollisionTile = t,
-						PosX = (int)_scanpos.x,
-						PosY = (int)_scanpos.y
+						PosX = (int)scanPos.x,
+						PosY = (int)scanPos.y
 					});
 					
 					if(t.CarSettings != null)

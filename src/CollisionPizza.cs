@@ -24,7 +24,7 @@ public class CollisionPizza
 	
 	private Transform m_trCar;
 
-	private BitArray m_colissionMap;
+	private BitArray m_collisionMap;
 	
 	public CollisionPizza(Transform car)
 	{
@@ -77,7 +77,7 @@ public class CollisionPizza
 	{
 		// Built on the first normal request and kept, so tiles baked after that are not in the
 		// map.
-		if(m_colissionMap == null)
+		if(m_collisionMap == null)
 		{
 			CalculateCollisionMap();
 		}
@@ -129,7 +129,7 @@ public class CollisionPizza
 				{
 					// The normal is the sum of offsets to empty cells, pointing away from solid
 					// pixels; e.g. empty cells only on the right give a positive x.
-					bool col = m_colissionMap[tary * m_iWidth * 2 + tarx];
+					bool col = m_collisionMap[tary * m_iWidth * 2 + tarx];
 					if(!col)
 					{
 						direction += new Vector2(tarx - startx, tary - starty);
@@ -144,45 +144,45 @@ public class CollisionPizza
 	private void CalculateCollisionMap()
 	{
 		// Covers four tiles in a 2×2 grid, each m_iWidth by m_iHeight cells.
-		m_colissionMap = new BitArray(m_iWidth * m_iHeight * 4);
+		m_collisionMap = new BitArray(m_iWidth * m_iHeight * 4);
 		
 		for(int y = 0; y < m_iHeight * 2; y++)
 		{
 			for(int x = 0; x < m_iWidth * 2; x++)
 			{
-				Tile _t;
+				Tile tile;
 				
 				if(x < m_iWidth && y < m_iHeight)
 				{
 					// bottom left
-					_t = m_tiles[0];
+					tile = m_tiles[0];
 				}
 				else if(x < m_iWidth && y >= m_iHeight)
 				{
 					//top left
-					_t = m_tiles[2];
+					tile = m_tiles[2];
 				}
 				else if(y < m_iHeight)
 				{
 					// bottom right
-					_t = m_tiles[1];
+					tile = m_tiles[1];
 				}
 				else
 				{
 					// top right
-					_t = m_tiles[3];
+					tile = m_tiles[3];
 				}
 				
-				if(_t == null)
+				if(tile == null)
 				{
-					m_colissionMap[y * m_iWidth * 2 + x] = false;
+					m_collisionMap[y * m_iWidth * 2 + x] = false;
 				}
 				else
 				{
 					// Reads the tile mask through its rotation setting, so rotated tiles collide
 					// as they are drawn.
-					Vector2 pos = Tile.getRotation(x % m_iWidth, y % m_iHeight, m_iWidth, m_iHeight, _t.GetSetting<ERotation>(EEditorSettings.TILE_ROTATION));
-					m_colissionMap[y * m_iWidth * 2 + x] = _t.Collision[(int)pos.y * m_iWidth + (int)pos.x];
+					Vector2 pos = Tile.getRotation(x % m_iWidth, y % m_iHeight, m_iWidth, m_iHeight, tile.GetSetting<ERotation>(EEditorSettings.TILE_ROTATION));
+					m_collisionMap[y * m_iWidth * 2 + x] = tile.Collision[(int)pos.y * m_iWidth + (int)pos.x];
 				}
 			}
 		}

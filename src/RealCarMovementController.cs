@@ -400,9 +400,9 @@ public class RealCarMovementController : MonoBehaviour
         // Rotating the normal by 90° about z gives the surface tangent. The velocity keeps only
         // its component along that tangent, so the car slides along the obstacle.
         Quaternion rot90deg = Quaternion.AngleAxis(90, Vector3.forward);
-        var myNormalResult = rot90deg * surfaceNormal;
+        var surfaceTangent = rot90deg * surfaceNormal;
 
-        m_v3Velocity = Vector3.Project (m_v3Velocity, myNormalResult);
+        m_v3Velocity = Vector3.Project (m_v3Velocity, surfaceTangent);
         m_trThis.position += m_v3Velocity * Time.fixedDeltaTime;
         PushOut (surfaceNormal);
     }
@@ -437,17 +437,17 @@ public class RealCarMovementController : MonoBehaviour
         // Touch input is checked first. The keyboard and then the gamepad are used only while
         // every earlier source reports no throttle, no brake and zero steering. Each slot is
         // expected to hold a component.
-        InputControllerBase contr = m_arrInputControllers [0];
-        Throttle = contr.Throttle;
-        Brake = contr.Brake;
-        SteeringAxis = contr.SteeringAxis;
+        InputControllerBase controller = m_arrInputControllers [0];
+        Throttle = controller.Throttle;
+        Brake = controller.Brake;
+        SteeringAxis = controller.SteeringAxis;
 
         for (int i = 1; i < m_arrInputControllers.Length; ++i) {
-            contr = m_arrInputControllers [i];
+            controller = m_arrInputControllers [i];
             if (!Throttle && !Brake && SteeringAxis == 0) {
-                Throttle = contr.Throttle;
-                Brake = contr.Brake;
-                SteeringAxis = contr.SteeringAxis;
+                Throttle = controller.Throttle;
+                Brake = controller.Brake;
+                SteeringAxis = controller.SteeringAxis;
             } else {
                 break;
             }
