@@ -9,7 +9,7 @@ using UnityEngine;
 /// the track archive, and replays a stored ghost by interpolating between sampled frames.
 /// </summary>
 public class GhostController : MonoBehaviour {
-	public event Action OnGhostDatLoaded;
+	public event Action OnGhostDataLoaded;
 
 	public static byte[] LastGhostData{ get; private set; }
 	public static double LastTime{ get; private set; }
@@ -250,10 +250,10 @@ public class GhostController : MonoBehaviour {
 		if(m_dictAllGhostData == null) return 0;
 		
 		GhostSelectionData gsd;
-		bool valueExistss = m_dictAllGhostData.TryGetValue(which, out gsd);
+		bool valueExists = m_dictAllGhostData.TryGetValue(which, out gsd);
 		
 		//return empty values if no ghost values exist
-		if(!valueExistss){
+		if(!valueExists){
 			return 0;
 		}
 		return gsd.PlayerId;
@@ -424,11 +424,11 @@ public class GhostController : MonoBehaviour {
 	}
 	
 	void addGhostData() {
-		GhostData dt = new GhostData();
-		dt.Pos = m_trPlayerCar.position;
-		dt.Rot = m_trPlayerCar.eulerAngles.z;
-		dt.Scale = m_trPlayerCar.localScale.x / Config.DEFAULT_CAR_SCALE.x;
-		m_liRecordGhostData.Add(dt);
+		GhostData frame = new GhostData();
+		frame.Pos = m_trPlayerCar.position;
+		frame.Rot = m_trPlayerCar.eulerAngles.z;
+		frame.Scale = m_trPlayerCar.localScale.x / Config.DEFAULT_CAR_SCALE.x;
+		m_liRecordGhostData.Add(frame);
 	}
 
 	/// <summary>
@@ -598,8 +598,8 @@ public class GhostController : MonoBehaviour {
 			customGhost = loadGhostData(EGhostSelection.OTHER, ChallengeGhost);
 		}
 
-		if(OnGhostDatLoaded != null) {
-			OnGhostDatLoaded();
+		if(OnGhostDataLoaded != null) {
+			OnGhostDataLoaded();
 		}
 	}
 
@@ -644,10 +644,10 @@ public class GhostController : MonoBehaviour {
 			iGhostPointer += 4;
 			
 			int length = 0;
-			// read artist string from bytes
-			string artist = Tools.GetString(ref arrGhost, iGhostPointer, out length);
+			// read player name string from bytes
+			string playerName = Tools.GetString(ref arrGhost, iGhostPointer, out length);
 			iGhostPointer += length;
-			Debug.Log("Player name: " + artist);
+			Debug.Log("Player name: " + playerName);
 			
 			if(LevelDataManager.SelectedLevelData.Version == 1) {
 				// read level string from bytes
@@ -667,7 +667,7 @@ public class GhostController : MonoBehaviour {
 				}
 			}
 
-			gsd.PlayerName = artist;
+			gsd.PlayerName = playerName;
 			gsd.PlayerId = (int)iPlayerId;
 
 			// ghost skin
@@ -751,7 +751,7 @@ public class GhostController : MonoBehaviour {
 			iGhostPointer += 4;
 			
 			int length = 0;
-			// read artist string from bytes
+			// read player name string from bytes
 			Tools.GetString(ref arrGhost, iGhostPointer, out length);
 			iGhostPointer += length;
 			
@@ -810,8 +810,8 @@ public class GhostController : MonoBehaviour {
 			iGhostPointer += 4;
 			
 			int length = 0;
-			// read artist string from bytes
-			string artist = Tools.GetString(ref arrGhost, iGhostPointer, out length);
+			// read player name string from bytes
+			string playerName = Tools.GetString(ref arrGhost, iGhostPointer, out length);
 			iGhostPointer += length;
 			
 			// read level string from bytes
@@ -938,9 +938,9 @@ public class GhostController : MonoBehaviour {
 
 		for(int i = 0; i < m_arrRendGhostCar.Length; i++){
 			if(m_arrRendGhostCar[i].material.HasProperty("_Color")){
-				Color fakeColorA = m_arrRendGhostCar[i].material.GetColor("_Color");
-				fakeColorA.a *= Config.GHOST_ALPHA;
-				m_arrRendGhostCar[i].material.SetColor("_Color", fakeColorA);
+				Color color = m_arrRendGhostCar[i].material.GetColor("_Color");
+				color.a *= Config.GHOST_ALPHA;
+				m_arrRendGhostCar[i].material.SetColor("_Color", color);
 			}
 		}
 		m_bDesaturated = true;

@@ -17,7 +17,7 @@ public class UIStateWelcome : MonoBehaviour
 	private void Awake()
 	{
 		m_uiBtnSwitch.OnChangeState += onChangeState;
-		m_ghostController.OnGhostDatLoaded += setButtons;
+		m_ghostController.OnGhostDataLoaded += setButtons;
 	
 	}
 	#endregion
