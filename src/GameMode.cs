@@ -120,7 +120,7 @@ public class GameMode : MonoBehaviour
         }
     }
 
-    public virtual void ResetCar(float timed = 0f)
+    public virtual void ResetCar(float penaltyTime = 0f)
     {
     }
 

@@ -28,7 +28,7 @@ public class ModeSPLaps : GameMode
     private Vector2 m_v2NextCheck;
     private ERotation m_rotNextCheck;
     Vector3 m_v3LastCheckRotation;
-    Vector3 m_v3LastCheckVeloctity;
+    Vector3 m_v3LastCheckVelocity;
 
     private Stopwatch m_swRaceTime;
 
@@ -136,7 +136,7 @@ public class ModeSPLaps : GameMode
         Vector3 rot = RealCarMovementController.Instance.transform.eulerAngles;
         rot.z = Tools.GetAngleFromRotation(SPTileStart.StartTile);
         m_v3LastCheckRotation = rot;
-        m_v3LastCheckVeloctity = Vector3.zero;
+        m_v3LastCheckVelocity = Vector3.zero;
         RealCarMovementController.Instance.transform.eulerAngles = rot;
         m_ghostController.transform.eulerAngles = rot;
         RealCarMovementController.Instance.StopCar();
@@ -353,7 +353,7 @@ public class ModeSPLaps : GameMode
             // is closer to the car's heading; e.g. tile angle 90 and car at 250 gives 270, so a
             // reset does not spin the car around.
             m_v3LastCheckRotation.z = Tools.AngleBetween(currentAngle, angleShort) < Tools.AngleBetween(currentAngle, angleLong) ? angleShort : angleLong;
-            m_v3LastCheckVeloctity = RealCarMovementController.Instance.Velocity;
+            m_v3LastCheckVelocity = RealCarMovementController.Instance.Velocity;
 
             // Set the current arrived checkpoint and the next checkpoint.
             m_iCurCheck = m_iNextCheck;
@@ -445,7 +445,7 @@ public class ModeSPLaps : GameMode
         }
     }
 
-    public override void ResetCar(float timed = 0)
+    public override void ResetCar(float penaltyTime = 0)
     {
         if (SoundSystem.Instance != null && m_bCountdown)
         {
@@ -455,13 +455,13 @@ public class ModeSPLaps : GameMode
         resetBuffs();
         // A zero time moves the car back straight away; any other value is treated as a fall with
         // that penalty duration.
-        if (timed == 0)
+        if (penaltyTime == 0)
         {
             StartCoroutine(resetToCheckpoint(RealCarMovementController.Instance.transform.localScale));
         }
         else
         {
-            OnEnterVoid(timed);
+            OnEnterVoid(penaltyTime);
         }
     }
 
