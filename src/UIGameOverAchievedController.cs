@@ -68,7 +68,7 @@ public class UIGameOverAchievedController : MonoBehaviour
     private double  m_dGhostTime;
     private double  m_dPlayerTime;
 
-    private double  m_dchallengeTime;
+    private double  m_dChallengeTime;
     private double  m_dChallengeDiff;
 
     private ChallengeState m_challengeState = ChallengeState.NONE;
@@ -390,10 +390,10 @@ public class UIGameOverAchievedController : MonoBehaviour
             if (m_dPlayerTime - dChallenge <= 0)
             {
                 // Official tracks are identified by name, others by numeric id.
-                string TrackIdentifier = LevelDataManager.OfficialSelected ? LevelDataManager.SelectedLevelData.Name : LevelDataManager.SelectedLevelData.Id.ToString();
+                string trackIdentifier = LevelDataManager.OfficialSelected ? LevelDataManager.SelectedLevelData.Name : LevelDataManager.SelectedLevelData.Id.ToString();
 
                 if (GhostController.LastGhostData != null)
-                    SocialRequests.IssueChallenge(m_ghostController.GetGhostPlayerId(EGhostSelection.OTHER), TrackIdentifier, LevelDataManager.SelectedLevelData.Hash, LevelDataManager.OfficialSelected, GhostController.LastTime, Tools.GetHashedBase64(GhostController.LastGhostData), ChallengeResponse);
+                    SocialRequests.IssueChallenge(m_ghostController.GetGhostPlayerId(EGhostSelection.OTHER), trackIdentifier, LevelDataManager.SelectedLevelData.Hash, LevelDataManager.OfficialSelected, GhostController.LastTime, Tools.GetHashedBase64(GhostController.LastGhostData), ChallengeResponse);
                 else
                     m_challengeState = ChallengeState.NONE;
             }
@@ -401,7 +401,7 @@ public class UIGameOverAchievedController : MonoBehaviour
             {
                 m_challengeState = ChallengeState.LOST;
 
-                m_dchallengeTime = dChallenge;
+                m_dChallengeTime = dChallenge;
                 m_dChallengeDiff = m_dPlayerTime - dChallenge;
             }
         }
@@ -420,7 +420,7 @@ public class UIGameOverAchievedController : MonoBehaviour
     {
         if(string.IsNullOrEmpty(resp) || resp.StartsWith("ERROR"))
         {
-            m_dchallengeTime = m_dGhostTime;
+            m_dChallengeTime = m_dGhostTime;
             m_dChallengeDiff = m_dPlayerTime - m_dGhostTime;
 
             m_challengeState = ChallengeState.LOST;
@@ -433,7 +433,7 @@ public class UIGameOverAchievedController : MonoBehaviour
         }
         else if (resp == "SUCCESS")
         {
-            m_dchallengeTime = m_dGhostTime;
+            m_dChallengeTime = m_dGhostTime;
             m_dChallengeDiff = 0f;
             m_challengeState = ChallengeState.INITIATED;
             if (SocialRequests.Friends.Any(f => f.Name == m_ghostController.GetGhostPlayer(EGhostSelection.OTHER)))
@@ -449,7 +449,7 @@ public class UIGameOverAchievedController : MonoBehaviour
             // win.
             double.TryParse(resp, NumberStyles.Float, CultureInfo.InvariantCulture, out challengeDiff);
 
-            m_dchallengeTime = m_dGhostTime;
+            m_dChallengeTime = m_dGhostTime;
             m_dChallengeDiff = challengeDiff;
 
             m_challengeState = ChallengeState.WON;
@@ -470,7 +470,7 @@ public class UIGameOverAchievedController : MonoBehaviour
 
         BringInMedal(EGhostSelection.OTHER, m_pmMedalsOther);
 
-        setTopTimeTextfield(m_dchallengeTime, m_stScoreOtherTop);
+        setTopTimeTextfield(m_dChallengeTime, m_stScoreOtherTop);
         setDiffTimeTextfield(m_dChallengeDiff, m_stScoreOtherDiff);
 
         Localization.XML.Item locaItem = Localization.GetLocalizationItem("INGAME_GAMEOVER_SCORE_CHALLENGE_BEATEN");
@@ -486,7 +486,7 @@ public class UIGameOverAchievedController : MonoBehaviour
 
         BringInMedal(EGhostSelection.NONE, m_pmMedalsOther);
 
-        setTopTimeTextfield(m_dchallengeTime, m_stScoreOtherTop);
+        setTopTimeTextfield(m_dChallengeTime, m_stScoreOtherTop);
         setDiffTimeTextfield(m_dChallengeDiff, m_stScoreOtherDiff);
 
         Localization.XML.Item locaItem = Localization.GetLocalizationItem("INGAME_GAMEOVER_SCORE_CHALLENGE_FAILED");
@@ -508,7 +508,7 @@ public class UIGameOverAchievedController : MonoBehaviour
 
         BringInMedal(EGhostSelection.OTHER, m_pmMedalsOther);
 
-        setTopTimeTextfield(m_dchallengeTime, m_stScoreOtherTop);
+        setTopTimeTextfield(m_dChallengeTime, m_stScoreOtherTop);
         m_stScoreOtherDiff.gameObject.SetActive(false);
 
         m_ghostController.DeleteChallengeGhost();

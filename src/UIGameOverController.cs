@@ -128,7 +128,7 @@ public class UIGameOverController : MonoBehaviour
 
             if (LevelDataManager.SelectedLevelData.Location != ELevelLocation.EDITOR)
             {
-                string trkIdentifier = LevelDataManager.OfficialSelected ? LevelDataManager.SelectedLevelData.Name : LevelDataManager.SelectedLevelData.Id.ToString();
+                string trackIdentifier = LevelDataManager.OfficialSelected ? LevelDataManager.SelectedLevelData.Name : LevelDataManager.SelectedLevelData.Id.ToString();
                 if (LevelDataManager.SelectedLevelData.Location != ELevelLocation.OFFICIAL)
                 {
                     // The rating slider stays hidden until OwnRatingReceived returns.
@@ -142,7 +142,7 @@ public class UIGameOverController : MonoBehaviour
 
                 // The uploaded best time is decided after the friends' best times arrive; the
                 // highscore list refreshes only after that.
-                MapRequests.GetBestTimesFriends(trkIdentifier, IdentityHandler.PlayerId.ToString(), OwnBestTimeReceived, LevelDataManager.OfficialSelected);
+                MapRequests.GetBestTimesFriends(trackIdentifier, IdentityHandler.PlayerId.ToString(), OwnBestTimeReceived, LevelDataManager.OfficialSelected);
             }
 
             if (m_btnReport != null)
@@ -225,16 +225,16 @@ public class UIGameOverController : MonoBehaviour
         try
         {
             var dict = MiniJSON.Json.Deserialize(rating) as Dictionary<string, object>;
-            string rat = dict["Rating"] as string;
-            string ratc = dict["RatingCount"] as string;
+            string ratingText = dict["Rating"] as string;
+            string ratingCountText = dict["RatingCount"] as string;
 
-            float ratV = 0.0f;
-            float.TryParse(rat, NumberStyles.Float, CultureInfo.InvariantCulture, out ratV);
+            float ratingValue = 0.0f;
+            float.TryParse(ratingText, NumberStyles.Float, CultureInfo.InvariantCulture, out ratingValue);
             
             LevelData ld = Application.loadedLevelName == "InGame" ? LevelDataManager.SelectedLevelData : Level.LevelData;
 			// The server sends 0..5; it is stored as 0..1, e.g. "4" becomes 0.8.
-			ld.Rating = ratV / 5.0f;
-			ld.RatingCount = int.Parse(ratc);
+			ld.Rating = ratingValue / 5.0f;
+			ld.RatingCount = int.Parse(ratingCountText);
 			m_levelPreview.SetContainer(ld, ld.Location == ELevelLocation.OFFICIAL, ELevelSelectionMethod.NAME, false, false);
         }
         catch { }
@@ -242,14 +242,14 @@ public class UIGameOverController : MonoBehaviour
 
     private void OwnRatingReceived(string rating)
     {
-        float ratV = 0.0f;
-        float.TryParse(rating, out ratV);
+        float ratingValue = 0.0f;
+        float.TryParse(rating, out ratingValue);
 
         if (m_slOwnRating != null)
             m_slOwnRating.gameObject.SetActive(LevelDataManager.SelectedLevelData.Author != IdentityHandler.PlayerId);
         // A new rating value cancels any pending update.
         StopCoroutine("updateOwnRatingValue");
-        StartCoroutine(updateOwnRatingValue(ratV / 5.0f));
+        StartCoroutine(updateOwnRatingValue(ratingValue / 5.0f));
     }
 
     private IEnumerator updateOwnRatingValue(float fRating)
@@ -278,23 +278,23 @@ public class UIGameOverController : MonoBehaviour
                 Dictionary<string, object> dict = (Dictionary<string, object>)lTopScore[0];
                 string trackTime = dict["TrackTime"] as string;
 
-                float trkTimeV = 0.0f;
-                float.TryParse(trackTime, NumberStyles.Float, CultureInfo.InvariantCulture, out trkTimeV);
+                float trackTimeValue = 0.0f;
+                float.TryParse(trackTime, NumberStyles.Float, CultureInfo.InvariantCulture, out trackTimeValue);
 
                 // An existing faster server time (server seconds against LastTime in ms / 1000)
                 // suppresses the upload; any parse error leaves the upload enabled.
-                if (trkTimeV < GhostController.LastTime / 1000.0)
+                if (trackTimeValue < GhostController.LastTime / 1000.0)
                     bUploadTime = false;
             }
             catch { }
         }
 
-        string TrackIdentifier = LevelDataManager.OfficialSelected ? LevelDataManager.SelectedLevelData.Name : LevelDataManager.SelectedLevelData.Id.ToString();
+        string trackIdentifier = LevelDataManager.OfficialSelected ? LevelDataManager.SelectedLevelData.Name : LevelDataManager.SelectedLevelData.Id.ToString();
 
         // Uploads only if the track was actually driven this run and ghost data exists; either way
         // the highscore list is refreshed.
         if (bUploadTime && GameMode.DrivenOnTrack == LevelDataManager.SelectedLevelData.Id && GhostController.LastGhostData != null)
-            MapRequests.UploadBestTime(TrackIdentifier, GhostController.LastTime, Tools.GetHashedBase64(GhostController.LastGhostData), TimeSubmitted, LevelDataManager.SelectedLevelData.Hash, LevelDataManager.OfficialSelected);
+            MapRequests.UploadBestTime(trackIdentifier, GhostController.LastTime, Tools.GetHashedBase64(GhostController.LastGhostData), TimeSubmitted, LevelDataManager.SelectedLevelData.Hash, LevelDataManager.OfficialSelected);
         else
             TimeSubmitted(string.Empty);
     }
