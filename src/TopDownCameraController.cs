@@ -89,12 +89,12 @@ public class TopDownCameraController : MonoBehaviour {
         dest.z = position.z;
         // The shake strength falls linearly with squared distance and is clamped to the range 0 to
         // maxSqrDist. At or beyond maxSqrDist it is 0.
-        float sqrDist = Mathf.Clamp(maxSqrDist - (position - dest).sqrMagnitude, 0.0f, maxSqrDist);
+        float strength = Mathf.Clamp(maxSqrDist - (position - dest).sqrMagnitude, 0.0f, maxSqrDist);
         // As an example, a clamped value of 625000 gives intensity 1. Dividing the decay by 33
         // makes any shake last about 33 steps.
-        m_fShakeIntensity = sqrDist / 625000;
+        m_fShakeIntensity = strength / 625000;
         m_fShakeDecay = m_fShakeIntensity / 33;
-        // The clamped value is returned, not the actual squared distance.
-        return sqrDist;
+        // The clamped strength is returned, not the squared distance.
+        return strength;
     }
 }
