@@ -11,8 +11,8 @@ public class DDTileAstroSlug : DoodadTile {
 	public override bool DrawTile(int gridX, int gridY, ref Color32[] layerChunkTx ) {
 		// The tile is not drawn on a cell whose collideable layer is already taken, and false
 		// tells the caller nothing was drawn.
-		Tile spikeTile = Level.Instance.GetTile( (int)Level.ELayer.STREET, gridX, gridY );
-		if( spikeTile != null ) {
+		Tile streetTile = Level.Instance.GetTile( (int)Level.ELayer.STREET, gridX, gridY );
+		if( streetTile != null ) {
 			return false;
 		}
 		

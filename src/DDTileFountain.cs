@@ -27,9 +27,9 @@ public class DDTileFountain : DoodadTile {
 
     public override bool DrawTile(int gridX, int gridY, ref Color32[] layerChunkTx)
     {
-        bool b = base.DrawTile(gridX, gridY, ref layerChunkTx);
+        bool drawn = base.DrawTile(gridX, gridY, ref layerChunkTx);
 
-        if (b)
+        if (drawn)
         {
             // Loaded lazily on first draw, shared by all fountains.
             if (m_goParticlePrefab == null)
@@ -41,7 +41,7 @@ public class DDTileFountain : DoodadTile {
             spawnParticleEffect(m_goParticlePrefab, -5f);
         }
 
-        return b;
+        return drawn;
     }
 
     public override void OnCollisionEnter(CollisionController cc)

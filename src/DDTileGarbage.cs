@@ -17,9 +17,9 @@ public class DDTileGarbage : DoodadTile {
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer)
 	{
 		//Occurs when on top other collidable tile or multitile -> draw nothing
-		Tile t1 = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
+		Tile streetTile = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
 		// An occupied street cell at this grid point suppresses drawing.
-		if(t1!= null)
+		if(streetTile!= null)
 			return false;
 		
 		// Both colours are random with alpha fixed at 0.75.

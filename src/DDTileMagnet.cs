@@ -35,9 +35,9 @@ public class DDTileMagnet : DoodadTile
 
     public override bool DrawTile(int gridX, int gridY, ref Color32[] layerChunkTx)
     {
-        bool b = base.DrawTile(gridX, gridY, ref layerChunkTx);
+        bool drawn = base.DrawTile(gridX, gridY, ref layerChunkTx);
 
-        if (b)
+        if (drawn)
         {
             // The list is created lazily on the first successful draw.
             if (AllMagnets == null)
@@ -48,7 +48,7 @@ public class DDTileMagnet : DoodadTile
                 AllMagnets.Add(this);
         }
 
-        return b;
+        return drawn;
     }
 
     /// <summary>

@@ -27,9 +27,9 @@ public class DDTilePoison : DoodadTile {
 	
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layerChunkTx)
 	{
-        bool b = base.DrawTile(gridX, gridY, ref layerChunkTx);
+        bool drawn = base.DrawTile(gridX, gridY, ref layerChunkTx);
 
-        if (b)
+        if (drawn)
         {
             // Loaded on the first successful draw and shared by all poison tiles.
             if (m_goParticlePrefab == null)
@@ -40,7 +40,7 @@ public class DDTilePoison : DoodadTile {
             spawnParticleEffect(m_goParticlePrefab, -5f);
         }
 
-        return b;
+        return drawn;
 	}
 	
 	public override void OnCollisionEnter (CollisionController cc)

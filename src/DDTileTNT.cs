@@ -27,8 +27,8 @@ public class DDTileTNT : DoodadTile {
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layerChunkTx)
 	{
 		//Occurs when on top other collidable tile or multitile -> draw nothing
-		Tile t1 = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
-		if(t1 !=null)
+		Tile streetTile = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
+		if(streetTile !=null)
 			return false;
 		
 		drawTile(layerChunkTx, GetSetting<Color>(EEditorSettings.COLOR_TILE_ONE), GetSetting<Color>(EEditorSettings.COLOR_TILE_TWO));

@@ -42,9 +42,9 @@ public class DDTileVolcano : DoodadTile {
 
     public override bool DrawTile(int gridX, int gridY, ref Color32[] layerChunkTx)
     {
-        bool b = base.DrawTile(gridX, gridY, ref layerChunkTx);
+        bool drawn = base.DrawTile(gridX, gridY, ref layerChunkTx);
 
-        if (b)
+        if (drawn)
         {
             if (m_goParticlePrefab == null)
             {
@@ -59,7 +59,7 @@ public class DDTileVolcano : DoodadTile {
             spawnParticleEffect(m_goParticlePrefab, -5f);
         }
 
-        return b;
+        return drawn;
     }
 
     public override void OnTick()
@@ -112,13 +112,13 @@ public class DDTileVolcano : DoodadTile {
                             if (j == (int)Level.ELayer.STREET && Level.Instance.GetTile((int)Level.ELayer.SPECIAL, px, pyY) != null)
                                 continue;
 
-                            Tile t1 = Level.Instance.GetTile(j, px, pyY);
+                            Tile tile = Level.Instance.GetTile(j, px, pyY);
 
 							// Other volcanoes are never thrown.
-							if (t1 != null && !(t1 is DDTileVolcano))
+							if (tile != null && !(tile is DDTileVolcano))
 							{
-								m_liTiles.Add(t1);
-								Tile.AddIngameDeletedTile(t1);
+								m_liTiles.Add(tile);
+								Tile.AddIngameDeletedTile(tile);
 							}
                         }
 
