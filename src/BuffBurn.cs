@@ -61,10 +61,10 @@ public class BuffBurn : BuffBase
 	
   private void explodeAndReset() {
 		  // The explosion is placed at the car but not parented, so it stays where the car burned.
-		  GameObject exp = Instantiate(m_goExplosionPrefab, m_trThis.position, m_goExplosionPrefab.transform.rotation) as GameObject;
+		  GameObject explosion = Instantiate(m_goExplosionPrefab, m_trThis.position, m_goExplosionPrefab.transform.rotation) as GameObject;
 				
 		  if(m_acSFXEnd != null) {
-			  if(m_asSFXEnd == null) m_asSFXEnd = exp.AddComponent<AudioSource>();
+			  if(m_asSFXEnd == null) m_asSFXEnd = explosion.AddComponent<AudioSource>();
 			  if(SoundSystem.Instance != null) {
   			m_asSFXEnd.volume = SoundSystem.Instance.SFXVolume * SoundSystem.Instance.MasterVolume;
 	  		m_asSFXEnd.clip = m_acSFXEnd;
@@ -75,7 +75,7 @@ public class BuffBurn : BuffBase
 		  }
 				
 		  // The explosion and its sound source disappear after 3 seconds.
-		  Destroy(exp, 3.0f);
+		  Destroy(explosion, 3.0f);
 				
 		  RealCarMovementController.Instance.CameraController.Shake(0.06f, 0.003f);
 		  Tools.Vibrate();

@@ -27,16 +27,16 @@ public class CarData : MonoBehaviour {
 	public static CarData[] AllCarData {
 		get {
 			if (m_arrAllCarData == null) {
-				UnityEngine.Object[] ca = Resources.LoadAll("Cars", typeof(GameObject));
-				m_arrAllCarData = new CarData[ca.Length];
+				UnityEngine.Object[] carPrefabs = Resources.LoadAll("Cars", typeof(GameObject));
+				m_arrAllCarData = new CarData[carPrefabs.Length];
 
-				for (int i = 0; i < ca.Length; i++) {
-					m_arrAllCarData[i] = (ca[i] as GameObject).GetComponent<CarData>();
+				for (int i = 0; i < carPrefabs.Length; i++) {
+					m_arrAllCarData[i] = (carPrefabs[i] as GameObject).GetComponent<CarData>();
 				}
 
 				m_arrAllCarData = m_arrAllCarData.OrderBy(cd => cd.ID).ToArray();
 
-				ca = null;
+				carPrefabs = null;
 			}
 
 			return m_arrAllCarData;
