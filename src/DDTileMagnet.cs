@@ -60,7 +60,7 @@ public class DDTileMagnet : DoodadTile
         {
             // Force strength is direction times 1.35, so positive and negative magnets differ only
             // in sign.
-            RealCarMovementController.Instance.AddForce((Vector3)Level.Instance.GetCenterPositionByGridPoint(GridX, GridY), m_fDirection * FORCE_MULT);
+            RealCarMovementController.Instance.AddForce(Level.Instance.GetCenterPositionByGridPoint(GridX, GridY), m_fDirection * FORCE_MULT);
 
             // Reuses stopped particles; otherwise a new effect is spawned.
             if (Particles != null && !Particles.isPlaying)

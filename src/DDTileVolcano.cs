@@ -126,7 +126,7 @@ public class DDTileVolcano : DoodadTile {
                         // cleared on each pass.
                         if (m_liTiles.Count > 0)
                         {
-                            Vector3 pJumpStart = (Vector3)Level.Instance.GetCenterPositionByGridPoint(GridX, GridY);
+                            Vector3 pJumpStart = Level.Instance.GetCenterPositionByGridPoint(GridX, GridY);
                             // z of -10 is the height the fireball is spawned at.
                             pJumpStart.z = -10;
 

@@ -544,7 +544,7 @@ public class GhostController : MonoBehaviour {
 			}
 
 			// variable amout of data, so add data length for correct parsing
-			arrGhost.AddRange(BitConverter.GetBytes((int)(m_liRecordGhostData.Count)));
+			arrGhost.AddRange(BitConverter.GetBytes(m_liRecordGhostData.Count));
 
 			// movement info
 			foreach (GhostData data in m_liRecordGhostData) {

@@ -122,7 +122,7 @@ public class ModeSPLaps : GameMode
         }
 
         // Move the car to the beginning.
-        Vector3 car = (Vector3)Level.Instance.GetPositionByGridPoint(SPTileStart.StartTile.GridX, SPTileStart.StartTile.GridY);
+        Vector3 car = Level.Instance.GetPositionByGridPoint(SPTileStart.StartTile.GridX, SPTileStart.StartTile.GridY);
         // Offset of half a tile from the grid corner so the car sits in the tile's center;
         // resetToCheckpoint uses the same offset.
         car.x += 40.96f;

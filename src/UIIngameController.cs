@@ -238,7 +238,7 @@ public class UIIngameController : MonoBehaviour
 			m_stSpeedLabel.Text = Mathf.RoundToInt(RealCarMovementController.Instance.Speed) + " km/h";
 		}
 		// Runs every physics step, so the off-screen arrow keeps pointing at the next checkpoint.
-		setCheckpointOffscreen(m_trCar.position, (Vector2)m_v2NextCheckpoint);
+		setCheckpointOffscreen(m_trCar.position, m_v2NextCheckpoint);
 		
 	}
 	
