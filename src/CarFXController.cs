@@ -197,8 +197,7 @@ public class CarFXController : MonoBehaviour
         {
             Destroy(m_trendTire4.gameObject);
         }
-        var arrFXs = GameObject.FindGameObjectsWithTag("FX");
-        foreach (var fx in arrFXs)
+        foreach (var fx in GameObject.FindGameObjectsWithTag("FX"))
         {
             if (fx.name == "CarExplodeFX(Clone)")
             {

@@ -129,8 +129,7 @@ public class CollisionPizza
 				{
 					// The normal is the sum of offsets to empty cells, pointing away from solid
 					// pixels; e.g. empty cells only on the right give a positive x.
-					bool col = m_collisionMap[tary * m_iWidth * 2 + tarx];
-					if(!col)
+					if(!m_collisionMap[tary * m_iWidth * 2 + tarx])
 					{
 						direction += new Vector2(tarx - startx, tary - starty);
 					}

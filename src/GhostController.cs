@@ -64,8 +64,7 @@ public class GhostController : MonoBehaviour {
 			bytes.AddRange(BitConverter.GetBytes((short)Pos.y));
 			// Rotation is quantized to 256 steps, about 1.4 degrees each; e.g. 90 degrees becomes
 			// 63, which reads back as about 88.9.
-			byte rotVal = (byte)(Rot / 360f * 255f);
-			bytes.Add(rotVal);
+			bytes.Add((byte)(Rot / 360f * 255f));
 
 			if (LevelDataManager.SelectedLevelData.Version <= 1) {
 				bytes.AddRange(BitConverter.GetBytes((ushort)(Scale * 100f)));
@@ -90,8 +89,7 @@ public class GhostController : MonoBehaviour {
 			startIndex += 2;
 			Pos.y = BitConverter.ToInt16(bytes, startIndex);
 			startIndex += 2;
-			float rotVal2 = bytes[startIndex] / 255f;
-			Rot = rotVal2 * 360f;
+			Rot = bytes[startIndex] / 255f * 360f;
 			startIndex++;
 
 			if (LevelDataManager.SelectedLevelData.Version <= 1) {

@@ -13,8 +13,7 @@ public class UIChooseGhostBtn : MonoBehaviour
 	
 	private void Awake()
 	{
-		UIRadioBtn uiRadioBtn = gameObject.GetComponent<UIRadioBtn>();
-		m_trTheButton = uiRadioBtn.transform;
+		m_trTheButton = gameObject.GetComponent<UIRadioBtn>().transform;
 	}
 	
 	#endregion
