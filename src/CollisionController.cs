@@ -12,7 +12,7 @@ public class CollisionPoint
 
 public partial class CollisionController : MonoBehaviour {
 	/// <summary>
-	/// Kept for the scan resolution; the methods shown here do not read it.
+	/// Samples per side at most when a tile's mask is tested against the car's (IsColliding).
 	/// </summary>
 	const int COLLISION_RESOLUTION = 32;
 	
