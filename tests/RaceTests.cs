@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using static PlayerCommands;
 
-/// <summary>J14-J16, J24-J26 through the player: InGame built by its scene loader, the car driven by the keyboard axes.</summary>
+/// <summary>Races, ghosts, results, unlocks, achievements and statistics through the player: InGame built by its scene loader, the car driven by the keyboard axes.</summary>
 [Collection("Game")]
 public class RaceTests
 {
@@ -56,7 +56,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void J14_WelcomeCountdownCheckpointsResetPauseLapsGameOverRestart()
+	public void WelcomeCountdownCheckpointsResetPauseLapsGameOverRestart()
 	{
 		Scenes.Start("InGame");
 		run("wait 100");
@@ -135,7 +135,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void J14_AJumppadLiftsTheCarABoosterSpeedsItUpAndARockBouncesItBack()
+	public void AJumppadLiftsTheCarABoosterSpeedsItUpAndARockBouncesItBack()
 	{
 		Scenes.Start("InGame");
 		run("wait 100");
@@ -161,7 +161,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void J15_TheFinishWritesMyGhostAndTheNextRaceOffersAndReplaysIt()
+	public void TheFinishWritesMyGhostAndTheNextRaceOffersAndReplaysIt()
 	{
 		Scenes.Start("InGame");
 		run("wait 100");
@@ -181,7 +181,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void J15_ASlowerRunKeepsTheFasterGhost()
+	public void ASlowerRunKeepsTheFasterGhost()
 	{
 		Scenes.Start("InGame");
 		run("wait 100");
@@ -204,7 +204,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void J16_ResultsShowMedalAndPersonalBestAndTheNextOfficialButtonLoadsTheNextTrack()
+	public void ResultsShowMedalAndPersonalBestAndTheNextOfficialButtonLoadsTheNextTrack()
 	{
 		raceToResults();
 		Assert.Equal(Tools.GetFormattedTimeInMinutes(GhostController.LastTime / 1000d), text("StScoreOwn"));
@@ -218,7 +218,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void J24_J25_J26_AMedalUnlocksTheNextTrackAndACarRaisesAchievementsAndStatistics()
+	public void AMedalUnlocksTheNextTrackAndACarRaisesAchievementsAndStatistics()
 	{
 		Assert.False(LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL)[1].Unlocked);
 		// Unlocked but without a medal (as after a medal on the track before it): no reward for achievements 1 and 2.
@@ -231,12 +231,12 @@ public class RaceTests
 		run("tap BtnGo", "wait 160", "tap 00_MenuButton", "tap 03_EscMenu/BtnMenu", "wait 100");
 		Assert.Equal("MainMenu", Application.loadedLevelName);
 
-		// J24: kept in the save, read at a new start.
+		// Kept in the save, read at a new start.
 		NewGame(true, Application.persistentDataPath);
 		Scenes.Start("Login");
 		Assert.True(LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL)[1].Unlocked);
 		Assert.True(CarData.AllCarData.Single(c => c.CarName == "Pimped").Unlocked);
-		// J25: the first medal completes achievement 0; the grid shows it.
+		// The first medal completes achievement 0; the grid shows it.
 		Assert.True(Progression.GetAchievements().Single(a => a.ID == "ACHIEVEMENT_ID0").Completed);
 		Assert.Equal(Enumerable.Range(0, 20).Where(i => i != 17).Select(i => "ACHIEVEMENT_ID" + i), Progression.GetAchievements().Select(a => a.ID));
 		Scenes.Start("MainMenu");
@@ -244,7 +244,7 @@ public class RaceTests
 		Assert.NotNull(find("Achievement(Clone)/BtnPreview#19"));
 		Assert.Equal("", find("Achievement(Clone)/BtnPreview#1").GetComponent<UIRadioBtn>().Text);
 		Assert.Equal("10%", find("Achievement(Clone)/BtnPreview#2").GetComponent<UIRadioBtn>().Text);
-		// J26: driven, restarted, fell down, time played and the car, on the statistics page.
+		// Driven, restarted, fell down, time played and the car, on the statistics page.
 		Assert.Equal(1, Statistics.TracksDriven);
 		Assert.True(Statistics.TimePlayed > 30f);
 		Assert.Equal(CarData.SelectedCar.CarType + "#" + CarData.SelectedCar.gameObject.name, Statistics.FavouriteCar);
@@ -253,7 +253,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void J25_TheLastAchievementCompletesTheFinalOne()
+	public void TheLastAchievementCompletesTheFinalOne()
 	{
 		// All but 14 (fell down) and the final one done: the fall completes both.
 		for (int i = 0; i < 19; i++)
@@ -292,7 +292,7 @@ public class RaceTests
 	}
 
 	[Fact]
-	public void J14_ADriftTurnsAlikeOnEveryHeadingAndEndsBelowTheDriftSpeed()
+	public void ADriftTurnsAlikeOnEveryHeadingAndEndsBelowTheDriftSpeed()
 	{
 		// The touch steering buttons (the default joystick caps the turn per step to the stick), so the car drifts wide.
 		PlayerPrefs.SetInt("RAB_SteeringType", (int)ScreenInputController.ETouchSteeringType.BUTTONS);
