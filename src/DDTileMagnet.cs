@@ -9,9 +9,9 @@ using System;
 public class DDTileMagnet : DoodadTile
 {
     /// <summary>
-    /// Compared with a squared distance, so the range is about 15.8 units.
+    /// Compared with the car's plain distance from the magnet's centre, so the range is 250 units.
     /// </summary>
-    protected const float               ACTIVATION_SQR_DIST                      = 250f;
+    protected const float               ACTIVATION_DIST                          = 250f;
     protected const float               FORCE_MULT                               = 1.35f;
 
     protected float                     m_fDirection;
@@ -52,11 +52,11 @@ public class DDTileMagnet : DoodadTile
     }
 
     /// <summary>
-    /// Expects the squared distance from the car, to avoid a square root.
+    /// Expects the car's distance from the magnet's centre (CollisionController passes Vector2.Distance).
     /// </summary>
-    public virtual void ActivateMagnet(float sqrDist)
+    public virtual void ActivateMagnet(float distance)
     {
-        if (sqrDist < ACTIVATION_SQR_DIST)
+        if (distance < ACTIVATION_DIST)
         {
             // Force strength is direction times 1.35, so positive and negative magnets differ only
             // in sign.
