@@ -172,9 +172,9 @@ public class RealCarMovementController : MonoBehaviour
     /// </summary>
     private EMovementState m_moveState {
         get { 
-            EMovementState tmpState = BuffBase.BuffedMoveState;
-            if (tmpState != EMovementState.NONE) {
-                _moveState = tmpState;
+            EMovementState buffedState = BuffBase.BuffedMoveState;
+            if (buffedState != EMovementState.NONE) {
+                _moveState = buffedState;
             }
             return _moveState; 
         } 
