@@ -12,7 +12,7 @@ public class CollisionPoint
 
 public partial class CollisionController : MonoBehaviour {
 	/// <summary>
-	/// Kept for the scan resolution; the methods shown here do not read it.
+	/// Samples per side at most when a tile's mask is tested against the car's (IsColliding).
 	/// </summary>
 	const int COLLISION_RESOLUTION = 32;
 	
@@ -159,21 +159,21 @@ public partial class CollisionController : MonoBehaviour {
 		localBounds.SetMinMax(m_trCarCollision.TransformPoint(carBounds.min), m_trCarCollision.TransformPoint(carBounds.max));
 		
 		List<Tile> collidingTiles = new List<Tile>();
-		// Starts at layer 1, so the i == 0 case below never fires; the ground layer is read only
+		// Starts at layer 1 (DOODAD), so the TERRAIN case below never fires; the ground layer is read only
 		// in checkGround.
 		for(int i = 1; i < Level.Instance.LayerCount; i++ )
 		{
-			if(i == 1 && (CollisionFlags & CollisionDisabledFlags.RIGHT_SURFACE) == CollisionDisabledFlags.RIGHT_SURFACE)
+			if(i == (int)Level.ELayer.DOODAD && (CollisionFlags & CollisionDisabledFlags.RIGHT_SURFACE) == CollisionDisabledFlags.RIGHT_SURFACE)
 			{
 				continue;
 			}
 			
-			if((i == 0 || i == 2) && (CollisionFlags & CollisionDisabledFlags.LEFT_SURFACE) == CollisionDisabledFlags.LEFT_SURFACE)
+			if((i == (int)Level.ELayer.TERRAIN || i == (int)Level.ELayer.STREET) && (CollisionFlags & CollisionDisabledFlags.LEFT_SURFACE) == CollisionDisabledFlags.LEFT_SURFACE)
 			{
 				continue;
 			}
 			
-			if(i == 3 && (CollisionFlags & CollisionDisabledFlags.BACKGROUND) == CollisionDisabledFlags.BACKGROUND)
+			if(i == (int)Level.ELayer.SPECIAL && (CollisionFlags & CollisionDisabledFlags.BACKGROUND) == CollisionDisabledFlags.BACKGROUND)
 			{
 				continue;
 			}
@@ -248,23 +248,23 @@ public partial class CollisionController : MonoBehaviour {
 		localBounds.SetMinMax(m_trCarCollision.TransformPoint(carBounds.min), m_trCarCollision.TransformPoint(carBounds.max));
 
 		Vector2 curPos = localBounds.center;
-		// True when the centre has not changed since the last check, despite the name; ground
-		// effects and the void fall are then skipped.
-		bool underCarMoved = curPos == m_lastPos;
+		// True when the centre has not changed since the last check; ground effects and the void
+		// fall are then skipped.
+		bool carStill = curPos == m_lastPos;
 		
 		m_lastPos = curPos;
 		
 		if(!streetCollision)
 		{
-			Tile t = Level.Instance.GetTile(0, new Vector2(curPos.x, curPos.y));
+			Tile t = Level.Instance.GetTile((int)Level.ELayer.TERRAIN, new Vector2(curPos.x, curPos.y));
 			// No ground tile under the centre, off the street, counts as a fall, once per frame in
 			// which the car moves.
-			if(t == null && !underCarMoved)
+			if(t == null && !carStill)
 			{
 				Statistics.IncreasteFallDownCount();
-				EnteredVoid(1);
+				EnteredVoid(Config.PENALTY_VOID);
 			}
-			else if(t != null && !underCarMoved)
+			else if(t != null && !carStill)
 			{
 				m_carSettings = t.CarSettings;
 				
@@ -277,7 +277,7 @@ public partial class CollisionController : MonoBehaviour {
 				t.OnTrigger();
 			}
 		}
-		else if(!underCarMoved)
+		else if(!carStill)
 		{
 			// On the street the state is passed as null.
 			m_buffGround.SetSettings(m_carSettings, null, m_carFXType, m_carFXColor);
@@ -295,7 +295,7 @@ public partial class CollisionController : MonoBehaviour {
 		
 		m_curPizza = new CollisionPizza(m_trCar);
 		
-		Vector2 _scanpos = new Vector2(-1, -1);
+		Vector2 scanPos = new Vector2(-1, -1);
 		
 		foreach(Tile t in collidingTiles)
 		{
@@ -319,9 +319,9 @@ public partial class CollisionController : MonoBehaviour {
 			}
 			else
 			{
-				// _scanpos keeps its last value for tiles without a mask, so their collision
+				// scanPos keeps its last value for tiles without a mask, so their collision
 				// points can carry -1 or an earlier tile's position.
-				shouldCollide = IsColliding(t, out _scanpos);
+				shouldCollide = IsColliding(t, out scanPos);
 			}
 			
 			
@@ -353,35 +353,35 @@ public partial class CollisionController : MonoBehaviour {
 				
 				// A tile also in last frame's list is a stay; removing it leaves only tiles no
 				// longer touched, which get OnCollisionExit below.
-				CollisionPoint colp = m_liLastCollisions.FirstOrDefault(p => { return ReferenceEquals(p.CollisionTile, t); } );
-				if(colp != null)
+				CollisionPoint lastCollision = m_liLastCollisions.FirstOrDefault(p => { return ReferenceEquals(p.CollisionTile, t); } );
+				if(lastCollision != null)
 				{
 					// oncollisionstay
 					subsequentCollisions.Add(new CollisionPoint() { 
 						CollisionTile = t,
-						PosX = (int)_scanpos.x,
-						PosY = (int)_scanpos.y
+						PosX = (int)scanPos.x,
+						PosY = (int)scanPos.y
 					});
 					newCollisions.Add(new CollisionPoint() { 
 						CollisionTile = t,
-						PosX = (int)_scanpos.x,
-						PosY = (int)_scanpos.y
+						PosX = (int)scanPos.x,
+						PosY = (int)scanPos.y
 					});
 					
-					m_liLastCollisions.Remove(colp);
+					m_liLastCollisions.Remove(lastCollision);
 				}
 				else
 				{
 					// oncollisionenter
 					firstCollisions.Add(new CollisionPoint() { 
 						CollisionTile = t,
-						PosX = (int)_scanpos.x,
-						PosY = (int)_scanpos.y
+						PosX = (int)scanPos.x,
+						PosY = (int)scanPos.y
 					});
 					newCollisions.Add(new CollisionPoint() { 
 						CollisionTile = t,
-						PosX = (int)_scanpos.x,
-						PosY = (int)_scanpos.y
+						PosX = (int)scanPos.x,
+						PosY = (int)scanPos.y
 					});
 					
 					if(t.CarSettings != null)

@@ -42,9 +42,9 @@ public class DDTileVolcano : DoodadTile {
 
     public override bool DrawTile(int gridX, int gridY, ref Color32[] layerChunkTx)
     {
-        bool b = base.DrawTile(gridX, gridY, ref layerChunkTx);
+        bool drawn = base.DrawTile(gridX, gridY, ref layerChunkTx);
 
-        if (b)
+        if (drawn)
         {
             if (m_goParticlePrefab == null)
             {
@@ -59,7 +59,7 @@ public class DDTileVolcano : DoodadTile {
             spawnParticleEffect(m_goParticlePrefab, -5f);
         }
 
-        return b;
+        return drawn;
     }
 
     public override void OnTick()
@@ -108,17 +108,17 @@ public class DDTileVolcano : DoodadTile {
 
                         for (int j = 1; j < 3; j++)
                         {
-                            // Layer 2 is skipped when layer 3 holds a tile at the target.
-                            if (j == 2 && Level.Instance.GetTile(3, px, pyY) != null)
+                            // The street layer is skipped when the special layer holds a tile at the target.
+                            if (j == (int)Level.ELayer.STREET && Level.Instance.GetTile((int)Level.ELayer.SPECIAL, px, pyY) != null)
                                 continue;
 
-                            Tile t1 = Level.Instance.GetTile(j, px, pyY);
+                            Tile tile = Level.Instance.GetTile(j, px, pyY);
 
 							// Other volcanoes are never thrown.
-							if (t1 != null && !(t1 is DDTileVolcano))
+							if (tile != null && !(tile is DDTileVolcano))
 							{
-								m_liTiles.Add(t1);
-								Tile.AddIngameDeletedTile(t1);
+								m_liTiles.Add(tile);
+								Tile.AddIngameDeletedTile(tile);
 							}
                         }
 
@@ -126,7 +126,7 @@ public class DDTileVolcano : DoodadTile {
                         // cleared on each pass.
                         if (m_liTiles.Count > 0)
                         {
-                            Vector3 pJumpStart = (Vector3)Level.Instance.GetCenterPositionByGridPoint(GridX, GridY);
+                            Vector3 pJumpStart = Level.Instance.GetCenterPositionByGridPoint(GridX, GridY);
                             // z of -10 is the height the fireball is spawned at.
                             pJumpStart.z = -10;
 

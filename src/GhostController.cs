@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -10,7 +9,7 @@ using UnityEngine;
 /// the track archive, and replays a stored ghost by interpolating between sampled frames.
 /// </summary>
 public class GhostController : MonoBehaviour {
-	public event Action OnGhostDatLoaded;
+	public event Action OnGhostDataLoaded;
 
 	public static byte[] LastGhostData{ get; private set; }
 	public static double LastTime{ get; private set; }
@@ -65,8 +64,7 @@ public class GhostController : MonoBehaviour {
 			bytes.AddRange(BitConverter.GetBytes((short)Pos.y));
 			// Rotation is quantized to 256 steps, about 1.4 degrees each; e.g. 90 degrees becomes
 			// 63, which reads back as about 88.9.
-			byte rotVal = (byte)(Rot / 360f * 255f);
-			bytes.Add(rotVal);
+			bytes.Add((byte)(Rot / 360f * 255f));
 
 			if (LevelDataManager.SelectedLevelData.Version <= 1) {
 				bytes.AddRange(BitConverter.GetBytes((ushort)(Scale * 100f)));
@@ -91,8 +89,7 @@ public class GhostController : MonoBehaviour {
 			startIndex += 2;
 			Pos.y = BitConverter.ToInt16(bytes, startIndex);
 			startIndex += 2;
-			float rotVal2 = bytes[startIndex] / 255f;
-			Rot = rotVal2 * 360f;
+			Rot = bytes[startIndex] / 255f * 360f;
 			startIndex++;
 
 			if (LevelDataManager.SelectedLevelData.Version <= 1) {
@@ -251,10 +248,10 @@ public class GhostController : MonoBehaviour {
 		if(m_dictAllGhostData == null) return 0;
 		
 		GhostSelectionData gsd;
-		bool valueExistss = m_dictAllGhostData.TryGetValue(which, out gsd);
+		bool valueExists = m_dictAllGhostData.TryGetValue(which, out gsd);
 		
 		//return empty values if no ghost values exist
-		if(!valueExistss){
+		if(!valueExists){
 			return 0;
 		}
 		return gsd.PlayerId;
@@ -401,7 +398,7 @@ public class GhostController : MonoBehaviour {
 			if(m_iFramesSkipWrite > 1)
 				m_iFramesSkipWrite--;
 			else {
-				m_iFramesSkipWrite = 4;
+				m_iFramesSkipWrite = Config.GHOST_FRAME_STEP;
 				addGhostData();
 			}
 
@@ -425,11 +422,11 @@ public class GhostController : MonoBehaviour {
 	}
 	
 	void addGhostData() {
-		GhostData dt = new GhostData();
-		dt.Pos = m_trPlayerCar.position;
-		dt.Rot = m_trPlayerCar.eulerAngles.z;
-		dt.Scale = m_trPlayerCar.localScale.x / Config.DEFAULT_CAR_SCALE.x;
-		m_liRecordGhostData.Add(dt);
+		GhostData frame = new GhostData();
+		frame.Pos = m_trPlayerCar.position;
+		frame.Rot = m_trPlayerCar.eulerAngles.z;
+		frame.Scale = m_trPlayerCar.localScale.x / Config.DEFAULT_CAR_SCALE.x;
+		m_liRecordGhostData.Add(frame);
 	}
 
 	/// <summary>
@@ -537,7 +534,7 @@ public class GhostController : MonoBehaviour {
 			
 			// Must match the write interval of 4 in FixedUpdate, or replays would play at the
 			// wrong speed.
-			arrGhost.Add((byte)4);
+			arrGhost.Add(Config.GHOST_FRAME_STEP);
 		
 			// times
 			foreach (double time in m_liRecordCheckpointTimes) {
@@ -545,7 +542,7 @@ public class GhostController : MonoBehaviour {
 			}
 
 			// variable amout of data, so add data length for correct parsing
-			arrGhost.AddRange(BitConverter.GetBytes((int)(m_liRecordGhostData.Count)));
+			arrGhost.AddRange(BitConverter.GetBytes(m_liRecordGhostData.Count));
 
 			// movement info
 			foreach (GhostData data in m_liRecordGhostData) {
@@ -599,8 +596,8 @@ public class GhostController : MonoBehaviour {
 			customGhost = loadGhostData(EGhostSelection.OTHER, ChallengeGhost);
 		}
 
-		if(OnGhostDatLoaded != null) {
-			OnGhostDatLoaded();
+		if(OnGhostDataLoaded != null) {
+			OnGhostDataLoaded();
 		}
 	}
 
@@ -645,10 +642,10 @@ public class GhostController : MonoBehaviour {
 			iGhostPointer += 4;
 			
 			int length = 0;
-			// read artist string from bytes
-			string artist = Tools.GetString(ref arrGhost, iGhostPointer, out length);
+			// read player name string from bytes
+			string playerName = Tools.GetString(ref arrGhost, iGhostPointer, out length);
 			iGhostPointer += length;
-			Debug.Log("Player name: " + artist);
+			Debug.Log("Player name: " + playerName);
 			
 			if(LevelDataManager.SelectedLevelData.Version == 1) {
 				// read level string from bytes
@@ -668,7 +665,7 @@ public class GhostController : MonoBehaviour {
 				}
 			}
 
-			gsd.PlayerName = artist;
+			gsd.PlayerName = playerName;
 			gsd.PlayerId = (int)iPlayerId;
 
 			// ghost skin
@@ -752,7 +749,7 @@ public class GhostController : MonoBehaviour {
 			iGhostPointer += 4;
 			
 			int length = 0;
-			// read artist string from bytes
+			// read player name string from bytes
 			Tools.GetString(ref arrGhost, iGhostPointer, out length);
 			iGhostPointer += length;
 			
@@ -811,8 +808,8 @@ public class GhostController : MonoBehaviour {
 			iGhostPointer += 4;
 			
 			int length = 0;
-			// read artist string from bytes
-			string artist = Tools.GetString(ref arrGhost, iGhostPointer, out length);
+			// read player name string from bytes
+			string playerName = Tools.GetString(ref arrGhost, iGhostPointer, out length);
 			iGhostPointer += length;
 			
 			// read level string from bytes
@@ -939,9 +936,9 @@ public class GhostController : MonoBehaviour {
 
 		for(int i = 0; i < m_arrRendGhostCar.Length; i++){
 			if(m_arrRendGhostCar[i].material.HasProperty("_Color")){
-				Color fakeColorA = m_arrRendGhostCar[i].material.GetColor("_Color");
-				fakeColorA.a *= 0.25f;
-				m_arrRendGhostCar[i].material.SetColor("_Color", fakeColorA);
+				Color color = m_arrRendGhostCar[i].material.GetColor("_Color");
+				color.a *= Config.GHOST_ALPHA;
+				m_arrRendGhostCar[i].material.SetColor("_Color", color);
 			}
 		}
 		m_bDesaturated = true;

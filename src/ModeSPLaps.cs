@@ -28,7 +28,7 @@ public class ModeSPLaps : GameMode
     private Vector2 m_v2NextCheck;
     private ERotation m_rotNextCheck;
     Vector3 m_v3LastCheckRotation;
-    Vector3 m_v3LastCheckVeloctity;
+    Vector3 m_v3LastCheckVelocity;
 
     private Stopwatch m_swRaceTime;
 
@@ -122,12 +122,12 @@ public class ModeSPLaps : GameMode
         }
 
         // Move the car to the beginning.
-        Vector3 car = (Vector3)Level.Instance.GetPositionByGridPoint(SPTileStart.StartTile.GridX, SPTileStart.StartTile.GridY);
+        Vector3 car = Level.Instance.GetPositionByGridPoint(SPTileStart.StartTile.GridX, SPTileStart.StartTile.GridY);
         // Offset of half a tile from the grid corner so the car sits in the tile's center;
         // resetToCheckpoint uses the same offset.
         car.x += 40.96f;
         car.y += 40.96f;
-        car.z = -90.0f; // put the cars at this Z position so that there is no overlap with other tiles
+        car.z = Config.DEFAULT_CAR_POS_Z; // put the cars at this Z position so that there is no overlap with other tiles
         m_ghostController.transform.position = car;
         RealCarMovementController.Instance.transform.position = car;
         RealCarMovementController.Instance.transform.localScale = Config.DEFAULT_CAR_SCALE;
@@ -136,7 +136,7 @@ public class ModeSPLaps : GameMode
         Vector3 rot = RealCarMovementController.Instance.transform.eulerAngles;
         rot.z = Tools.GetAngleFromRotation(SPTileStart.StartTile);
         m_v3LastCheckRotation = rot;
-        m_v3LastCheckVeloctity = Vector3.zero;
+        m_v3LastCheckVelocity = Vector3.zero;
         RealCarMovementController.Instance.transform.eulerAngles = rot;
         m_ghostController.transform.eulerAngles = rot;
         RealCarMovementController.Instance.StopCar();
@@ -325,7 +325,7 @@ public class ModeSPLaps : GameMode
     /// </summary>
     private void onResetCheckpointButton()
     {
-        ResetCar(2.0f);
+        ResetCar(Config.PENALTY_MANUAL_RESET);
         m_btnResetToLastCP.controlIsEnabled = false;
     }
 
@@ -353,7 +353,7 @@ public class ModeSPLaps : GameMode
             // is closer to the car's heading; e.g. tile angle 90 and car at 250 gives 270, so a
             // reset does not spin the car around.
             m_v3LastCheckRotation.z = Tools.AngleBetween(currentAngle, angleShort) < Tools.AngleBetween(currentAngle, angleLong) ? angleShort : angleLong;
-            m_v3LastCheckVeloctity = RealCarMovementController.Instance.Velocity;
+            m_v3LastCheckVelocity = RealCarMovementController.Instance.Velocity;
 
             // Set the current arrived checkpoint and the next checkpoint.
             m_iCurCheck = m_iNextCheck;
@@ -445,7 +445,7 @@ public class ModeSPLaps : GameMode
         }
     }
 
-    public override void ResetCar(float timed = 0)
+    public override void ResetCar(float penaltyTime = 0)
     {
         if (SoundSystem.Instance != null && m_bCountdown)
         {
@@ -455,13 +455,13 @@ public class ModeSPLaps : GameMode
         resetBuffs();
         // A zero time moves the car back straight away; any other value is treated as a fall with
         // that penalty duration.
-        if (timed == 0)
+        if (penaltyTime == 0)
         {
             StartCoroutine(resetToCheckpoint(RealCarMovementController.Instance.transform.localScale));
         }
         else
         {
-            OnEnterVoid(timed);
+            OnEnterVoid(penaltyTime);
         }
     }
 

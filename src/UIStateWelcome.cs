@@ -17,7 +17,7 @@ public class UIStateWelcome : MonoBehaviour
 	private void Awake()
 	{
 		m_uiBtnSwitch.OnChangeState += onChangeState;
-		m_ghostController.OnGhostDatLoaded += setButtons;
+		m_ghostController.OnGhostDataLoaded += setButtons;
 	
 	}
 	#endregion
@@ -95,7 +95,7 @@ public class UIStateWelcome : MonoBehaviour
 		if (isPlayback)
 		{
 			// Index 4 is used as the OTHER button during playback.
-			firstBtnToSelect = 4;
+			firstBtnToSelect = (int)EGhostSelection.OTHER;
 		}
 		
 		// Start with the highest valid button.
