@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static PlayerCommands;
 
-/// <summary>J2-J5, J7, J8 and J23 through the player, against the server stand-in: each test has its own account.</summary>
+/// <summary>Accounts, profile, language and cloud save through the player, against the server stand-in: each test has its own account.</summary>
 [Collection("Game")]
 public class AccountTests : IDisposable
 {
@@ -47,7 +47,7 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void J2_RestartLogsInWithTheStoredPassword()
+	public void RestartLogsInWithTheStoredPassword()
 	{
 		register();
 		login("pw");
@@ -64,7 +64,7 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void J3_WrongPasswordIsRefusedAndTheRightOneLogsIn()
+	public void WrongPasswordIsRefusedAndTheRightOneLogsIn()
 	{
 		register();
 		login("nope", false);
@@ -82,7 +82,7 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void J4_RegisterRefusesMismatchAndBadMailWithoutSending()
+	public void RegisterRefusesMismatchAndBadMailWithoutSending()
 	{
 		Scenes.Start("Login");
 		run("tap en", "tap 00_LoginPanel/BtnRegister", "type 01_RegisterPanel/TextName " + m_name, "type 01_RegisterPanel/TextPassword pw",
@@ -101,7 +101,7 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void J5_ForgotPasswordShowsTheServersAnswer()
+	public void ForgotPasswordShowsTheServersAnswer()
 	{
 		register();
 		run("tap 00_LoginPanel/BtnForgotPassword");
@@ -113,7 +113,7 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void J7_ProfileShowsChangesAndLogsOut()
+	public void ProfileShowsChangesAndLogsOut()
 	{
 		register();
 		login("pw");
@@ -138,7 +138,7 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void J8_LanguageToggleSwitchesShownTextsAndIsKept()
+	public void LanguageToggleSwitchesShownTextsAndIsKept()
 	{
 		IdentityHandler.StayOffline = true;
 		Scenes.Start("MainMenu");
@@ -158,7 +158,7 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void J23_CloudSaveGoesUpComesDownAndAsksWhenBothDiffer()
+	public void CloudSaveGoesUpComesDownAndAsksWhenBothDiffer()
 	{
 		register();
 		login("pw");

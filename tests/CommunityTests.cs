@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 using static PlayerCommands;
 
-/// <summary>J17-J22 through the player against the server stand-in: two accounts and a community track by the second, made with the game's own request code.</summary>
+/// <summary>Ratings, reports, leaderboards, friends and challenges through the player against the server stand-in: two accounts and a community track by the second, made with the game's own request code.</summary>
 [Collection("Game")]
 public class CommunityTests
 {
@@ -140,7 +140,7 @@ public class CommunityTests
 	private static string[] rows() { return Enumerable.Range(0, 10).Select(i => find("Rank" + i)).Where(g => g.activeInHierarchy).Select(g => g.GetComponent<UIRankingItem>().Name).ToArray(); }
 
 	[Fact]
-	public void J17_RatingIsSentWhenTheResultsCloseAndShowsInTheList()
+	public void RatingIsSentWhenTheResultsCloseAndShowsInTheList()
 	{
 		race();
 		Assert.Equal("Bob's Loop", find("02_GameOver/Preview/StLevelName").GetComponent<SpriteText>().Text);
@@ -154,7 +154,7 @@ public class CommunityTests
 	}
 
 	[Fact]
-	public void J18_ReportSendsCategoryAndDescriptionAndConfirms()
+	public void ReportSendsCategoryAndDescriptionAndConfirms()
 	{
 		race();
 		run("tap BtnReport", "tap 00_Report/VIOLENT_CONTENT", "type TfDescription Too many walls", "tap 00_Report/BtnOk");
@@ -169,13 +169,13 @@ public class CommunityTests
 	}
 
 	[Fact]
-	public void J19_BestTimeIsSubmittedAndBoardsPage()
+	public void BestTimeIsSubmittedAndBoardsPage()
 	{
 		race();
 		Assert.Contains(server.Times, t => t.Key == "t:" + s_track && t.Player == IdentityHandler.PlayerId);
 		string[] page = rows();
 		Assert.Equal(10, page.Length);
-		int me = Array.IndexOf(page, Ann); // first, unless a racer beat her ghost (J21)
+		int me = Array.IndexOf(page, Ann); // first, unless a racer beat her ghost (a challenge)
 		Assert.Equal((me + 1).ToString(), find("Rank" + me).GetComponent<UIRankingItem>().Rank);
 		string[] friends = { "Racer0" + s_suffix, "Racer1" + s_suffix };
 		foreach (string f in friends) run("tap Rank" + Array.IndexOf(page, f), "tap Popup/BtnFollow", "wait 5");
@@ -192,7 +192,7 @@ public class CommunityTests
 	}
 
 	[Fact]
-	public void J20_SearchFollowUnfollowBlockAndFollowers()
+	public void SearchFollowUnfollowBlockAndFollowers()
 	{
 		login(Ann);
 		Scenes.Start("MainMenu");
@@ -216,14 +216,14 @@ public class CommunityTests
 	}
 
 	[Fact]
-	public void J21_ChallengeIsIssuedFromALeaderboardRowWithTheLastRun()
+	public void ChallengeIsIssuedFromALeaderboardRowWithTheLastRun()
 	{
 		challenge(0);
 		Assert.Contains(server.Challenges, c => c.TrackId == s_track && c.To == id("Racer0" + s_suffix));
 	}
 
 	[Fact]
-	public void J21_BeatingAChallengeGhostSendsTheWin()
+	public void BeatingAChallengeGhostSendsTheWin()
 	{
 		challenge(3);
 		openChallenge(3);
@@ -238,7 +238,7 @@ public class CommunityTests
 	}
 
 	[Fact]
-	public void J22_ChallengeListShowsItAcceptStartsTheRaceDeclineDeletesIt()
+	public void ChallengeListShowsItAcceptStartsTheRaceDeclineDeletesIt()
 	{
 		challenge(1, 2);
 		openChallenge(2);

@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 using static PlayerCommands;
 
-/// <summary>J10-J13 through the player: preview tiles, level lists, the track page and the car choice; community tracks go up with the game's own upload request.</summary>
+/// <summary>The main menu through the player: preview tiles, level lists, the track page and the car choice; community tracks go up with the game's own upload request.</summary>
 [Collection("Game")]
 public class MenuTests
 {
@@ -93,7 +93,7 @@ public class MenuTests
 	private static string tile(string sort) { return ((LevelData)typeof(UIMainMenuLevelBtn).GetField("m_ldConnected", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(find("Tile" + sort).GetComponent<UIMainMenuLevelBtn>())).Name; }
 
 	[Fact]
-	public void J10_TilesShowTheirTrackAndOpenTheirList()
+	public void TilesShowTheirTrackAndOpenTheirList()
 	{
 		SaveGame.Instance.UnlockTrack("Changing Season", true);
 		Directory.CreateDirectory(Config.LEVEL_PATH + "/editor");
@@ -123,7 +123,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void J11_ListsShowTheirTracksInOrderWithPaging()
+	public void ListsShowTheirTracksInOrderWithPaging()
 	{
 		community();
 		run("tap TileOFFICIAL/BtnTrackSelection", "wait 2");
@@ -159,7 +159,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void J12_TheSelectedTrackIsKeptAndItsPageShowsRatingAndLeaderboard()
+	public void TheSelectedTrackIsKeptAndItsPageShowsRatingAndLeaderboard()
 	{
 		ServerFixture.Start();
 		loginToMenu("bob" + m_tag);
@@ -194,7 +194,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void J13_AnUnlockedCarIsChosenAndKeptALockedOneShowsItsHint()
+	public void AnUnlockedCarIsChosenAndKeptALockedOneShowsItsHint()
 	{
 		string data = Directory.CreateTempSubdirectory("game").FullName;
 		newStart(data);

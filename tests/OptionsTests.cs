@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static PlayerCommands;
 
-/// <summary>J45-J54 (options, sound and the rest) through the player.</summary>
+/// <summary>Options, sound and the rest through the player.</summary>
 [Collection("Game")]
 public class OptionsTests
 {
@@ -17,7 +17,7 @@ public class OptionsTests
 
 
 	[Fact]
-	public void J45_ControlsAreChosenCompatiblyMovedScaledTestDrivenSavedShownAndRaced()
+	public void ControlsAreChosenCompatiblyMovedScaledTestDrivenSavedShownAndRaced()
 	{
 		Scenes.Start("ConfigControls");
 		run("wait 20", "tap OptionsSteering/BtnRight");
@@ -67,7 +67,7 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void J46_VolumesChangeAndStayMusicIsShownEffectsPlayPauseMutes()
+	public void VolumesChangeAndStayMusicIsShownEffectsPlayPauseMutes()
 	{
 		IdentityHandler.StayOffline = false;
 		Scenes.Start("Login");
@@ -111,7 +111,7 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void J47_ResetSettingsAfterTwoConfirmationsOnly()
+	public void ResetSettingsAfterTwoConfirmationsOnly()
 	{
 		Scenes.Start("MainMenu");
 		string track = Path.Combine(Config.LEVEL_PATH + Config.LEVEL_PATH_EDITOR, "mine.bytes");
@@ -132,7 +132,7 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void J48_ClearCacheAfterConfirmingAndTrimOldAndOversized()
+	public void ClearCacheAfterConfirmingAndTrimOldAndOversized()
 	{
 		string cache = Config.LEVEL_PATH + Config.LEVEL_PATH_CACHE;
 		Directory.CreateDirectory(cache);
@@ -173,7 +173,7 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void J49_CreditsScrollEndlessly()
+	public void CreditsScrollEndlessly()
 	{
 		Scenes.Start("MainMenu");
 		run("tap BtnCredits", "wait 20");
@@ -186,14 +186,14 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void J50_MoreAppsReachesTheAdStandIn()
+	public void MoreAppsReachesTheAdStandIn()
 	{
 		Scenes.Start("MainMenu");
 		Assert.Contains("Chartboost: showMoreApps", logged("tap BtnMoreApps"));
 	}
 
 	[Fact]
-	public void J51_UpgradeButtonStaysHiddenInThePaidBuild()
+	public void UpgradeButtonStaysHiddenInThePaidBuild()
 	{
 		Assert.True(Config.APP_PAID);
 		Scenes.Start("MainMenu");
@@ -202,13 +202,13 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void J52_RatePromptOnTheMainMenu()
+	public void RatePromptOnTheMainMenu()
 	{
 		Assert.Contains("Etcetera: askForReview \"" + Localization.GetLocalizationItem("GENERAL_MESSAGE_REVIEW").Text, offlineToMenu());
 	}
 
 	[Fact]
-	public void J53_SceneLoadsAndRaceEventsReachAnalyticsAndInterstitials()
+	public void SceneLoadsAndRaceEventsReachAnalyticsAndInterstitials()
 	{
 		Scenes.Start("MainMenu");
 		string log = logged("tap BtnEditor", "wait 100");
@@ -224,7 +224,7 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void J54_QuitPromptLoginExitAndQuitButtonSaveAndUpload()
+	public void QuitPromptLoginExitAndQuitButtonSaveAndUpload()
 	{
 		Scenes.Start("MainMenu");
 		Statistics.IncreaseTracksRestartedCount();

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static PlayerCommands;
 
-/// <summary>J1, J6, J9 through the player: its scene loader builds the scenes, its commands are the player's hands.</summary>
+/// <summary>First start, offline play and menu navigation through the player: its scene loader builds the scenes, its commands are the player's hands.</summary>
 [Collection("Game")]
 public class PlayerTests
 {
@@ -25,7 +25,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void J1_LanguageIsPickedOnceAndKept()
+	public void LanguageIsPickedOnceAndKept()
 	{
 		Scenes.Start("Login");
 		Assert.True(find("LanguageSelect").activeInHierarchy);
@@ -44,7 +44,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void J6_OfflineReachesTheMenuAndSendsNothing()
+	public void OfflineReachesTheMenuAndSendsNothing()
 	{
 		Scenes.Start("Login");
 		run("tap en");
@@ -55,7 +55,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void J9_EscapeOpensAndClosesTheQuitPromptAndAButtonLoadsItsScene()
+	public void EscapeOpensAndClosesTheQuitPromptAndAButtonLoadsItsScene()
 	{
 		IdentityHandler.StayOffline = true;
 		UIMessageBox.CloseMessage();
