@@ -109,12 +109,12 @@ public class CommunityTests
 		run("wait 100", "tap Achieved/BtnNext", "wait 30");
 	}
 
-	/// <summary>Ann races and challenges the racers of these rows on the leaderboard's second page (row i = Racer i).</summary>
+	/// <summary>Ann races and challenges these racers on the leaderboard's second page, each row found by name (a racer who beat her ghost moves up).</summary>
 	private static void challenge(params int[] racers)
 	{
 		race();
 		run("tap BtnDown", "wait 5");
-		foreach (int i in racers) run("tap Rank" + i, "tap Popup/BtnChallenge", "wait 5");
+		foreach (int i in racers) run("tap Rank" + Array.IndexOf(rows(), "Racer" + i + s_suffix), "tap Popup/BtnChallenge", "wait 5");
 	}
 
 	/// <summary>The racer logs in, opens the challenge list in the main menu and taps its first challenge.</summary>
