@@ -24,8 +24,8 @@ public class ToolSPHover : ToolBase
 	#region PUBLIC METHODS
 
 	/// <summary>
-	/// Only the colour is taken from the UI; rotation comes from the tile on layer 2 when the tool
-	/// is used.
+	/// Only the colour is taken from the UI; rotation comes from the tile on the street layer when
+	/// the tool is used.
 	/// </summary>
 	public override void Init()
 	{
@@ -43,13 +43,13 @@ public class ToolSPHover : ToolBase
 
     public override void UseTool( Vector2 hitPoint )
     {
-        // Layer 2 is read here for the tile under the cursor; when a tile is there, its rotation
-        // is kept so the pad lines up with it.
+        // The street layer is read here for the tile under the cursor; when a tile is there, its
+        // rotation is kept so the pad lines up with it.
         Vector2 gridPos = Level.Instance.GetGridPositionByPoint( hitPoint );
 
-        Tile tile = Level.Instance.GetTile( 2, (int)gridPos.x, (int)gridPos.y );
-        // When the cell on layer 2 is empty the rotation from the previous use stays in place, or
-        // the enum default before any use.
+        Tile tile = Level.Instance.GetTile( (int)Level.ELayer.STREET, (int)gridPos.x, (int)gridPos.y );
+        // When the cell on the street layer is empty the rotation from the previous use stays in
+        // place, or the enum default before any use.
         if ( tile != null )
             m_rotStreet = tile.GetSetting< ERotation >( EEditorSettings.ROTATION );
 
@@ -62,8 +62,8 @@ public class ToolSPHover : ToolBase
 
 	protected override Tile getTile()
 	{
-        // The rotation read from layer 2 overrides any rotation in the copied settings, so the UI
-        // rotation never reaches this tile.
+        // The rotation read from the street layer overrides any rotation in the copied settings, so
+        // the UI rotation never reaches this tile.
         Tile tile = new SPTileHoverPad( new Dictionary< EEditorSettings, object >( DictSettings ) );
         tile.SetSetting( EEditorSettings.ROTATION, m_rotStreet );
 

@@ -47,9 +47,9 @@ public class ToolSPPortal : ToolBase
     {
         Vector2 gridPos = Level.Instance.GetGridPositionByPoint( hitPoint );
 
-        // The rotation of the tile on layer 2 under the cursor is recorded here, but getTile takes
-        // its rotation from the copied settings instead.
-        Tile tile = Level.Instance.GetTile( 2, (int)gridPos.x, (int)gridPos.y );
+        // The rotation of the tile on the street layer under the cursor is recorded here, but
+        // getTile takes its rotation from the copied settings instead.
+        Tile tile = Level.Instance.GetTile( (int)Level.ELayer.STREET, (int)gridPos.x, (int)gridPos.y );
         if ( tile != null )
             m_rotStreet = tile.GetSetting< ERotation >( EEditorSettings.ROTATION );
 

@@ -45,9 +45,9 @@ public class ToolSPTrap : ToolBase
     {
         Vector2 gridPos = Level.Instance.GetGridPositionByPoint( hitPoint );
 
-        // The trap is turned to match the tile on layer 2 under the cursor; an empty cell keeps
-        // the rotation from the previous use.
-        Tile tile = Level.Instance.GetTile( 2, (int)gridPos.x, (int)gridPos.y );
+        // The trap is turned to match the tile on the street layer under the cursor; an empty cell
+        // keeps the rotation from the previous use.
+        Tile tile = Level.Instance.GetTile( (int)Level.ELayer.STREET, (int)gridPos.x, (int)gridPos.y );
         if ( tile != null )
             m_rotStreet = tile.GetSetting< ERotation >( EEditorSettings.ROTATION );
 
@@ -60,7 +60,7 @@ public class ToolSPTrap : ToolBase
 
 	protected override Tile getTile()
 	{
-        // The rotation from the layer 2 tile overrides the copied settings, so the trap lies in
+        // The rotation from the street tile overrides the copied settings, so the trap lies in
         // line with the street below it.
         Tile tile = new SPTileTrapClosed( new Dictionary< EEditorSettings, object >( DictSettings ) );
         tile.SetSetting( EEditorSettings.ROTATION, m_rotStreet );
