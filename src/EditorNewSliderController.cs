@@ -26,8 +26,8 @@ public class EditorNewSliderController : MonoBehaviour {
 	}
 	
 	private void updateAllSliders() {
-		updateSingleSliderValue(ref m_sliderSizeX, Config.USER_LEVEL_SIZE_X, 32);
-		updateSingleSliderValue(ref m_sliderSizeY, Config.USER_LEVEL_SIZE_Y, 32);
+		updateSingleSliderValue(ref m_sliderSizeX, Config.USER_LEVEL_SIZE_X, Config.MAX_LEVEL_SIZE);
+		updateSingleSliderValue(ref m_sliderSizeY, Config.USER_LEVEL_SIZE_Y, Config.MAX_LEVEL_SIZE);
 	}
 	
 	private void updateSingleSliderValue(ref UISlider slider, int size, int maxSize) {
@@ -66,14 +66,14 @@ public class EditorNewSliderController : MonoBehaviour {
 	private void sliderValueChanged(IUIObject obj) {
 		
 		int stepping = 4;
-		int uiUnrounedX = Mathf.RoundToInt(m_sliderSizeX.Value * 32f);
-		int uiUnrounedY = Mathf.RoundToInt(m_sliderSizeY.Value * 32f);
+		int uiUnrounedX = Mathf.RoundToInt(m_sliderSizeX.Value * Config.MAX_LEVEL_SIZE);
+		int uiUnrounedY = Mathf.RoundToInt(m_sliderSizeY.Value * Config.MAX_LEVEL_SIZE);
 		
 		uiUnrounedX = Mathf.RoundToInt((float)uiUnrounedX / (float)stepping) * stepping;
 		uiUnrounedY = Mathf.RoundToInt((float)uiUnrounedY / (float)stepping) * stepping;
 		
-		uiUnrounedX = Mathf.Clamp(uiUnrounedX, 8, 32);
-		uiUnrounedY = Mathf.Clamp(uiUnrounedY, 8, 32);
+		uiUnrounedX = Mathf.Clamp(uiUnrounedX, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
+		uiUnrounedY = Mathf.Clamp(uiUnrounedY, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
 		
 		Config.USER_LEVEL_SIZE_X = uiUnrounedX;
 		Config.USER_LEVEL_SIZE_Y = uiUnrounedY;

@@ -292,7 +292,7 @@ public class LevelEditor : MonoBehaviour
     {
         // The target is the middle of the level, using 1.28 world units per texture unit; a 1000
         // wide texture puts the center 640 units right of the grid origin.
-        Vector3 v = new Vector3(m_goGrid.transform.position.x + Level.Instance.TextureWidth * 1.28f / 2, m_goGrid.transform.position.y + Level.Instance.TextureHeight * 1.28f / 2, Camera.mainCamera.transform.position.z);
+        Vector3 v = new Vector3(m_goGrid.transform.position.x + Level.Instance.TextureWidth * Config.LEVEL_SCALE / 2, m_goGrid.transform.position.y + Level.Instance.TextureHeight * Config.LEVEL_SCALE / 2, Camera.mainCamera.transform.position.z);
         if (!interp)
         {
             Camera.mainCamera.transform.position = v;
@@ -425,9 +425,9 @@ public class LevelEditor : MonoBehaviour
 
         // History is limited to 10 states by removing the oldest; the index is then reset to the
         // new last entry.
-        if (m_liUndoStates.Count > 10)
+        if (m_liUndoStates.Count > Config.MAX_UNDO_STATES)
         {
-            int count = m_liUndoStates.Count - 10;
+            int count = m_liUndoStates.Count - Config.MAX_UNDO_STATES;
             for (int i = 0; i < count; i++)
                 m_liUndoStates.RemoveAt(0);
         }

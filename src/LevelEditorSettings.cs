@@ -24,7 +24,7 @@ public class LevelEditorSettings : MonoBehaviour
     public string LevelName { get { return m_tfName.Text; } }
     /// <summary>
     /// The laps of the level.</summary>
-    public int LevelLaps { get { return (int)(m_sliderLaps.Value * 12); } }
+    public int LevelLaps { get { return (int)(m_sliderLaps.Value * Config.MAX_LAP_NUM); } }
 
     /// <summary>
     /// The singleton editor settings instance.</summary>
@@ -45,7 +45,7 @@ public class LevelEditorSettings : MonoBehaviour
             if (Level.LevelData != null)
             {
                 m_tfName.Text = Level.LevelData.Name;
-                m_sliderLaps.Value = Level.LevelData.Laps / 12.0f;
+                m_sliderLaps.Value = Level.LevelData.Laps / (float)Config.MAX_LAP_NUM;
 
             }
             else
@@ -68,7 +68,7 @@ public class LevelEditorSettings : MonoBehaviour
         if (Level.LevelData != null)
         {
             m_tfName.Text = Level.LevelData.Name;
-            m_sliderLaps.Value = Level.LevelData.Laps / 12.0f;
+            m_sliderLaps.Value = Level.LevelData.Laps / (float)Config.MAX_LAP_NUM;
 
         }
         else
@@ -114,7 +114,7 @@ public class LevelEditorSettings : MonoBehaviour
         if (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
         {
             int laps = getLaps();
-            m_sliderLaps.Value = laps / 12.0f;
+            m_sliderLaps.Value = laps / (float)Config.MAX_LAP_NUM;
             m_sliderLaps.Text = laps.ToString();
         }
     }
@@ -156,8 +156,8 @@ public class LevelEditorSettings : MonoBehaviour
     {
         // Rounding to a whole lap, then clamping, keeps laps between 1 and 12, so a value of 0
         // still gives 1 lap.
-        int laps = Mathf.RoundToInt(m_sliderLaps.Value * 12);
-        laps = Mathf.Clamp(laps, 1, 12);
+        int laps = Mathf.RoundToInt(m_sliderLaps.Value * Config.MAX_LAP_NUM);
+        laps = Mathf.Clamp(laps, Config.MIN_LAP_NUM, Config.MAX_LAP_NUM);
         return laps;
     }
 }

@@ -257,7 +257,7 @@ public class ModeTestDrive : ModeSPLaps
 		// m_publishedLevel.
 		m_ortoSize = Camera.mainCamera.orthographicSize;
 		SwitchDriveInterface(true);
-		Camera.mainCamera.orthographicSize = 200f;
+		Camera.mainCamera.orthographicSize = Config.CAMERA_ORTOGRAPHIC_SIZE;
 		// stop the UI Music player
 		var music = FindObjectOfType(typeof(UISongController)) as UISongController;
 		music.GetComponent<UIPanelManager>().DismissImmediate();

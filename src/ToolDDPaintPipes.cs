@@ -232,8 +232,8 @@ public class ToolDDPaintPipes : ToolBase
     /// </summary>
     private bool isOffsetPipe(Vector2 origin, int x, int y)
     {
-        origin.x += x * 1.28f;
-        origin.y += y * 1.28f;
+        origin.x += x * Config.LEVEL_SCALE;
+        origin.y += y * Config.LEVEL_SCALE;
         origin = Level.Instance.GetGridPositionByPoint(origin);
         // The cell is looked up on the active layer only, so pipes on other layers do not count as
         // neighbours.

@@ -15,7 +15,7 @@ public class ToolSPText : ToolBase
 		SetSetting( EEditorSettings.COLOR_00, UISettings.Instance.GetSetting( EEditorSettings.COLOR_00 ) );
         // Placeholder text so a freshly awakened tool places a tile with visible text before the
         // user types any.
-        SetSetting( EEditorSettings.TEXT, "Insert text here!" );
+        SetSetting( EEditorSettings.TEXT, Config.DEFAULT_TEXT );
 	}
 
 	#endregion

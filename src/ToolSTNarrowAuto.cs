@@ -177,8 +177,8 @@ public class ToolSTNarrowAuto : ToolBase
 	/// </summary>
 	private bool isOffsetStreet( Vector2 origin, int x, int y )
     {
-        origin.x += x * 1.28f;
-        origin.y += y * 1.28f;
+        origin.x += x * Config.LEVEL_SCALE;
+        origin.y += y * Config.LEVEL_SCALE;
 		origin = Level.Instance.GetGridPositionByPoint( origin );
 
 		Tile tile = LevelEditor.Instance.ActiveLayer.GetTile( (int) origin.x, (int) origin.y );

@@ -257,8 +257,8 @@ public class ToolTRRiverAuto : ToolBase
 	{
 		// This scales offset units into world units before converting to a grid cell. For example,
 		// 64 becomes 81.92.
-		origin.x += x * 1.28f;
-		origin.y += y * 1.28f;
+		origin.x += x * Config.LEVEL_SCALE;
+		origin.y += y * Config.LEVEL_SCALE;
 
 		origin = Level.Instance.GetGridPositionByPoint(origin);
 
