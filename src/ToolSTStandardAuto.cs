@@ -117,37 +117,37 @@ public class ToolSTStandardAuto : ToolBase
     private bool setTypeAndRotation( Vector2 hitPoint )
     {
         bool up = false;
-        bool down = false;
         bool left = false;
+        bool down = false;
         bool right = false;
 
-        // The names follow the offsets: +x is right, -x is down, +y is up, -y is left.
+        // The names follow the offsets: +x is right, -x is left, +y is up, -y is down.
         right = isOffsetStreet( hitPoint, 64, 0 );
-        down = isOffsetStreet( hitPoint, -64, 0 );
+        left = isOffsetStreet( hitPoint, -64, 0 );
         up = isOffsetStreet( hitPoint, 0, 64 );
-        left = isOffsetStreet( hitPoint, 0, -64 );
+        down = isOffsetStreet( hitPoint, 0, -64 );
 
         bool done = false;
 
         // The cross keeps the previous rotation, since a four-way piece looks the same from every
         // side.
-        if ( right && down && up && left )                          { m_tileCurrent = TileCross;    done = true; }
+        if ( right && left && up && down )                          { m_tileCurrent = TileCross;    done = true; }
 
-        if ( !done ) if ( down && up && right )                     { Rotation = ERotation.LEFT;    m_tileCurrent = TileT;  done = true; }
-        if ( !done ) if ( up && right && left )                     { Rotation = ERotation.TOP;     m_tileCurrent = TileT;  done = true; }
-        if ( !done ) if ( right && left && down )                   { Rotation = ERotation.RIGHT;   m_tileCurrent = TileT;  done = true; }
-        if ( !done ) if ( left && down && up )                      { Rotation = ERotation.BOTTOM;  m_tileCurrent = TileT;  done = true; }
+        if ( !done ) if ( left && up && right )                     { Rotation = ERotation.LEFT;    m_tileCurrent = TileT;  done = true; }
+        if ( !done ) if ( up && right && down )                     { Rotation = ERotation.TOP;     m_tileCurrent = TileT;  done = true; }
+        if ( !done ) if ( right && down && left )                   { Rotation = ERotation.RIGHT;   m_tileCurrent = TileT;  done = true; }
+        if ( !done ) if ( down && left && up )                      { Rotation = ERotation.BOTTOM;  m_tileCurrent = TileT;  done = true; }
 
         if ( !done ) if ( up && right )                             { Rotation = ERotation.TOP;     m_tileCurrent = TileCurve; done = true; }
-        if ( !done ) if ( right && left )                           { Rotation = ERotation.RIGHT;   m_tileCurrent = TileCurve; done = true; }
-        if ( !done ) if ( left && down )                            { Rotation = ERotation.BOTTOM;  m_tileCurrent = TileCurve; done = true; }
-        if ( !done ) if ( down && up )                              { Rotation = ERotation.LEFT;  m_tileCurrent = TileCurve; done = true; }
+        if ( !done ) if ( right && down )                           { Rotation = ERotation.RIGHT;   m_tileCurrent = TileCurve; done = true; }
+        if ( !done ) if ( down && left )                            { Rotation = ERotation.BOTTOM;  m_tileCurrent = TileCurve; done = true; }
+        if ( !done ) if ( left && up )                              { Rotation = ERotation.LEFT;  m_tileCurrent = TileCurve; done = true; }
 
         // With no neighbour at all none of the cases below match, so the piece stays straight,
         // keeps the last rotation, and done comes back false.
         if ( !done )
         {
-            if ( right || down )
+            if ( right || left )
             {
                 done = true;
 
@@ -155,7 +155,7 @@ public class ToolSTStandardAuto : ToolBase
                 else            Rotation = ERotation.RIGHT;
             }
 
-            if ( up || left )
+            if ( up || down )
             {
                 done = true;
 

@@ -138,21 +138,20 @@ public class ToolTRRiverAuto : ToolBase
 	private bool setTypeAndRotation(Vector2 hitPoint)
 	{
 		bool top = false;
-		bool bottom = false;
 		bool left = false;
+		bool bottom = false;
 		bool right = false;
 
-		// The direction names don't all match their offsets: -x is called bottom and -y is called
-		// left. The rotation choices below rely on these names as they are.
+		// The names follow the offsets: +x is right, -x is left, +y is top, -y is bottom.
 		right = isOffsetOfBaseType(hitPoint, 64, 0);
-		bottom = isOffsetOfBaseType(hitPoint, -64, 0);
+		left = isOffsetOfBaseType(hitPoint, -64, 0);
 		top = isOffsetOfBaseType(hitPoint, 0, 64);
-		left = isOffsetOfBaseType(hitPoint, 0, -64);
+		bottom = isOffsetOfBaseType(hitPoint, 0, -64);
 
 		bool solved = false;
 
 		//Cross
-		if (right && bottom && top && left)
+		if (right && left && top && bottom)
 		{
 			m_tileCurrent = TileCross;
 			solved = true;
@@ -162,25 +161,25 @@ public class ToolTRRiverAuto : ToolBase
 		if (!solved)
 		{
 			// These checks are not exclusive, so the last matching rule wins.
-			if (bottom && top && right)
+			if (left && top && right)
 			{
 				Rotation = ERotation.LEFT;
 				m_tileCurrent = TileT;
 				solved = true;
 			}
-			if (top && right && left)
+			if (top && right && bottom)
 			{
 				Rotation = ERotation.TOP;
 				m_tileCurrent = TileT;
 				solved = true;
 			}
-			if (right && left && bottom)
+			if (right && bottom && left)
 			{
 				Rotation = ERotation.RIGHT;
 				m_tileCurrent = TileT;
 				solved = true;
 			}
-			if (left && bottom && top)
+			if (bottom && left && top)
 			{
 				Rotation = ERotation.BOTTOM;
 				m_tileCurrent = TileT;
@@ -197,19 +196,19 @@ public class ToolTRRiverAuto : ToolBase
 				m_tileCurrent = TileCurve;
 				solved = true;
 			}
-			if (right && left)
+			if (right && bottom)
 			{
 				Rotation = ERotation.RIGHT;
 				m_tileCurrent = TileCurve;
 				solved = true;
 			}
-			if (left && bottom)
+			if (bottom && left)
 			{
 				Rotation = ERotation.BOTTOM;
 				m_tileCurrent = TileCurve;
 				solved = true;
 			}
-			if (bottom && top)
+			if (left && top)
 			{
 				Rotation = ERotation.LEFT;
 				m_tileCurrent = TileCurve;
@@ -220,9 +219,9 @@ public class ToolTRRiverAuto : ToolBase
 		// Straight
 		if (!solved)
 		{
-			// In the straight case, a later top or left match overrides the rotation chosen from
-			// right or bottom.
-			if (right || bottom)
+			// In the straight case, a later top or bottom match overrides the rotation chosen from
+			// right or left.
+			if (right || left)
 			{
 				solved = true;
 				if (right)
@@ -234,7 +233,7 @@ public class ToolTRRiverAuto : ToolBase
 					Rotation = ERotation.RIGHT;
 				}
 			}
-			if (top || left)
+			if (top || bottom)
 			{
 				solved = true;
 				if (top)
