@@ -9,17 +9,17 @@ using UnityEngine;
 public class ToolDDPaintPipes : ToolBase
 {
     private Tile m_tileCurrent;
-    private ERotation rot;
+    private ERotation m_rotation;
     /// <summary>
     /// Every assignment also writes ROTATION into DictSettings, so the next tile built from that
     /// dictionary picks up the computed rotation.
     /// </summary>
     private ERotation Rotation
     {
-        get { return rot; }
+        get { return m_rotation; }
         set
         {
-            rot = value;
+            m_rotation = value;
             SetSetting(EEditorSettings.ROTATION, value);
         }
     }
@@ -237,9 +237,9 @@ public class ToolDDPaintPipes : ToolBase
         origin = Level.Instance.GetGridPositionByPoint(origin);
         // The cell is looked up on the active layer only, so pipes on other layers do not count as
         // neighbours.
-        Tile tOffset = LevelEditor.Instance.ActiveLayer.GetTile((int)origin.x, (int)origin.y);
+        Tile tile = LevelEditor.Instance.ActiveLayer.GetTile((int)origin.x, (int)origin.y);
 
-        return (tOffset is PipeTile);
+        return (tile is PipeTile);
     }
 
     /// <summary>

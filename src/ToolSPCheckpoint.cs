@@ -41,9 +41,9 @@ public class ToolSPCheckpoint : ToolBase
 	protected override Tile getTile ()
 	{
 		// A copy of the settings keeps placed tiles independent of later tool changes.
-		Tile ty = new SPTileCheckpoint(new Dictionary<EEditorSettings, object>(DictSettings));
-		ty.SetSetting(EEditorSettings.ROTATION, m_rotStreet);
-		return ty;
+		Tile tile = new SPTileCheckpoint(new Dictionary<EEditorSettings, object>(DictSettings));
+		tile.SetSetting(EEditorSettings.ROTATION, m_rotStreet);
+		return tile;
 	}
 
 	public override Type GetTileType(){

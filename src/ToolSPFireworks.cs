@@ -43,9 +43,9 @@ public class ToolSPFireworks : ToolBase
 	protected override Tile getTile ()
 	{
 		// Copies the settings so changing the tool afterwards leaves placed tiles as they were.
-		Tile ty = new SPTileFireworks(new Dictionary<EEditorSettings, object>(DictSettings));
-		ty.SetSetting(EEditorSettings.ROTATION, m_rotStreet);
-		return ty;
+		Tile tile = new SPTileFireworks(new Dictionary<EEditorSettings, object>(DictSettings));
+		tile.SetSetting(EEditorSettings.ROTATION, m_rotStreet);
+		return tile;
 	}
 
 	public override Type GetTileType(){

@@ -14,15 +14,15 @@ public class ToolSTStandardAuto : ToolBase
     /// </summary>
     private Tile m_tileCurrent;
 
-    private ERotation rot;
+    private ERotation m_rotation;
 
 	#endregion
 	#region PRIVATE PROPERTIES
 
     private ERotation Rotation
     {
-        get { return rot; }
-        set { rot = value; }
+        get { return m_rotation; }
+        set { m_rotation = value; }
     }
 
     /// <summary>

@@ -10,12 +10,12 @@ public class ToolTRRiverAuto : ToolBase
 {
 	private Tile m_tileCurrent;
 
-	private ERotation rot;
+	private ERotation m_rotation;
 
 	private ERotation Rotation
 	{
-		get { return rot; }
-		set { rot = value; }
+		get { return m_rotation; }
+		set { m_rotation = value; }
 	}
 	/// <summary>
 	/// Each of these getters builds a new tile from a copy of the current settings every time it is
