@@ -46,12 +46,12 @@ public class CheckpointConnectorMode : MonoBehaviour {
 		m_dictDisabledSave = m_arrToDisable.ToDictionary( go => go, go => go.activeSelf );
 		// save active state and deactivate
 		// but activate RevertBtn
-		foreach( GameObject obj in m_arrToDisable ) {
+		foreach( GameObject go in m_arrToDisable ) {
 			// The publish and save tabs are closed first so they do not stay open after restoring.
-			if( obj.name == "01_BtnPublish" || obj.name == "02_BtnSave" ) {
-				obj.GetComponent<UIPanelTab>().Value = false;
+			if( go.name == "01_BtnPublish" || go.name == "02_BtnSave" ) {
+				go.GetComponent<UIPanelTab>().Value = false;
 			}
-			obj.SetActive( false );
+			go.SetActive( false );
 		}
 		m_btnRevert.gameObject.SetActive( true );
 		

@@ -38,13 +38,13 @@ public class EditorNewSliderController : MonoBehaviour {
 	}
 	
 	private void updateTextfields() {
-		string[] tmp;
+		string[] parts;
 		// Keeps the label text before the first colon and replaces the number after it, so labels
 		// must contain no other colon.
-		tmp = m_sliderTextX.Text.Split(':');
-		m_sliderTextX.Text = tmp[0] + ": " + Config.USER_LEVEL_SIZE_X;
-		tmp = m_sliderTextY.Text.Split(':');
-		m_sliderTextY.Text = tmp[0] + ": " + Config.USER_LEVEL_SIZE_Y;
+		parts = m_sliderTextX.Text.Split(':');
+		m_sliderTextX.Text = parts[0] + ": " + Config.USER_LEVEL_SIZE_X;
+		parts = m_sliderTextY.Text.Split(':');
+		m_sliderTextY.Text = parts[0] + ": " + Config.USER_LEVEL_SIZE_Y;
 	}
 	
 	private void registerEvents() {
@@ -66,17 +66,17 @@ public class EditorNewSliderController : MonoBehaviour {
 	private void sliderValueChanged(IUIObject obj) {
 		
 		int stepping = 4;
-		int uiUnrounedX = Mathf.RoundToInt(m_sliderSizeX.Value * Config.MAX_LEVEL_SIZE);
-		int uiUnrounedY = Mathf.RoundToInt(m_sliderSizeY.Value * Config.MAX_LEVEL_SIZE);
+		int sizeX = Mathf.RoundToInt(m_sliderSizeX.Value * Config.MAX_LEVEL_SIZE);
+		int sizeY = Mathf.RoundToInt(m_sliderSizeY.Value * Config.MAX_LEVEL_SIZE);
 		
-		uiUnrounedX = Mathf.RoundToInt((float)uiUnrounedX / (float)stepping) * stepping;
-		uiUnrounedY = Mathf.RoundToInt((float)uiUnrounedY / (float)stepping) * stepping;
+		sizeX = Mathf.RoundToInt((float)sizeX / (float)stepping) * stepping;
+		sizeY = Mathf.RoundToInt((float)sizeY / (float)stepping) * stepping;
 		
-		uiUnrounedX = Mathf.Clamp(uiUnrounedX, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
-		uiUnrounedY = Mathf.Clamp(uiUnrounedY, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
+		sizeX = Mathf.Clamp(sizeX, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
+		sizeY = Mathf.Clamp(sizeY, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
 		
-		Config.USER_LEVEL_SIZE_X = uiUnrounedX;
-		Config.USER_LEVEL_SIZE_Y = uiUnrounedY;
+		Config.USER_LEVEL_SIZE_X = sizeX;
+		Config.USER_LEVEL_SIZE_Y = sizeY;
 		
 		updateTextfields();
 	}

@@ -95,15 +95,15 @@ public class LevelEditorInput : MonoBehaviour
     // Handles the (multi)-touch-input ;)
     bool handleTouchInput()
     {
-		Vector3 v = Vector3.zero;
+		Vector3 move = Vector3.zero;
 		// Movement is multiplied by the zoom size, so panning covers the same share of the view at
 		// any zoom.
-		v -= getForward() * TouchMovementDetector.FingerMoveDistY * m_fTouchDragSpeed * camera.orthographicSize * Time.deltaTime;
-		v -= getRight() * TouchMovementDetector.FingerMoveDistX * m_fTouchDragSpeed * camera.orthographicSize * Time.deltaTime;
+		move -= getForward() * TouchMovementDetector.FingerMoveDistY * m_fTouchDragSpeed * camera.orthographicSize * Time.deltaTime;
+		move -= getRight() * TouchMovementDetector.FingerMoveDistX * m_fTouchDragSpeed * camera.orthographicSize * Time.deltaTime;
 		m_cameraMain.orthographicSize -= TouchMovementDetector.PinchDistanceDelta * m_fTouchZoomSpeed * Time.deltaTime;
 
 		m_cameraMain.orthographicSize = Mathf.Clamp(m_cameraMain.orthographicSize, m_fMinZoom, m_fMaxZoom);
-		m_cameraMain.transform.position += v;
+		m_cameraMain.transform.position += move;
 		return TouchMovementDetector.State != TouchMovementDetector.ETouchState.IDLE;
 	}
 
@@ -121,7 +121,7 @@ public class LevelEditorInput : MonoBehaviour
         {
             return;
         }
-        Vector3 v3 = new Vector3();
+        Vector3 move = new Vector3();
 
 
         //is the editor in drawmode?
@@ -139,8 +139,8 @@ public class LevelEditorInput : MonoBehaviour
         if (Input.GetButton("Mouse Drag (Editor)"))
         {
             GotInput = true;
-            v3 -= getForward() * Input.GetAxis("Mouse Y") * m_fDragSpeed * camera.orthographicSize * Time.deltaTime;
-            v3 -= getRight() * Input.GetAxis("Mouse X") * m_fDragSpeed * camera.orthographicSize * Time.deltaTime;
+            move -= getForward() * Input.GetAxis("Mouse Y") * m_fDragSpeed * camera.orthographicSize * Time.deltaTime;
+            move -= getRight() * Input.GetAxis("Mouse X") * m_fDragSpeed * camera.orthographicSize * Time.deltaTime;
         }
         // zooming active?
 		if (Input.GetAxis("Mouse ScrollWheel") != 0)
@@ -149,7 +149,7 @@ public class LevelEditorInput : MonoBehaviour
 			m_cameraMain.orthographicSize += -Input.GetAxis("Mouse ScrollWheel") * m_fZoomSpeed * Time.deltaTime;
 		}
 
-		m_cameraMain.transform.position += v3;
+		m_cameraMain.transform.position += move;
 	}
 
     void handleShortkeys()

@@ -102,11 +102,11 @@ public class ToolCheckpointConnector : ToolBase
 			return;
 		}
 
-		int checker = 0;
+		int expectedIndex = 0;
 		foreach (SpecialTile s in m_liConnections) {
 			if (s is SPTileStart) continue;
 			// The post-increment advances the expected index only when a checkpoint is compared.
-			if (s != null && s.GetSetting<int>(EEditorSettings.INT_FIELD) == checker++) continue;
+			if (s != null && s.GetSetting<int>(EEditorSettings.INT_FIELD) == expectedIndex++) continue;
 			ResetConnections();
 			return;
 		}
@@ -176,8 +176,8 @@ public class ToolCheckpointConnector : ToolBase
 		// Once every checkpoint is linked, the last line is drawn back to the start tile to close
 		// the lap.
 		if (AllCheckpointsConnected) {
-			SpecialTile lastCheckpoint = m_liConnections[0];
-			pos = Level.Instance.GetCenterPositionByGridPoint(lastCheckpoint.GridX, lastCheckpoint.GridY);
+			SpecialTile startTile = m_liConnections[0];
+			pos = Level.Instance.GetCenterPositionByGridPoint(startTile.GridX, startTile.GridY);
 			pos.z = -10;
 			renderer.SetPosition(1, pos);
 		}

@@ -19,8 +19,8 @@ public class PortalConnection
 		return tp == PortalA || tp == PortalB;
 	}
 
-	public SPTilePortal Other (SPTilePortal This) {
-		return This == PortalA ? PortalB : PortalA;
+	public SPTilePortal Other (SPTilePortal portal) {
+		return portal == PortalA ? PortalB : PortalA;
 	}
 
 	/// <summary>
@@ -189,17 +189,17 @@ public class ToolPortalConnector : ToolBase
 			Destroy(m_lineRenderer.gameObject);
 		}
 
-		Vector3 posO, posT;
+		Vector3 posA, posB;
 
 		LineRenderer renderer = null;
 		foreach (PortalConnection pc in m_liConnections) {
 			renderer = getNewLineRenderer();
-			posO = Level.Instance.GetCenterPositionByGridPoint(pc.PortalA.GridX, pc.PortalA.GridY);
-			posT = Level.Instance.GetCenterPositionByGridPoint(pc.PortalB.GridX, pc.PortalB.GridY);
-			posO.z -= 10;
-			posT.z -= 10;
-			renderer.SetPosition(0, posO);
-			renderer.SetPosition(1, posT);
+			posA = Level.Instance.GetCenterPositionByGridPoint(pc.PortalA.GridX, pc.PortalA.GridY);
+			posB = Level.Instance.GetCenterPositionByGridPoint(pc.PortalB.GridX, pc.PortalB.GridY);
+			posA.z -= 10;
+			posB.z -= 10;
+			renderer.SetPosition(0, posA);
+			renderer.SetPosition(1, posB);
 
 			m_liLineRenderers.Add(renderer);
 		}

@@ -6,26 +6,26 @@ public class UIIntSelector : MonoBehaviour {
 	
 	[SerializeField]
 	private SpriteText m_stIntSelectorField; 
-	private int intField;
+	private int m_iValue;
 	public int Value{
 		get{
-			return intField;
+			return m_iValue;
 		}
 		set{
-			intField = value;
+			m_iValue = value;
 			// Shows the value as "value|max".
-			m_stIntSelectorField.Text = intField + "|" + maxValue;
+			m_stIntSelectorField.Text = m_iValue + "|" + m_iMaxValue;
 		}
 	}
 	
-	private int maxValue;
+	private int m_iMaxValue;
 	public int MaxValue{ 
 		get{
-			return maxValue;
+			return m_iMaxValue;
 		}
 		set{ 
-			maxValue = value;
-			m_stIntSelectorField.Text = intField + "|" + maxValue;
+			m_iMaxValue = value;
+			m_stIntSelectorField.Text = m_iValue + "|" + m_iMaxValue;
 		}
 	}
 	public int MinValue { get; set; }
