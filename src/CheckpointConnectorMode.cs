@@ -38,7 +38,7 @@ public class CheckpointConnectorMode : MonoBehaviour {
 		
 		
 		// Zooms out to the larger texture side so the whole level fits on screen.
-		Camera.main.orthographicSize = Level.Instance.TextureWidth > Level.Instance.TextureHeight ? (float)Level.Instance.TextureWidth : (float)Level.Instance.TextureHeight;
+		Camera.main.orthographicSize = Level.Instance.TextureWidth > Level.Instance.TextureHeight ? Level.Instance.TextureWidth : Level.Instance.TextureHeight;
 		LevelEditor.Instance.CenterCamera(true);
 		
 		// Saves each object's active state before hiding it, so EndEditMode can restore it; a

@@ -32,7 +32,7 @@ public class EditorNewSliderController : MonoBehaviour {
 	
 	private void updateSingleSliderValue(ref UISlider slider, int size, int maxSize) {
 		// Maps a size onto the 0..1 slider range, e.g. 16 of 32 gives 0.5.
-		float value = ((float)size) / (float)maxSize;
+		float value = (float)size / maxSize;
 		slider.Value = value;
 		slider.defaultValue = value;
 	}
@@ -69,8 +69,8 @@ public class EditorNewSliderController : MonoBehaviour {
 		int sizeX = Mathf.RoundToInt(m_sliderSizeX.Value * Config.MAX_LEVEL_SIZE);
 		int sizeY = Mathf.RoundToInt(m_sliderSizeY.Value * Config.MAX_LEVEL_SIZE);
 		
-		sizeX = Mathf.RoundToInt((float)sizeX / (float)stepping) * stepping;
-		sizeY = Mathf.RoundToInt((float)sizeY / (float)stepping) * stepping;
+		sizeX = Mathf.RoundToInt((float)sizeX / stepping) * stepping;
+		sizeY = Mathf.RoundToInt((float)sizeY / stepping) * stepping;
 		
 		sizeX = Mathf.Clamp(sizeX, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
 		sizeY = Mathf.Clamp(sizeY, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);

@@ -32,7 +32,7 @@ public class LevelEditorSettings : MonoBehaviour
 
     void Awake()
     {
-        Instance = this as LevelEditorSettings;
+        Instance = this;
     }
 
     void Start()

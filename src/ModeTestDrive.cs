@@ -46,7 +46,7 @@ public class ModeTestDrive : ModeSPLaps
 	#region Editor Specific
 
 	[SerializeField]
-	private UnityEngine.GameObject m_goLoadingPublishing;
+	private GameObject m_goLoadingPublishing;
 
 	[SerializeField]
 	private UIRadioBtn[] m_arrEditRads;

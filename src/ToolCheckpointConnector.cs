@@ -51,7 +51,6 @@ public class ToolCheckpointConnector : ToolBase
 			m_liConnections.AddRange(
 				SPTileCheckpoint.CheckpointTiles.Where(cp => cp.GetSetting<int>(EEditorSettings.INT_FIELD) >= 0)
 				.OrderBy(cp => cp.GetSetting<int>(EEditorSettings.INT_FIELD))
-				.Select(cp => (SpecialTile)cp)
 				.ToList());
 		}
 		    
