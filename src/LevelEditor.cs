@@ -358,8 +358,7 @@ public class LevelEditor : MonoBehaviour
     /// Looks up if an undo is avaiable.</summary>
     public bool IsUndoAvailable()
     {
-        int n = m_iCurrentUndoState - 1;
-        return n >= 0;
+        return m_iCurrentUndoState - 1 >= 0;
     }
 
     /// <summary>
@@ -445,11 +444,9 @@ public class LevelEditor : MonoBehaviour
                     Tile tile = layer.AllTiles[w, h];
                     if (tile != null)
                     {
-                        Type type = tile.GetType();
-                        Dictionary<EEditorSettings, object> dict = tile.DictSettings;
                         // Each tile is rebuilt from its type and settings so the snapshot does not
                         // share tile objects with the live layer.
-                        tile = Activator.CreateInstance(type, new object[] { dict }) as Tile;
+                        tile = Activator.CreateInstance(tile.GetType(), new object[] { tile.DictSettings }) as Tile;
                     }
                     m_liUndoStates[m_iCurrentUndoState].Tiles[l][w, h] = tile;
                 }

@@ -125,8 +125,7 @@ public class LevelEditorSettings : MonoBehaviour
         if (string.IsNullOrEmpty(m_tfName.Text))
             return;
 
-        string p = Config.LEVEL_PATH;
-        string path = p + "/editor";
+        string path = Config.LEVEL_PATH + "/editor";
         string filePath = path + "/" + m_tfName.Text + ".bytes";
         // An existing file with this name must be confirmed before it is overwritten.
         if (File.Exists(filePath))
@@ -147,8 +146,7 @@ public class LevelEditorSettings : MonoBehaviour
     //turns test drive mode on
     void testDrive()
     {
-        ModeTestDrive m = GameMode.Instance as ModeTestDrive;
-        m.StartTestDrive(m_tfName.Text, getLaps());
+        (GameMode.Instance as ModeTestDrive).StartTestDrive(m_tfName.Text, getLaps());
     }
 
     //clamps laps only between 1 and 12

@@ -44,9 +44,6 @@ public class ToolTRPixelate : ToolBase
 		// Fill settings
 		base.Init();
 
-		int width = Level.Instance.GridWidth;
-		int height = Level.Instance.GridHeight;
-
 		// Save temp level
 		m_savedLevelAuto = Level.Instance.SaveTemporaryLevel(LevelEditorSettings.Instance.LevelName, LevelEditorSettings.Instance.LevelLaps);
 
