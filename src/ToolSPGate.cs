@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectGate tiles.
+/// Implements a tool for generating SPTileGate tiles.
 /// </summary>
 public class ToolSPGate : ToolBase
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectHover tiles.
+/// Implements a tool for generating SPTileHoverPad tiles.
 /// </summary>
 public class ToolSPHover : ToolBase
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectJumppad tiles.
+/// Implements a tool for generating SPTileJumppad tiles.
 /// </summary>
 public class ToolSPJumppad : ToolBase
 {

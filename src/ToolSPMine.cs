@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectMine tiles.
+/// Implements a tool for generating SPTileMine tiles.
 /// </summary>
 public class ToolSPMine : ToolBase
 {

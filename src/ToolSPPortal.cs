@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectPortal tiles.
+/// Implements a tool for generating SPTilePortal tiles.
 /// </summary>
 public class ToolSPPortal : ToolBase
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectStart tiles.
+/// Implements a tool for generating SPTileStart tiles.
 /// </summary>
 public class ToolSPStart : ToolBase
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectText tiles.
+/// Implements a tool for generating SPTileText tiles.
 /// </summary>
 public class ToolSPText : ToolBase
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectTrap tiles.
+/// Implements a tool for generating SPTileTrapClosed tiles.
 /// </summary>
 public class ToolSPTrap : ToolBase
 {

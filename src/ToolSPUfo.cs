@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating SpecialObjectUfo tiles.
+/// Implements a tool for generating SPTileUFO tiles.
 /// </summary>
 public class ToolSPUfo : ToolBase
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating StreetTileNarrowCrossing.
+/// Implements a tool for generating STTileNarrowCrossing.
 /// </summary>
 public class ToolSTNarrowCrossing : ToolBase
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating StreetTileNarrowCurve.
+/// Implements a tool for generating STTileNarrowCurve.
 /// </summary>
 public class ToolSTNarrowCurve : ToolBase 
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating StreetTileNarrowStraight.
+/// Implements a tool for generating STTileNarrowStraight.
 /// </summary>
 public class ToolSTNarrowStraight : ToolBase 
 {	

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Implements a tool for generating StreetTileNarrowTCrossing.
+/// Implements a tool for generating STTileNarrowTCrossing.
 /// </summary>
 public class ToolSTNarrowTCrossing : ToolBase
 {
