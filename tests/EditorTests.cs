@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static PlayerCommands;
 
-/// <summary>J27-J44, the level editor, through the player: the LevelEditor scene, taps on its buttons and clicks on the level grid.</summary>
+/// <summary>The level editor through the player: the LevelEditor scene, taps on its buttons and clicks on the level grid.</summary>
 [Collection("Game")]
 public class EditorTests
 {
@@ -42,7 +42,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J35_NewLevelTakesSizeFromSlidersAndLapsAndCleanedName()
+	public void NewLevelTakesSizeFromSlidersAndLapsAndCleanedName()
 	{
 		// Untouched sliders keep the size a new start has (16x16) and 3 laps.
 		Config.USER_LEVEL_SIZE_X = Config.USER_LEVEL_SIZE_Y = 16;
@@ -61,7 +61,7 @@ public class EditorTests
 	private class Shown : MonoBehaviour { public int Count; private void OnEnable() { Count++; } }
 
 	[Fact]
-	public void J28_TerrainPaintsWithItsColourAndFills()
+	public void TerrainPaintsWithItsColourAndFills()
 	{
 		newLevel();
 		run("tap 01_BtnTerrain", "tap ToolTRPaintRect", "type UiColor00 FF0000");
@@ -76,7 +76,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J27_AutoStreetsPickStraightCurveTAndCrossing()
+	public void AutoStreetsPickStraightCurveTAndCrossing()
 	{
 		newLevel();
 		run("tap 03_BtnStreet", "tap ToolSTStandardAuto");
@@ -96,7 +96,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J30_SpecialsSitOnStreetsOrAreRefusedWithTheErrorText()
+	public void SpecialsSitOnStreetsOrAreRefusedWithTheErrorText()
 	{
 		newLevel();
 		Shown error = find("ErrorText/Panel/00_Error").AddComponent<Shown>();
@@ -122,7 +122,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J29_J31_J32_J33_DoodadsEraseThenPickAndUndoRedo()
+	public void DoodadsEraseThenPickAndUndoRedo()
 	{
 		newLevel();
 		run("tap 02_BtnDoodads", "tap ToolDDPaintTree", "type UiColor00 00FF00");
@@ -146,7 +146,7 @@ public class EditorTests
 
 	/// <summary>Rules slips: a booster one step on from a T-crossing turned BOTTOM; a street paint after a fill is its own undo step; the first pipe turns to match its neighbour.</summary>
 	[Fact]
-	public void J30_J33_J29_BoosterOnTurnedTCrossingStreetUndoAfterFillAndFirstPipeTurns()
+	public void BoosterOnTurnedTCrossingStreetUndoAfterFillAndFirstPipeTurns()
 	{
 		newLevel();
 		run("tap 01_BtnTerrain", "tap ToolTRPaintRect", "tap StbtnPaintType");
@@ -168,7 +168,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J34_LayerTabsSwitchLayerAndToolsToggleAllAndTooltips()
+	public void LayerTabsSwitchLayerAndToolsToggleAllAndTooltips()
 	{
 		newLevel();
 		run("tap 03_BtnStreet");
@@ -205,7 +205,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J39_J40_SaveAsksBeforeOverwritingLoadContinueAndDelete()
+	public void SaveAsksBeforeOverwritingLoadContinueAndDelete()
 	{
 		newLevel();
 		run("tap 02_BtnDoodads", "tap ToolDDPaintTree");
@@ -253,7 +253,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J36_BackgroundColourChangesTheLevelAndIsSaved()
+	public void BackgroundColourChangesTheLevelAndIsSaved()
 	{
 		newLevel();
 		run("tap 00_BtnBackground", "tap ToolBGColor", "type UiColor00 0A141E");
@@ -266,7 +266,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J44_DragPansAndCentreCameraEasesTheViewBackToTheLevelsMiddle()
+	public void DragPansAndCentreCameraEasesTheViewBackToTheLevelsMiddle()
 	{
 		newLevel();
 		Transform cam = Camera.mainCamera.transform;
@@ -289,7 +289,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J37_J41_ConnectorOrdersCheckpointsWithRevertAndTestDriveNeedsThem()
+	public void ConnectorOrdersCheckpointsWithRevertAndTestDriveNeedsThem()
 	{
 		newLevel();
 		run("tap BtnConnectCheckpoints");
@@ -334,7 +334,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J38_PortalConnectorPairsPortalsByDragging()
+	public void PortalConnectorPairsPortalsByDragging()
 	{
 		newLevel();
 		run("tap 03_BtnStreet", "tap ToolSTStandardAuto");
@@ -385,7 +385,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J42_PublishAfterTestDriveUploadsWithGhostAndVisibilityOnce()
+	public void PublishAfterTestDriveUploadsWithGhostAndVisibilityOnce()
 	{
 		ServerFixture.Start();
 		ClearAccount();
@@ -423,7 +423,7 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void J43_PixelateTurnsThePictureIntoTerrainOrCancelKeepsTheLevel()
+	public void PixelateTurnsThePictureIntoTerrainOrCancelKeepsTheLevel()
 	{
 		Texture2D pic = new Texture2D(64, 32);
 		pic.SetPixels32(Enumerable.Repeat(new Color32(0, 0, 255, 255), 64 * 32).ToArray());
