@@ -19,8 +19,7 @@ public class BtnLayerChange : MonoBehaviour {
 		m_uiBtnPanelTab.Value = false;
 		
 		if( m_arrAllToolButtons == null ) {
-			GameObject parentObj = GameObject.Find( "03_ButtonGroups" );
-			m_arrAllToolButtons = parentObj.GetComponentsInChildren<UIRadioBtn>();
+			m_arrAllToolButtons = GameObject.Find( "03_ButtonGroups" ).GetComponentsInChildren<UIRadioBtn>();
 		}
 		if( m_stToolName == null ) {
 			m_stToolName = GameObject.Find("05_ToolName").GetComponent<SpriteText>();
