@@ -508,16 +508,16 @@ public class LevelEditor : MonoBehaviour
                 layerNum = -1;
                 break;
             case "01_BtnTerrain":
-                layerNum = 0;
+                layerNum = (int)Level.ELayer.TERRAIN;
                 break;
             case "02_BtnDoodads":
-                layerNum = 1;
+                layerNum = (int)Level.ELayer.DOODAD;
                 break;
             case "03_BtnStreet":
-                layerNum = 2;
+                layerNum = (int)Level.ELayer.STREET;
                 break;
             case "04_BtnSpecials":
-                layerNum = 3;
+                layerNum = (int)Level.ELayer.SPECIAL;
                 break;
             case "_BtnSettings":
                 layerNum = -1;
@@ -551,16 +551,16 @@ public class LevelEditor : MonoBehaviour
                 layerNum = -1;
                 break;
             case "01_BtnTerrain":
-                layerNum = 0;
+                layerNum = (int)Level.ELayer.TERRAIN;
                 break;
             case "02_BtnDoodads":
-                layerNum = 1;
+                layerNum = (int)Level.ELayer.DOODAD;
                 break;
             case "03_BtnStreet":
-                layerNum = 2;
+                layerNum = (int)Level.ELayer.STREET;
                 break;
             case "04_BtnSpecials":
-                layerNum = 3;
+                layerNum = (int)Level.ELayer.SPECIAL;
                 break;
             case "_BtnSettings":
                 layerNum = -1;

@@ -127,23 +127,23 @@ public class ModeTestDrive : ModeSPLaps
 						// Each tile is first cleared without the final flag and then set again
 						// with it, on the layer matched to its type (terrain 0, doodad 1, street
 						// 2, special 3). Tiles of any other type are not put back.
-						Level.Instance.SetTile(0, tile.GridX, tile.GridY, null, false);
-						Level.Instance.SetTile(0, tile.GridX, tile.GridY, tile, true);
+						Level.Instance.SetTile((int)Level.ELayer.TERRAIN, tile.GridX, tile.GridY, null, false);
+						Level.Instance.SetTile((int)Level.ELayer.TERRAIN, tile.GridX, tile.GridY, tile, true);
 					}
 					else if (tile is DoodadTile)
 					{
-						Level.Instance.SetTile(1, tile.GridX, tile.GridY, null, false);
-						Level.Instance.SetTile(1, tile.GridX, tile.GridY, tile, true);
+						Level.Instance.SetTile((int)Level.ELayer.DOODAD, tile.GridX, tile.GridY, null, false);
+						Level.Instance.SetTile((int)Level.ELayer.DOODAD, tile.GridX, tile.GridY, tile, true);
 					}
 					else if (tile is StreetTile)
 					{
-						Level.Instance.SetTile(2, tile.GridX, tile.GridY, null, false);
-						Level.Instance.SetTile(2, tile.GridX, tile.GridY, tile, true);
+						Level.Instance.SetTile((int)Level.ELayer.STREET, tile.GridX, tile.GridY, null, false);
+						Level.Instance.SetTile((int)Level.ELayer.STREET, tile.GridX, tile.GridY, tile, true);
 					}
 					else if (tile is SpecialTile)
 					{
-						Level.Instance.SetTile(3, tile.GridX, tile.GridY, null, false);
-						Level.Instance.SetTile(3, tile.GridX, tile.GridY, tile, true);
+						Level.Instance.SetTile((int)Level.ELayer.SPECIAL, tile.GridX, tile.GridY, null, false);
+						Level.Instance.SetTile((int)Level.ELayer.SPECIAL, tile.GridX, tile.GridY, tile, true);
 					}
 				});
 			}
