@@ -151,7 +151,6 @@ public class ToolCheckpointConnector : ToolBase
 
 		m_liLineRenderers = new List<LineRenderer>();
 		Vector3 pos;
-		int count = 0;
 
 		LineRenderer prevRenderer = null;
 		LineRenderer renderer = null;
@@ -169,7 +168,6 @@ public class ToolCheckpointConnector : ToolBase
 
 			m_liLineRenderers.Add(renderer);
 			prevRenderer = renderer;
-			count += 1;
 		}
 
 		// Once every checkpoint is linked, the last line is drawn back to the start tile to close
