@@ -26,25 +26,25 @@ public class EditorNewSliderController : MonoBehaviour {
 	}
 	
 	private void updateAllSliders() {
-		updateSingleSliderValue(ref m_sliderSizeX, Config.USER_LEVEL_SIZE_X, 32);
-		updateSingleSliderValue(ref m_sliderSizeY, Config.USER_LEVEL_SIZE_Y, 32);
+		updateSingleSliderValue(ref m_sliderSizeX, Config.USER_LEVEL_SIZE_X, Config.MAX_LEVEL_SIZE);
+		updateSingleSliderValue(ref m_sliderSizeY, Config.USER_LEVEL_SIZE_Y, Config.MAX_LEVEL_SIZE);
 	}
 	
 	private void updateSingleSliderValue(ref UISlider slider, int size, int maxSize) {
 		// Maps a size onto the 0..1 slider range, e.g. 16 of 32 gives 0.5.
-		float value = ((float)size) / (float)maxSize;
+		float value = (float)size / maxSize;
 		slider.Value = value;
 		slider.defaultValue = value;
 	}
 	
 	private void updateTextfields() {
-		string[] tmp;
+		string[] parts;
 		// Keeps the label text before the first colon and replaces the number after it, so labels
 		// must contain no other colon.
-		tmp = m_sliderTextX.Text.Split(':');
-		m_sliderTextX.Text = tmp[0] + ": " + Config.USER_LEVEL_SIZE_X;
-		tmp = m_sliderTextY.Text.Split(':');
-		m_sliderTextY.Text = tmp[0] + ": " + Config.USER_LEVEL_SIZE_Y;
+		parts = m_sliderTextX.Text.Split(':');
+		m_sliderTextX.Text = parts[0] + ": " + Config.USER_LEVEL_SIZE_X;
+		parts = m_sliderTextY.Text.Split(':');
+		m_sliderTextY.Text = parts[0] + ": " + Config.USER_LEVEL_SIZE_Y;
 	}
 	
 	private void registerEvents() {
@@ -66,17 +66,17 @@ public class EditorNewSliderController : MonoBehaviour {
 	private void sliderValueChanged(IUIObject obj) {
 		
 		int stepping = 4;
-		int uiUnrounedX = Mathf.RoundToInt(m_sliderSizeX.Value * 32f);
-		int uiUnrounedY = Mathf.RoundToInt(m_sliderSizeY.Value * 32f);
+		int sizeX = Mathf.RoundToInt(m_sliderSizeX.Value * Config.MAX_LEVEL_SIZE);
+		int sizeY = Mathf.RoundToInt(m_sliderSizeY.Value * Config.MAX_LEVEL_SIZE);
 		
-		uiUnrounedX = Mathf.RoundToInt((float)uiUnrounedX / (float)stepping) * stepping;
-		uiUnrounedY = Mathf.RoundToInt((float)uiUnrounedY / (float)stepping) * stepping;
+		sizeX = Mathf.RoundToInt((float)sizeX / stepping) * stepping;
+		sizeY = Mathf.RoundToInt((float)sizeY / stepping) * stepping;
 		
-		uiUnrounedX = Mathf.Clamp(uiUnrounedX, 8, 32);
-		uiUnrounedY = Mathf.Clamp(uiUnrounedY, 8, 32);
+		sizeX = Mathf.Clamp(sizeX, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
+		sizeY = Mathf.Clamp(sizeY, Config.MIN_LEVEL_SIZE, Config.MAX_LEVEL_SIZE);
 		
-		Config.USER_LEVEL_SIZE_X = uiUnrounedX;
-		Config.USER_LEVEL_SIZE_Y = uiUnrounedY;
+		Config.USER_LEVEL_SIZE_X = sizeX;
+		Config.USER_LEVEL_SIZE_Y = sizeY;
 		
 		updateTextfields();
 	}

@@ -292,7 +292,7 @@ public class LevelEditor : MonoBehaviour
     {
         // The target is the middle of the level, using 1.28 world units per texture unit; a 1000
         // wide texture puts the center 640 units right of the grid origin.
-        Vector3 v = new Vector3(m_goGrid.transform.position.x + Level.Instance.TextureWidth * 1.28f / 2, m_goGrid.transform.position.y + Level.Instance.TextureHeight * 1.28f / 2, Camera.mainCamera.transform.position.z);
+        Vector3 v = new Vector3(m_goGrid.transform.position.x + Level.Instance.TextureWidth * Config.LEVEL_SCALE / 2, m_goGrid.transform.position.y + Level.Instance.TextureHeight * Config.LEVEL_SCALE / 2, Camera.mainCamera.transform.position.z);
         if (!interp)
         {
             Camera.mainCamera.transform.position = v;
@@ -358,8 +358,7 @@ public class LevelEditor : MonoBehaviour
     /// Looks up if an undo is avaiable.</summary>
     public bool IsUndoAvailable()
     {
-        int n = m_iCurrentUndoState - 1;
-        return n >= 0;
+        return m_iCurrentUndoState - 1 >= 0;
     }
 
     /// <summary>
@@ -425,9 +424,9 @@ public class LevelEditor : MonoBehaviour
 
         // History is limited to 10 states by removing the oldest; the index is then reset to the
         // new last entry.
-        if (m_liUndoStates.Count > 10)
+        if (m_liUndoStates.Count > Config.MAX_UNDO_STATES)
         {
-            int count = m_liUndoStates.Count - 10;
+            int count = m_liUndoStates.Count - Config.MAX_UNDO_STATES;
             for (int i = 0; i < count; i++)
                 m_liUndoStates.RemoveAt(0);
         }
@@ -445,11 +444,9 @@ public class LevelEditor : MonoBehaviour
                     Tile tile = layer.AllTiles[w, h];
                     if (tile != null)
                     {
-                        Type type = tile.GetType();
-                        Dictionary<EEditorSettings, object> dict = tile.DictSettings;
                         // Each tile is rebuilt from its type and settings so the snapshot does not
                         // share tile objects with the live layer.
-                        tile = Activator.CreateInstance(type, new object[] { dict }) as Tile;
+                        tile = Activator.CreateInstance(tile.GetType(), new object[] { tile.DictSettings }) as Tile;
                     }
                     m_liUndoStates[m_iCurrentUndoState].Tiles[l][w, h] = tile;
                 }
@@ -511,16 +508,16 @@ public class LevelEditor : MonoBehaviour
                 layerNum = -1;
                 break;
             case "01_BtnTerrain":
-                layerNum = 0;
+                layerNum = (int)Level.ELayer.TERRAIN;
                 break;
             case "02_BtnDoodads":
-                layerNum = 1;
+                layerNum = (int)Level.ELayer.DOODAD;
                 break;
             case "03_BtnStreet":
-                layerNum = 2;
+                layerNum = (int)Level.ELayer.STREET;
                 break;
             case "04_BtnSpecials":
-                layerNum = 3;
+                layerNum = (int)Level.ELayer.SPECIAL;
                 break;
             case "_BtnSettings":
                 layerNum = -1;
@@ -554,16 +551,16 @@ public class LevelEditor : MonoBehaviour
                 layerNum = -1;
                 break;
             case "01_BtnTerrain":
-                layerNum = 0;
+                layerNum = (int)Level.ELayer.TERRAIN;
                 break;
             case "02_BtnDoodads":
-                layerNum = 1;
+                layerNum = (int)Level.ELayer.DOODAD;
                 break;
             case "03_BtnStreet":
-                layerNum = 2;
+                layerNum = (int)Level.ELayer.STREET;
                 break;
             case "04_BtnSpecials":
-                layerNum = 3;
+                layerNum = (int)Level.ELayer.SPECIAL;
                 break;
             case "_BtnSettings":
                 layerNum = -1;

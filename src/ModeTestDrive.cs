@@ -46,7 +46,7 @@ public class ModeTestDrive : ModeSPLaps
 	#region Editor Specific
 
 	[SerializeField]
-	private UnityEngine.GameObject m_goLoadingPublishing;
+	private GameObject m_goLoadingPublishing;
 
 	[SerializeField]
 	private UIRadioBtn[] m_arrEditRads;
@@ -127,23 +127,23 @@ public class ModeTestDrive : ModeSPLaps
 						// Each tile is first cleared without the final flag and then set again
 						// with it, on the layer matched to its type (terrain 0, doodad 1, street
 						// 2, special 3). Tiles of any other type are not put back.
-						Level.Instance.SetTile(0, tile.GridX, tile.GridY, null, false);
-						Level.Instance.SetTile(0, tile.GridX, tile.GridY, tile, true);
+						Level.Instance.SetTile((int)Level.ELayer.TERRAIN, tile.GridX, tile.GridY, null, false);
+						Level.Instance.SetTile((int)Level.ELayer.TERRAIN, tile.GridX, tile.GridY, tile, true);
 					}
 					else if (tile is DoodadTile)
 					{
-						Level.Instance.SetTile(1, tile.GridX, tile.GridY, null, false);
-						Level.Instance.SetTile(1, tile.GridX, tile.GridY, tile, true);
+						Level.Instance.SetTile((int)Level.ELayer.DOODAD, tile.GridX, tile.GridY, null, false);
+						Level.Instance.SetTile((int)Level.ELayer.DOODAD, tile.GridX, tile.GridY, tile, true);
 					}
 					else if (tile is StreetTile)
 					{
-						Level.Instance.SetTile(2, tile.GridX, tile.GridY, null, false);
-						Level.Instance.SetTile(2, tile.GridX, tile.GridY, tile, true);
+						Level.Instance.SetTile((int)Level.ELayer.STREET, tile.GridX, tile.GridY, null, false);
+						Level.Instance.SetTile((int)Level.ELayer.STREET, tile.GridX, tile.GridY, tile, true);
 					}
 					else if (tile is SpecialTile)
 					{
-						Level.Instance.SetTile(3, tile.GridX, tile.GridY, null, false);
-						Level.Instance.SetTile(3, tile.GridX, tile.GridY, tile, true);
+						Level.Instance.SetTile((int)Level.ELayer.SPECIAL, tile.GridX, tile.GridY, null, false);
+						Level.Instance.SetTile((int)Level.ELayer.SPECIAL, tile.GridX, tile.GridY, tile, true);
 					}
 				});
 			}
@@ -257,7 +257,7 @@ public class ModeTestDrive : ModeSPLaps
 		// m_publishedLevel.
 		m_ortoSize = Camera.mainCamera.orthographicSize;
 		SwitchDriveInterface(true);
-		Camera.mainCamera.orthographicSize = 200f;
+		Camera.mainCamera.orthographicSize = Config.CAMERA_ORTOGRAPHIC_SIZE;
 		// stop the UI Music player
 		var music = FindObjectOfType(typeof(UISongController)) as UISongController;
 		music.GetComponent<UIPanelManager>().DismissImmediate();

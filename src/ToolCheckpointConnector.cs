@@ -51,7 +51,6 @@ public class ToolCheckpointConnector : ToolBase
 			m_liConnections.AddRange(
 				SPTileCheckpoint.CheckpointTiles.Where(cp => cp.GetSetting<int>(EEditorSettings.INT_FIELD) >= 0)
 				.OrderBy(cp => cp.GetSetting<int>(EEditorSettings.INT_FIELD))
-				.Select(cp => (SpecialTile)cp)
 				.ToList());
 		}
 		    
@@ -102,11 +101,11 @@ public class ToolCheckpointConnector : ToolBase
 			return;
 		}
 
-		int checker = 0;
+		int expectedIndex = 0;
 		foreach (SpecialTile s in m_liConnections) {
 			if (s is SPTileStart) continue;
 			// The post-increment advances the expected index only when a checkpoint is compared.
-			if (s != null && s.GetSetting<int>(EEditorSettings.INT_FIELD) == checker++) continue;
+			if (s != null && s.GetSetting<int>(EEditorSettings.INT_FIELD) == expectedIndex++) continue;
 			ResetConnections();
 			return;
 		}
@@ -152,7 +151,6 @@ public class ToolCheckpointConnector : ToolBase
 
 		m_liLineRenderers = new List<LineRenderer>();
 		Vector3 pos;
-		int count = 0;
 
 		LineRenderer prevRenderer = null;
 		LineRenderer renderer = null;
@@ -170,14 +168,13 @@ public class ToolCheckpointConnector : ToolBase
 
 			m_liLineRenderers.Add(renderer);
 			prevRenderer = renderer;
-			count += 1;
 		}
 
 		// Once every checkpoint is linked, the last line is drawn back to the start tile to close
 		// the lap.
 		if (AllCheckpointsConnected) {
-			SpecialTile lastCheckpoint = m_liConnections[0];
-			pos = Level.Instance.GetCenterPositionByGridPoint(lastCheckpoint.GridX, lastCheckpoint.GridY);
+			SpecialTile startTile = m_liConnections[0];
+			pos = Level.Instance.GetCenterPositionByGridPoint(startTile.GridX, startTile.GridY);
 			pos.z = -10;
 			renderer.SetPosition(1, pos);
 		}
