@@ -337,7 +337,7 @@ public class Layer : MonoBehaviour
 				tile.SetSetting(EEditorSettings.COLOR_00, color);
 					
 				// Pass it to SetTile, so we can draw it.
-				Level.Instance.SetTile(0, x, y, tile, true);
+				Level.Instance.SetTile((int)Level.ELayer.TERRAIN, x, y, tile, true);
 			}
 			
 			// Yields once per column so a large import spreads over several frames.

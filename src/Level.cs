@@ -227,7 +227,7 @@ public class Level {
 	public void FillTerrainWithTexture(Texture2D tx = null) {
 		if (tx == null) return;
 		if (LevelEditor.Instance != null) LevelEditor.Instance.StartTrackUndoState();
-		GetLayer(0).FillWithTexture(tx);
+		GetLayer((int)ELayer.TERRAIN).FillWithTexture(tx);
 	}
 
 	public void ApplyAllTextures() {

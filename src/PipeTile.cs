@@ -18,7 +18,7 @@ public abstract class PipeTile : DoodadTile {
 	/// with an outline, so ROTATION must be present in the settings.
 	/// </summary>
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
 		if (track != null) return false;
 		drawTile(layer, GetSetting<Color>(EEditorSettings.COLOR), GetSetting<ERotation>(EEditorSettings.ROTATION));
 		return true;

@@ -37,7 +37,7 @@ public class SPTileCheckpoint : SpecialTile {
     }
 
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
         if (track == null || track is STTileCurve || track is STTileNarrowCurve) {
             if (UIErrorText.Instance != null) UIErrorText.Instance.ShowError();
             return false;

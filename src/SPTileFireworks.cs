@@ -27,7 +27,7 @@ public class SPTileFireworks : SpecialTile {
 	/// empty cell, shows the error text.
 	/// </summary>
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
         if (track != null && track is STTileStraight) {
             return base.DrawTile(gridX, gridY, ref layer);
         }

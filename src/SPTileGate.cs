@@ -29,7 +29,7 @@ public class SPTileGate : SpecialTile {
 	}
 
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
 		if (track == null) {
             if (UIErrorText.Instance != null) UIErrorText.Instance.ShowError();
             return false;

@@ -17,7 +17,7 @@ public class SPTileJumppad : SpecialTile {
     }
 
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layerChunkTx) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
 		if (track == null) {
             if (UIErrorText.Instance != null) UIErrorText.Instance.ShowError();
             return false;

@@ -22,7 +22,7 @@ public class SPTileMine : SpecialTile {
 	}
 
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
 		if (track == null) {
             if (UIErrorText.Instance != null) UIErrorText.Instance.ShowError();
             return false;
@@ -40,6 +40,6 @@ public class SPTileMine : SpecialTile {
 			m_buffBurn = RealCarMovementController.Instance.gameObject.GetComponent<BuffBurn>();
 		m_buffBurn.SetupAndActivate(0.3f, true);
 		Tile.AddIngameDeletedTile(this);
-		Level.Instance.SetTile(3, GridX, GridY, null);
+		Level.Instance.SetTile((int)Level.ELayer.SPECIAL, GridX, GridY, null);
 	}
 }

@@ -19,14 +19,14 @@ public class SPTileStart : SpecialTile {
 	public static SPTileStart StartTile { get; set; }
 
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
         // Only one start may exist: placing a new one clears the previous start's cell before this
         // tile becomes StartTile.
         if (track != null && !(track is STTileCurve) && !(track is STTileNarrowCurve)) {
 			if (StartTile != null) {
 				// The coordinate test uses &&, so it is true only when both X and Y differ.
 				if (StartTile != this || (StartTile.GridX != GridX && StartTile.GridY != GridY))
-					Level.Instance.SetTile(3, StartTile.GridX, StartTile.GridY, null);
+					Level.Instance.SetTile((int)Level.ELayer.SPECIAL, StartTile.GridX, StartTile.GridY, null);
 			}
 			StartTile = this;
         } else {

@@ -18,7 +18,7 @@ public class SPTileTrapClosed : SpecialTile {
     }
 
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
         if (track == null || track is STTileCurve || track is STTileNarrowCurve) {
             if (UIErrorText.Instance != null) UIErrorText.Instance.ShowError();
             return false;
@@ -41,7 +41,7 @@ public class SPTileTrapClosed : SpecialTile {
                 if (SoundSystem.Instance != null) SoundSystem.Instance.PlaySFXByType(SoundSystem.ESFXType.TRAP);
 				// Replaces itself with an open trap that shares these settings, so GROUP carries
 				// over.
-				Level.Instance.SetTile(3, GridX, GridY, new SPTileTrapOpen(m_dictSettings));
+				Level.Instance.SetTile((int)Level.ELayer.SPECIAL, GridX, GridY, new SPTileTrapOpen(m_dictSettings));
 			}
 		}
 	}

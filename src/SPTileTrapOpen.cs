@@ -19,7 +19,7 @@ public class SPTileTrapOpen : SpecialTile {
     }
 
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
         if (track == null || track is STTileCurve || track is STTileNarrowCurve) {
             if (UIErrorText.Instance != null) UIErrorText.Instance.ShowError();
             return false;
@@ -45,7 +45,7 @@ public class SPTileTrapOpen : SpecialTile {
 			RealCarMovementController.Instance.StopCar();
 			m_buffBurn.SetupAndActivate(0f, true);
             if (SoundSystem.Instance != null) SoundSystem.Instance.PlaySFXByType(SoundSystem.ESFXType.TRAP);
-			Level.Instance.SetTile(3, GridX, GridY, new SPTileTrapClosed(m_dictSettings));
+			Level.Instance.SetTile((int)Level.ELayer.SPECIAL, GridX, GridY, new SPTileTrapClosed(m_dictSettings));
 		}
 		
 		m_iCurrentTicks++;
@@ -56,6 +56,6 @@ public class SPTileTrapOpen : SpecialTile {
 	/// </summary>
 	public override void OnCollisionExit () {
 		m_iCurrentTicks = 0;
-		Level.Instance.SetTile(3, GridX, GridY, new SPTileTrapClosed(m_dictSettings));
+		Level.Instance.SetTile((int)Level.ELayer.SPECIAL, GridX, GridY, new SPTileTrapClosed(m_dictSettings));
 	}
 }

@@ -40,7 +40,7 @@ public class SPTileUFO : SpecialTile
     public override bool DrawTile( int gridX, int gridY, ref Color32[] layer )
     {
         // Layer 2 holds the street tile. A UFO may only sit on a street that is not a curve.
-        Tile collisionTile = Level.Instance.GetTile(2, gridX, gridY);
+        Tile collisionTile = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
         if(collisionTile == null || collisionTile is STTileCurve || collisionTile is STTileNarrowCurve)
         {
             if( UIErrorText.Instance != null )

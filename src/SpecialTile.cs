@@ -20,7 +20,7 @@ public abstract class SpecialTile : Tile
     {
         // A special tile needs a street tile underneath on layer 2. Without one the draw is
         // refused and an error is shown.
-        Tile trafficLayer = Level.Instance.GetTile(2, gridX, gridY);
+        Tile trafficLayer = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
         if(trafficLayer == null)
         {
             if( UIErrorText.Instance != null )

@@ -26,10 +26,10 @@ public abstract class StreetTile : Tile
     public override bool DrawTile( int gridX, int gridY, ref Color32[] layer )
     {
         // because street layer is higher always clear tile underneath, if its already painted....
-        Tile curTile = Level.Instance.GetTile(1, gridX, gridY);
+        Tile curTile = Level.Instance.GetTile((int)Level.ELayer.DOODAD, gridX, gridY);
         if(curTile != null)
         {
-            Level.Instance.SetTile(1, gridX, gridY, null, true);
+            Level.Instance.SetTile((int)Level.ELayer.DOODAD, gridX, gridY, null, true);
         }
         
         drawTile( layer, GetSetting<Color>( EEditorSettings.COLOR_00 ), GetSetting< ERotation >( EEditorSettings.ROTATION ) );

@@ -248,18 +248,18 @@ public abstract class Tile
             // terrain (0).
             if (this is StreetTile)
             {
-                return 2;
+                return (int)Level.ELayer.STREET;
             }
             else if (this is DoodadTile)
             {
-                return 1;
+                return (int)Level.ELayer.DOODAD;
             }
             else if (this is SpecialTile)
             {
-                return 3;
+                return (int)Level.ELayer.SPECIAL;
             }
 
-            return 0;
+            return (int)Level.ELayer.TERRAIN;
         }
     }
 
@@ -474,26 +474,26 @@ public abstract class Tile
     {
         if (m_tiIngameDeleted != null)
         {
-            // These numbers must match the Layer property. The type order differs here from Layer,
+            // These layers must match the Layer property. The type order differs here from Layer,
             // so if a type matches more than one check, the two can give different layers. Types
             // that match none of the checks are dropped without being restored.
             m_tiIngameDeleted.ForEach(delegate (Tile ti)
             {
                 if (ti is TerrainTile)
                 {
-                    Level.Instance.SetTile(0, ti.GridX, ti.GridY, ti, true);
+                    Level.Instance.SetTile((int)Level.ELayer.TERRAIN, ti.GridX, ti.GridY, ti, true);
                 }
                 else if (ti is DoodadTile)
                 {
-                    Level.Instance.SetTile(1, ti.GridX, ti.GridY, ti, true);
+                    Level.Instance.SetTile((int)Level.ELayer.DOODAD, ti.GridX, ti.GridY, ti, true);
                 }
                 else if (ti is StreetTile)
                 {
-                    Level.Instance.SetTile(2, ti.GridX, ti.GridY, ti, true);
+                    Level.Instance.SetTile((int)Level.ELayer.STREET, ti.GridX, ti.GridY, ti, true);
                 }
                 else if (ti is SpecialTile)
                 {
-                    Level.Instance.SetTile(3, ti.GridX, ti.GridY, ti, true);
+                    Level.Instance.SetTile((int)Level.ELayer.SPECIAL, ti.GridX, ti.GridY, ti, true);
                 }
             });
 
