@@ -16,7 +16,7 @@ public class SPTileJumppad : SpecialTile {
         m_dictSettings = new Dictionary<EEditorSettings, object>(settings);
     }
 
-	public override bool DrawTile (int gridX, int gridY, ref Color32[] layerChunkTx) {
+	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
 		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
 		if (track == null) {
             if (UIErrorText.Instance != null) UIErrorText.Instance.ShowError();
@@ -26,7 +26,7 @@ public class SPTileJumppad : SpecialTile {
 		// Fill is black with the setting's alpha, and the chosen colour becomes the outline.
 		Color c = Color.black;
 		c.a = GetSetting<Color>(EEditorSettings.COLOR).a;
-		drawTile(layerChunkTx, c, GetSetting<Color>(EEditorSettings.COLOR));
+		drawTile(layer, c, GetSetting<Color>(EEditorSettings.COLOR));
 
 		// The particle effect is spawned on every successful draw, not only once at placement.
 		if (m_goParticlePrefab == null)

@@ -34,9 +34,9 @@ public class SPTileTrapClosed : SpecialTile {
 			// set back to GROUP. Range(0,100) with <= 20 gives 21 of 100 values, so about a 21%
 			// chance.
 			UnityEngine.Random.seed = int.MaxValue - ModeSPLaps.InstanceSPLaps.TimeTicks;
-			int currentSpawnTicks = UnityEngine.Random.Range(0, 100);
+			int randomNumber = UnityEngine.Random.Range(0, 100);
 			UnityEngine.Random.seed = (int)m_dictSettings[EEditorSettings.GROUP];
-			if (currentSpawnTicks <= CHANCE_TO_TRAP_PLAYER)
+			if (randomNumber <= CHANCE_TO_TRAP_PLAYER)
 			{
                 if (SoundSystem.Instance != null) SoundSystem.Instance.PlaySFXByType(SoundSystem.ESFXType.TRAP);
 				// Replaces itself with an open trap that shares these settings, so GROUP carries

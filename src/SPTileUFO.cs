@@ -40,8 +40,8 @@ public class SPTileUFO : SpecialTile
     public override bool DrawTile( int gridX, int gridY, ref Color32[] layer )
     {
         // Layer 2 holds the street tile. A UFO may only sit on a street that is not a curve.
-        Tile collisionTile = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
-        if(collisionTile == null || collisionTile is STTileCurve || collisionTile is STTileNarrowCurve)
+        Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
+        if(track == null || track is STTileCurve || track is STTileNarrowCurve)
         {
             if( UIErrorText.Instance != null )
             {

@@ -20,8 +20,8 @@ public abstract class SpecialTile : Tile
     {
         // A special tile needs a street tile underneath on layer 2. Without one the draw is
         // refused and an error is shown.
-        Tile trafficLayer = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
-        if(trafficLayer == null)
+        Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
+        if(track == null)
         {
             if( UIErrorText.Instance != null )
             {
@@ -30,7 +30,7 @@ public abstract class SpecialTile : Tile
             return false;
         }
         // we can get a specail with rotation,.....
-        ERotation traffRotation = trafficLayer.GetSetting<ERotation>( EEditorSettings.ROTATION );
+        ERotation trackRotation = track.GetSetting<ERotation>( EEditorSettings.ROTATION );
         // TOP is used when the tile has no rotation setting.
         ERotation rotation = ERotation.TOP;
 
@@ -43,7 +43,7 @@ public abstract class SpecialTile : Tile
         bool useRoad = m_dictSettings.ContainsKey( EEditorSettings.COLOR_01 );
 
         // because of tcrossings and crossings is like overlapped we have to rotate differend....
-        if( trafficLayer is STTileCrossing || trafficLayer is STTileNarrowCrossing )
+        if( track is STTileCrossing || track is STTileNarrowCrossing )
         {
             if( useRoad )
             {
@@ -58,7 +58,7 @@ public abstract class SpecialTile : Tile
             return true;
         }
         // Same direction as the street: the tile is drawn as is.
-        if( rotation == traffRotation )
+        if( rotation == trackRotation )
         {
             // standard
             if( useRoad )
@@ -76,10 +76,10 @@ public abstract class SpecialTile : Tile
         }
 
         // The opposite direction is also accepted, since it lies along the same street axis.
-        if( (traffRotation == ERotation.BOTTOM && (ERotation)rotation == ERotation.TOP) ||
-            ((ERotation)traffRotation == ERotation.TOP && rotation == ERotation.BOTTOM) ||
-            (traffRotation == ERotation.LEFT && rotation == ERotation.RIGHT) ||
-            (traffRotation == ERotation.RIGHT && rotation == ERotation.LEFT) )
+        if( (trackRotation == ERotation.BOTTOM && (ERotation)rotation == ERotation.TOP) ||
+            ((ERotation)trackRotation == ERotation.TOP && rotation == ERotation.BOTTOM) ||
+            (trackRotation == ERotation.LEFT && rotation == ERotation.RIGHT) ||
+            (trackRotation == ERotation.RIGHT && rotation == ERotation.LEFT) )
         {
             // layers are opposite
             if( useRoad )
@@ -94,10 +94,10 @@ public abstract class SpecialTile : Tile
             }
             return true;
         }
-        else if( trafficLayer is STTileTCrossing || trafficLayer is STTileNarrowTCrossing )
+        else if( track is STTileTCrossing || track is STTileNarrowTCrossing )
         {
             // +1, because we rotate counter clockwise....
-            ERotation tCrossRotation = (ERotation)( ((byte)traffRotation + 1) >= 4 ? 0 : ((byte)traffRotation + 1) );
+            ERotation tCrossRotation = (ERotation)( ((byte)trackRotation + 1) >= 4 ? 0 : ((byte)trackRotation + 1) );
             if( tCrossRotation == rotation )
             {
                 if( useRoad )
