@@ -590,9 +590,9 @@ public abstract class Tile
                 // IndexOutOfRangeException.
                 m_dictGraphics[m_strTexturePath] = new byte[bytes.Keys.ToArray().Length][];
 
-                foreach (int i_key in bytes.Keys)
+                foreach (int key in bytes.Keys)
                 {
-                    m_dictGraphics[m_strTexturePath][i_key] = bytes[i_key];
+                    m_dictGraphics[m_strTexturePath][key] = bytes[key];
                 }
             }
 
@@ -729,11 +729,11 @@ public abstract class Tile
                 if (m_dictGraphics[m_strTexturePath].Length > 1)
                 {
                     // The element is read before its null check runs, so a null slot 1 throws
-                    // before the check is reached. When present, b2 = 0 gives color and 255 gives
+                    // before the check is reached. When present, blend = 0 gives color and 255 gives
                     // colorII.
-                    var b2 = m_dictGraphics[m_strTexturePath][1][k];
+                    var blend = m_dictGraphics[m_strTexturePath][1][k];
                     if (m_dictGraphics[m_strTexturePath][1] != null)
-                        currentColor = Color32.Lerp(color, colorII, b2 / 255f);
+                        currentColor = Color32.Lerp(color, colorII, blend / 255f);
                     else
                         currentColor = color;
 
@@ -781,15 +781,15 @@ public abstract class Tile
             {
                 // The source pixel is taken from rotated coordinates, while the destination keeps
                 // the unrotated index. This rotates the tile as it is drawn.
-                Vector2 fin = getRotation(i, j, 64, 64, rotation);
+                Vector2 source = getRotation(i, j, 64, 64, rotation);
                 destColor = tileColors[64 * j + i];
-                var a = m_dictGraphics[m_strTexturePath][0][64 * (int)fin.y + (int)fin.x];
+                var a = m_dictGraphics[m_strTexturePath][0][64 * (int)source.y + (int)source.x];
 
                 if (m_dictGraphics[m_strTexturePath].Length > 1)
                 {
-                    var b2 = m_dictGraphics[m_strTexturePath][1][64 * (int)fin.y + (int)fin.x];
+                    var blend = m_dictGraphics[m_strTexturePath][1][64 * (int)source.y + (int)source.x];
                     if (m_dictGraphics[m_strTexturePath][1] != null)
-                        currentColor = Color32.Lerp(color, colorII, b2 / 255f);
+                        currentColor = Color32.Lerp(color, colorII, blend / 255f);
                     else
                         currentColor = color;
 
@@ -802,7 +802,7 @@ public abstract class Tile
 
                 if (m_bShadow)
                 {
-                    shadow.a = m_dictDropShadows[m_strTexturePath][64 * (int)fin.y + (int)fin.x];
+                    shadow.a = m_dictDropShadows[m_strTexturePath][64 * (int)source.y + (int)source.x];
                 }
                 else
                 {
@@ -835,17 +835,17 @@ public abstract class Tile
         {
             for (j = 0; j < 64; j++)
             {
-                Vector2 fin = getRotation(i, j, 64, 64, rotation);
+                Vector2 source = getRotation(i, j, 64, 64, rotation);
                 currentColor = color;
                 destColor = tileColors[64 * j + i];
 
 
-                var a = m_dictGraphics[m_strTexturePath][0][64 * (int)fin.y + (int)fin.x];
+                var a = m_dictGraphics[m_strTexturePath][0][64 * (int)source.y + (int)source.x];
 
 
                 if (m_bShadow)
                 {
-                    shadow.a = m_dictDropShadows[m_strTexturePath][64 * (int)fin.y + (int)fin.x];
+                    shadow.a = m_dictDropShadows[m_strTexturePath][64 * (int)source.y + (int)source.x];
                 }
                 else
                 {
@@ -904,16 +904,16 @@ public abstract class Tile
 
     private Color32 colorAdditive(Color32 c1, Color32 c2)
     {
-        // When both alphas are 0, sA is 0 and the weights become NaN. Casting NaN to byte gives no
+        // When both alphas are 0, alphaSum is 0 and the weights become NaN. Casting NaN to byte gives no
         // defined value.
-        float sA = c1.a + c2.a;
-        var p = c2.a / sA;
-        var Ip = c1.a / sA;
+        float alphaSum = c1.a + c2.a;
+        var weight2 = c2.a / alphaSum;
+        var weight1 = c1.a / alphaSum;
 
-        byte r = (byte)(c1.r * (Ip) + c2.r * (p));
-        byte g = (byte)(c1.g * (Ip) + c2.g * (p));
-        byte b = (byte)(c1.b * (Ip) + c2.b * (p));
-        byte a = (byte)(c1.a * (Ip) + c2.a * (p));
+        byte r = (byte)(c1.r * (weight1) + c2.r * (weight2));
+        byte g = (byte)(c1.g * (weight1) + c2.g * (weight2));
+        byte b = (byte)(c1.b * (weight1) + c2.b * (weight2));
+        byte a = (byte)(c1.a * (weight1) + c2.a * (weight2));
 
         return new Color32(r, g, b, a);
     }
