@@ -325,18 +325,18 @@ public class Level {
 	}
 
 	private void DoSave(string name, byte[] data, string category, string hash) {
-		string FolderPath = Config.LEVEL_PATH;
+		string folderPath = Config.LEVEL_PATH;
 		// A category is appended to the folder path without a separator, so callers pass a leading
 		// slash such as "/temp".
-		string FullFolderPath = FolderPath + (String.IsNullOrEmpty(category)?"/editor":category);
-		string path = FullFolderPath + "/" + name + ".bytes";
+		string fullFolderPath = folderPath + (String.IsNullOrEmpty(category)?"/editor":category);
+		string path = fullFolderPath + "/" + name + ".bytes";
 
-		if (!Directory.Exists(FolderPath)) {
-			Directory.CreateDirectory(FolderPath);
+		if (!Directory.Exists(folderPath)) {
+			Directory.CreateDirectory(folderPath);
 		}
 
-		if (!Directory.Exists(FullFolderPath)) {
-			Directory.CreateDirectory(FullFolderPath);
+		if (!Directory.Exists(fullFolderPath)) {
+			Directory.CreateDirectory(fullFolderPath);
 		}
 		LevelInfo info = new LevelInfo {
 			EditFlag = "2",

@@ -47,9 +47,9 @@ public class LevelData {
 		Name = info.Name;
 		int.TryParse(info.Author, out Author);
 		AuthorName = info.AuthorName;
-		int tmpEditFlag;
-		int.TryParse(info.EditFlag, out tmpEditFlag);
-		EditFlag = (EditFlags)tmpEditFlag;
+		int editFlag;
+		int.TryParse(info.EditFlag, out editFlag);
+		EditFlag = (EditFlags)editFlag;
 		int.TryParse(info.Laps, out Laps);
 		int.TryParse(info.Checkpoints, out Checkpoints);
 		int.TryParse(info.Version, out Version);
@@ -90,10 +90,10 @@ public class LevelData {
 		}
 		set {
 			if (Id == -1) {
-				ELevelRanking myRank = SaveGame.Instance.GetTrackRanking(Name);
+				ELevelRanking savedRank = SaveGame.Instance.GetTrackRanking(Name);
 				// Only a rank at or above the saved one is recorded, so the saved ranking never
 				// drops.
-				if (value >= myRank) {
+				if (value >= savedRank) {
 					SaveGame.Instance.TrackRankAchieved(Name, value);
 				}
 			}

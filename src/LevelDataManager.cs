@@ -175,7 +175,7 @@ public class LevelDataManager {
 	}
 
 	private static LevelData[] GetOfficialLevelData() {
-		var ld = new List<LevelData>();
+		var officialLevels = new List<LevelData>();
 
 		UnityEngine.Object[] textAssets = Resources.LoadAll("Official", typeof(TextAsset));
 
@@ -210,7 +210,7 @@ public class LevelDataManager {
 
 				// keep only tracks listed in the official order
 				if (dictOfficialOrder.ContainsKey(dat.Name)) {
-					ld.Add(dat);
+					officialLevels.Add(dat);
 				}
 			} catch (Exception e) {
 				Debug.LogWarning("Err while loading level! " + e);
@@ -218,13 +218,13 @@ public class LevelDataManager {
 		}
 
 		// order the list by official order
-		ld = ld.OrderBy(ldat => (dictOfficialOrder.ContainsKey(ldat.Name)) ? dictOfficialOrder[ldat.Name] : 0).ToList();
+		officialLevels = officialLevels.OrderBy(ldat => (dictOfficialOrder.ContainsKey(ldat.Name)) ? dictOfficialOrder[ldat.Name] : 0).ToList();
 
 		// unlock first track
-		ld[0].Unlocked = true;
+		officialLevels[0].Unlocked = true;
 
 		// return array
-		return ld.ToArray();
+		return officialLevels.ToArray();
 	}
 
 	private static LevelData[] LoadLevelData(ELevelLocation type) {

@@ -80,8 +80,8 @@ public class LevelLoaderAsync : MonoBehaviour {
 		}
 
 		#region Loading background
-		EEditorSettings k;
-		object obj;
+		EEditorSettings key;
+		object value;
 		if(lvlData.Version >= 2) {
 			try {
 				// A background type of 0 means no background and no settings bytes follow.
@@ -93,12 +93,12 @@ public class LevelLoaderAsync : MonoBehaviour {
 					Dictionary<EEditorSettings, object> dictSettings = new Dictionary<EEditorSettings, object>();
 					for(int s = 0; s < countSettings; s++) {
 						len = 0;
-						Tools.GetSetting(ref arrLevel, count, out len, out k, out obj, lvlData.Version);
+						Tools.GetSetting(ref arrLevel, count, out len, out key, out value, lvlData.Version);
 						count += len;
-						dictSettings[k] = obj;
+						dictSettings[key] = value;
 					}
-					LevelBackground lbg = (LevelBackground)Activator.CreateInstance(bgType, dictSettings);
-					Level.Instance.SetBackground(lbg);
+					LevelBackground background = (LevelBackground)Activator.CreateInstance(bgType, dictSettings);
+					Level.Instance.SetBackground(background);
 				}
 			} catch(Exception e) {
 				Debug.LogWarning(e);
@@ -155,9 +155,9 @@ public class LevelLoaderAsync : MonoBehaviour {
 						Dictionary<EEditorSettings, object> dictSettings = new Dictionary<EEditorSettings, object>();
 						for(int s = 0; s < countSettings; s++) {
 							len = 0;
-							Tools.GetSetting(ref arrLevel, count, out len, out k, out obj, lvlData.Version);
+							Tools.GetSetting(ref arrLevel, count, out len, out key, out value, lvlData.Version);
 							count += len;
-							dictSettings[k] = obj;
+							dictSettings[key] = value;
 						}
 	
 						// Type.GetType returns null for an unknown name, which is treated like a
