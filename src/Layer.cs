@@ -330,7 +330,7 @@ public class Layer : MonoBehaviour
 					color += col;   
 				}
 				// Averages the block's pixels into one color.
-				color /= (float)colors.Length;
+				color /= colors.Length;
 
 				color.a = 0.75f;
 					

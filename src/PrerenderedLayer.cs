@@ -160,8 +160,8 @@ public class PrerenderedLayer : Layer {
 		int i, j = 0;
 			// Grid coordinates map to chunk indices by dividing by m_iChunkGridSize, e.g. tile 9
 			// with size 4 falls in chunk 2.
-			i = Mathf.FloorToInt((float)gridX / (float)m_iChunkGridSize);
-			j = Mathf.FloorToInt((float)gridY / (float)m_iChunkGridSize);
+			i = Mathf.FloorToInt((float)gridX / m_iChunkGridSize);
+			j = Mathf.FloorToInt((float)gridY / m_iChunkGridSize);
 
 		return renderTile(i, j, m_arrLayerMaterials[i, j], gridX, gridY, layer, tile, applyTexture);
 	}
@@ -172,8 +172,8 @@ public class PrerenderedLayer : Layer {
 		}
 
 		int i, j = 0;
-		i = Mathf.FloorToInt((float)gridX / (float)m_iChunkGridSize);
-		j = Mathf.FloorToInt((float)gridY / (float)m_iChunkGridSize);
+		i = Mathf.FloorToInt((float)gridX / m_iChunkGridSize);
+		j = Mathf.FloorToInt((float)gridY / m_iChunkGridSize);
 
 		RenderChunk(i, j);
 	}

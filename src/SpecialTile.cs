@@ -76,8 +76,8 @@ public abstract class SpecialTile : Tile
         }
 
         // The opposite direction is also accepted, since it lies along the same street axis.
-        if( (trackRotation == ERotation.BOTTOM && (ERotation)rotation == ERotation.TOP) ||
-            ((ERotation)trackRotation == ERotation.TOP && rotation == ERotation.BOTTOM) ||
+        if( (trackRotation == ERotation.BOTTOM && rotation == ERotation.TOP) ||
+            (trackRotation == ERotation.TOP && rotation == ERotation.BOTTOM) ||
             (trackRotation == ERotation.LEFT && rotation == ERotation.RIGHT) ||
             (trackRotation == ERotation.RIGHT && rotation == ERotation.LEFT) )
         {

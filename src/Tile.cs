@@ -929,7 +929,7 @@ public abstract class Tile
             // hopefully this will erase some cutout-tile shadows
             if (tileAlpha > 254)
             {
-                shadow.a = (byte)Mathf.Clamp(((int)shadow.a) - c2.a, byte.MinValue, byte.MaxValue);
+                shadow.a = (byte)Mathf.Clamp(shadow.a - c2.a, byte.MinValue, byte.MaxValue);
             }
 
             // For example shadow alpha 60 * 2 = 120, while 150 * 2 is capped at 191.
