@@ -14,7 +14,7 @@ public class BtnEditorContinue : MonoBehaviour {
 	{
 		// Continue is shown and clickable only while a level is loaded; otherwise it is fully
 		// transparent and its collider is off.
-		bool levelOpen = Object.ReferenceEquals(Level.Instance, null) ? false : true;
+		bool levelOpen = !Object.ReferenceEquals(Level.Instance, null);
 		
 		Color c = m_btnThis.spriteText.Color;
 		c.a = levelOpen ? 1 : 0;
