@@ -249,16 +249,14 @@ public class Level {
 		float gridSize = Config.LEVEL_TILE_SIZE * Config.LEVEL_SCALE;
 		float resX = gridX*gridSize;
 		float resY = gridY*gridSize;
-		Vector2 resultPos = new Vector2(resX, resY);
-		return resultPos;
+		return new Vector2(resX, resY);
 	}
 
 	public Vector2 GetCenterPositionByGridPoint(int gridX, int gridY) {
 		float gridSize = Config.LEVEL_TILE_SIZE * Config.LEVEL_SCALE;
 		float resX = gridX*gridSize + gridSize/2f;
 		float resY = gridY*gridSize + gridSize/2f;
-		Vector2 resultPos = new Vector2(resX, resY);
-		return resultPos;
+		return new Vector2(resX, resY);
 	}
 
 	// ------------------------------------------------------------------------

@@ -259,8 +259,7 @@ public class LevelDataManager {
 
 		for (int i = 0; i < pathFiles.Length; i++) {
 			try {
-				var data = new LevelData(Tools.ReadFromZip(pathFiles[i], "info"), pathFiles[i], type);
-				levelsList.Add(data);
+				levelsList.Add(new LevelData(Tools.ReadFromZip(pathFiles[i], "info"), pathFiles[i], type));
 			} catch {
 				Debug.LogWarning("Couldn't load level data...");
 			}
@@ -404,8 +403,7 @@ public class LevelDataManager {
 				try {
 					foreach (string file in Directory.GetFiles(folder)) {
 						if (File.Exists(file)) {
-							FileInfo finfo = new FileInfo(file);
-							folderSize += finfo.Length;
+							folderSize += new FileInfo(file).Length;
 						}
 					}
 

@@ -260,8 +260,7 @@ public class PrerenderedLayer : Layer {
 		
 		// Unlike renderChunk, layers with no tile at this cell are skipped here.
 		foreach(Layer l in m_arrLayersToRender) {
-			Tile layerTile = l.GetTile(gridTileX, gridTileY);
-			if(layerTile == null)
+			if(l.GetTile(gridTileX, gridTileY) == null)
 				continue;
 			l.SetTileColors(gridTileX, gridTileY, m_arrTileColsCache);
 		}

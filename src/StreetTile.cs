@@ -26,8 +26,7 @@ public abstract class StreetTile : Tile
     public override bool DrawTile( int gridX, int gridY, ref Color32[] layer )
     {
         // because street layer is higher always clear tile underneath, if its already painted....
-        Tile curTile = Level.Instance.GetTile((int)Level.ELayer.DOODAD, gridX, gridY);
-        if(curTile != null)
+        if(Level.Instance.GetTile((int)Level.ELayer.DOODAD, gridX, gridY) != null)
         {
             Level.Instance.SetTile((int)Level.ELayer.DOODAD, gridX, gridY, null, true);
         }

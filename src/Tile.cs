@@ -936,8 +936,7 @@ public abstract class Tile
             shadow.a = (byte)System.Math.Min(shadow.a * m_fBlurAmplifier, 255 * 0.75f);
             // The shadow is drawn first and the tile on top, so the tile always covers its own
             // shadow.
-            var temp = colorMixer(c1, shadow);
-            return colorMixer(temp, c2);
+            return colorMixer(colorMixer(c1, shadow), c2);
         }
     }
 
