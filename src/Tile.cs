@@ -552,7 +552,7 @@ public abstract class Tile
                 Texture2D texture = resource as Texture2D;
                 // Only the alpha channel is kept. Colour comes later from the tile colour passed
                 // to drawTile.
-                m_bScaled = (texture.width != 64 && texture.height != 64);
+                m_bScaled = (texture.width != Config.LEVEL_TILE_SIZE && texture.height != Config.LEVEL_TILE_SIZE);
 
                 // save graphics as one-dimensional byte array
                 bytes[0] = texture.GetPixels().Select(col => ((Color32)col).a).ToArray();
@@ -575,7 +575,7 @@ public abstract class Tile
             if (resource != null)
             {
                 Texture2D texture = resource as Texture2D;
-                m_bScaled = (texture.width != 64 && texture.height != 64);
+                m_bScaled = (texture.width != Config.LEVEL_TILE_SIZE && texture.height != Config.LEVEL_TILE_SIZE);
 
                 // save graphics as one-dimensional byte array
                 bytes[1] = texture.GetPixels().Select(col => ((Color32)col).a).ToArray();
@@ -605,7 +605,7 @@ public abstract class Tile
             if (resource != null)
             {
                 Texture2D texture = resource as Texture2D;
-                m_bScaled = (texture.width != 64 && texture.height != 64);
+                m_bScaled = (texture.width != Config.LEVEL_TILE_SIZE && texture.height != Config.LEVEL_TILE_SIZE);
                 m_dictCollision[m_strTexturePath] = TextureToCollisionMask(texture);
 
                 _collisionWidth = texture.width;
@@ -677,11 +677,11 @@ public abstract class Tile
         Color32 shadow = Color.black;
         // Fixed 64x64 tile. Index k = 64*y + x, for example x=3, y=2 gives 131. The cached texture
         // and tileColors must each hold at least 4096 entries.
-        for (i = 0; i < 64; i++)
+        for (i = 0; i < Config.LEVEL_TILE_SIZE; i++)
         {
-            for (j = 0; j < 64; j++)
+            for (j = 0; j < Config.LEVEL_TILE_SIZE; j++)
             {
-                int k = 64 * j + i;
+                int k = Config.LEVEL_TILE_SIZE * j + i;
                 currentColor = color;
                 destColor = tileColors[k];
                 var a = m_dictGraphics[m_strTexturePath][0][k];
@@ -718,11 +718,11 @@ public abstract class Tile
         Color32 currentColor = Color.black;
         Color32 destColor;
         Color32 shadow = Color.black;
-        for (i = 0; i < 64; i++)
+        for (i = 0; i < Config.LEVEL_TILE_SIZE; i++)
         {
-            for (j = 0; j < 64; j++)
+            for (j = 0; j < Config.LEVEL_TILE_SIZE; j++)
             {
-                int k = 64 * j + i;
+                int k = Config.LEVEL_TILE_SIZE * j + i;
                 destColor = tileColors[k];
                 var a = m_dictGraphics[m_strTexturePath][0][k];
 
@@ -775,19 +775,19 @@ public abstract class Tile
         Color32 currentColor = Color.black;
         Color32 destColor;
         Color32 shadow = Color.black;
-        for (i = 0; i < 64; i++)
+        for (i = 0; i < Config.LEVEL_TILE_SIZE; i++)
         {
-            for (j = 0; j < 64; j++)
+            for (j = 0; j < Config.LEVEL_TILE_SIZE; j++)
             {
                 // The source pixel is taken from rotated coordinates, while the destination keeps
                 // the unrotated index. This rotates the tile as it is drawn.
-                Vector2 source = getRotation(i, j, 64, 64, rotation);
-                destColor = tileColors[64 * j + i];
-                var a = m_dictGraphics[m_strTexturePath][0][64 * (int)source.y + (int)source.x];
+                Vector2 source = getRotation(i, j, Config.LEVEL_TILE_SIZE, Config.LEVEL_TILE_SIZE, rotation);
+                destColor = tileColors[Config.LEVEL_TILE_SIZE * j + i];
+                var a = m_dictGraphics[m_strTexturePath][0][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
 
                 if (m_dictGraphics[m_strTexturePath].Length > 1)
                 {
-                    var blend = m_dictGraphics[m_strTexturePath][1][64 * (int)source.y + (int)source.x];
+                    var blend = m_dictGraphics[m_strTexturePath][1][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
                     if (m_dictGraphics[m_strTexturePath][1] != null)
                         currentColor = Color32.Lerp(color, colorII, blend / 255f);
                     else
@@ -802,7 +802,7 @@ public abstract class Tile
 
                 if (m_bShadow)
                 {
-                    shadow.a = m_dictDropShadows[m_strTexturePath][64 * (int)source.y + (int)source.x];
+                    shadow.a = m_dictDropShadows[m_strTexturePath][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
                 }
                 else
                 {
@@ -812,7 +812,7 @@ public abstract class Tile
 
                 // set the new destination-alpha and new color-values
                 currentColor.a = alphaMixer(currentColor.a, a);
-                tileColors[64 * j + i] = colorMixer(destColor, currentColor, shadow, a);
+                tileColors[Config.LEVEL_TILE_SIZE * j + i] = colorMixer(destColor, currentColor, shadow, a);
             }
         }
     }
@@ -831,21 +831,21 @@ public abstract class Tile
         Color32 currentColor = Color.black;
         Color32 destColor;
         Color32 shadow = Color.black;
-        for (i = 0; i < 64; i++)
+        for (i = 0; i < Config.LEVEL_TILE_SIZE; i++)
         {
-            for (j = 0; j < 64; j++)
+            for (j = 0; j < Config.LEVEL_TILE_SIZE; j++)
             {
-                Vector2 source = getRotation(i, j, 64, 64, rotation);
+                Vector2 source = getRotation(i, j, Config.LEVEL_TILE_SIZE, Config.LEVEL_TILE_SIZE, rotation);
                 currentColor = color;
-                destColor = tileColors[64 * j + i];
+                destColor = tileColors[Config.LEVEL_TILE_SIZE * j + i];
 
 
-                var a = m_dictGraphics[m_strTexturePath][0][64 * (int)source.y + (int)source.x];
+                var a = m_dictGraphics[m_strTexturePath][0][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
 
 
                 if (m_bShadow)
                 {
-                    shadow.a = m_dictDropShadows[m_strTexturePath][64 * (int)source.y + (int)source.x];
+                    shadow.a = m_dictDropShadows[m_strTexturePath][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
                 }
                 else
                 {
@@ -855,7 +855,7 @@ public abstract class Tile
 
                 // set the new destination-alpha and new color-values
                 currentColor.a = alphaMixer(currentColor.a, a);
-                tileColors[64 * j + i] = colorMixer(destColor, currentColor, shadow, a);
+                tileColors[Config.LEVEL_TILE_SIZE * j + i] = colorMixer(destColor, currentColor, shadow, a);
             }
         }
     }
