@@ -79,16 +79,16 @@ public class LevelFileTests : IDisposable
 		Level lv = Level.Instance;
 		Assert.Equal(4, lv.GridWidth);
 		Assert.Equal(new Color32(10, 20, 30, 255), (Color32)Camera.mainCamera.backgroundColor);
-		Assert.Equal(new Color32(200, 100, 50, 255), (Color32)lv.GetTile(0, 0, 0).GetSetting<Color>(EEditorSettings.COLOR));
-		Assert.IsType<DDTileTree>(lv.GetTile(1, 3, 3));
-		Assert.Equal(ERotation.RIGHT, lv.GetTile(2, 1, 1).GetSetting<ERotation>(EEditorSettings.ROTATION));
-		Tile cp = lv.GetTile(3, 1, 1);
+		Assert.Equal(new Color32(200, 100, 50, 255), (Color32)lv.GetTile((int)Level.ELayer.TERRAIN, 0, 0).GetSetting<Color>(EEditorSettings.COLOR));
+		Assert.IsType<DDTileTree>(lv.GetTile((int)Level.ELayer.DOODAD, 3, 3));
+		Assert.Equal(ERotation.RIGHT, lv.GetTile((int)Level.ELayer.STREET, 1, 1).GetSetting<ERotation>(EEditorSettings.ROTATION));
+		Tile cp = lv.GetTile((int)Level.ELayer.SPECIAL, 1, 1);
 		Assert.IsType<SPTileCheckpoint>(cp);
 		Assert.Equal(3, cp.GetSetting<int>(EEditorSettings.INT_FIELD));
 		Assert.Equal(ERotation.RIGHT, cp.GetSetting<ERotation>(EEditorSettings.ROTATION));
-		Assert.Equal("Hello", lv.GetTile(3, 1, 2).GetSetting<string>(EEditorSettings.TEXT));
-		Assert.Equal((Color32)Color.gray, (Color32)lv.GetTile(3, 1, 2).GetSetting<Color>(EEditorSettings.COLOR));
-		Assert.Null(lv.GetTile(3, 0, 0));
+		Assert.Equal("Hello", lv.GetTile((int)Level.ELayer.SPECIAL, 1, 2).GetSetting<string>(EEditorSettings.TEXT));
+		Assert.Equal((Color32)Color.gray, (Color32)lv.GetTile((int)Level.ELayer.SPECIAL, 1, 2).GetSetting<Color>(EEditorSettings.COLOR));
+		Assert.Null(lv.GetTile((int)Level.ELayer.SPECIAL, 0, 0));
 		Assert.Equal(new[] { cp }, SPTileCheckpoint.CheckpointTiles);
 
 		// Loaded again over the open level, a listener hears of the finished load.
