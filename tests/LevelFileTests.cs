@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J39/J40: the editor's level file, written by Level.SaveLevel and read back as the editor loads it.</summary>
+/// <summary>The editor's level file, written by Level.SaveLevel and read back as the editor loads it.</summary>
 [Collection("Game")]
 public class LevelFileTests : IDisposable
 {
