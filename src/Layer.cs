@@ -330,14 +330,14 @@ public class Layer : MonoBehaviour
 					color += col;   
 				}
 				// Averages the block's pixels into one color.
-				color /= (float)colors.Length;
+				color /= colors.Length;
 
 				color.a = 0.75f;
 					
 				tile.SetSetting(EEditorSettings.COLOR_00, color);
 					
 				// Pass it to SetTile, so we can draw it.
-				Level.Instance.SetTile(0, x, y, tile, true);
+				Level.Instance.SetTile((int)Level.ELayer.TERRAIN, x, y, tile, true);
 			}
 			
 			// Yields once per column so a large import spreads over several frames.

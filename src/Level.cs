@@ -227,7 +227,7 @@ public class Level {
 	public void FillTerrainWithTexture(Texture2D tx = null) {
 		if (tx == null) return;
 		if (LevelEditor.Instance != null) LevelEditor.Instance.StartTrackUndoState();
-		GetLayer(0).FillWithTexture(tx);
+		GetLayer((int)ELayer.TERRAIN).FillWithTexture(tx);
 	}
 
 	public void ApplyAllTextures() {
@@ -249,16 +249,14 @@ public class Level {
 		float gridSize = Config.LEVEL_TILE_SIZE * Config.LEVEL_SCALE;
 		float resX = gridX*gridSize;
 		float resY = gridY*gridSize;
-		Vector2 resultPos = new Vector2(resX, resY);
-		return resultPos;
+		return new Vector2(resX, resY);
 	}
 
 	public Vector2 GetCenterPositionByGridPoint(int gridX, int gridY) {
 		float gridSize = Config.LEVEL_TILE_SIZE * Config.LEVEL_SCALE;
 		float resX = gridX*gridSize + gridSize/2f;
 		float resY = gridY*gridSize + gridSize/2f;
-		Vector2 resultPos = new Vector2(resX, resY);
-		return resultPos;
+		return new Vector2(resX, resY);
 	}
 
 	// ------------------------------------------------------------------------
@@ -325,18 +323,18 @@ public class Level {
 	}
 
 	private void DoSave(string name, byte[] data, string category, string hash) {
-		string FolderPath = Config.LEVEL_PATH;
+		string folderPath = Config.LEVEL_PATH;
 		// A category is appended to the folder path without a separator, so callers pass a leading
 		// slash such as "/temp".
-		string FullFolderPath = FolderPath + (String.IsNullOrEmpty(category)?"/editor":category);
-		string path = FullFolderPath + "/" + name + ".bytes";
+		string fullFolderPath = folderPath + (String.IsNullOrEmpty(category)?"/editor":category);
+		string path = fullFolderPath + "/" + name + ".bytes";
 
-		if (!Directory.Exists(FolderPath)) {
-			Directory.CreateDirectory(FolderPath);
+		if (!Directory.Exists(folderPath)) {
+			Directory.CreateDirectory(folderPath);
 		}
 
-		if (!Directory.Exists(FullFolderPath)) {
-			Directory.CreateDirectory(FullFolderPath);
+		if (!Directory.Exists(fullFolderPath)) {
+			Directory.CreateDirectory(fullFolderPath);
 		}
 		LevelInfo info = new LevelInfo {
 			EditFlag = "2",

@@ -18,7 +18,7 @@ public class SPTileTrapClosed : SpecialTile {
     }
 
 	public override bool DrawTile (int gridX, int gridY, ref Color32[] layer) {
-		Tile track = Level.Instance.GetTile(2, gridX, gridY);
+		Tile track = Level.Instance.GetTile((int)Level.ELayer.STREET, gridX, gridY);
         if (track == null || track is STTileCurve || track is STTileNarrowCurve) {
             if (UIErrorText.Instance != null) UIErrorText.Instance.ShowError();
             return false;
@@ -34,14 +34,14 @@ public class SPTileTrapClosed : SpecialTile {
 			// set back to GROUP. Range(0,100) with <= 20 gives 21 of 100 values, so about a 21%
 			// chance.
 			UnityEngine.Random.seed = int.MaxValue - ModeSPLaps.InstanceSPLaps.TimeTicks;
-			int currentSpawnTicks = UnityEngine.Random.Range(0, 100);
+			int randomNumber = UnityEngine.Random.Range(0, 100);
 			UnityEngine.Random.seed = (int)m_dictSettings[EEditorSettings.GROUP];
-			if (currentSpawnTicks <= CHANCE_TO_TRAP_PLAYER)
+			if (randomNumber <= CHANCE_TO_TRAP_PLAYER)
 			{
                 if (SoundSystem.Instance != null) SoundSystem.Instance.PlaySFXByType(SoundSystem.ESFXType.TRAP);
 				// Replaces itself with an open trap that shares these settings, so GROUP carries
 				// over.
-				Level.Instance.SetTile(3, GridX, GridY, new SPTileTrapOpen(m_dictSettings));
+				Level.Instance.SetTile((int)Level.ELayer.SPECIAL, GridX, GridY, new SPTileTrapOpen(m_dictSettings));
 			}
 		}
 	}

@@ -248,18 +248,18 @@ public abstract class Tile
             // terrain (0).
             if (this is StreetTile)
             {
-                return 2;
+                return (int)Level.ELayer.STREET;
             }
             else if (this is DoodadTile)
             {
-                return 1;
+                return (int)Level.ELayer.DOODAD;
             }
             else if (this is SpecialTile)
             {
-                return 3;
+                return (int)Level.ELayer.SPECIAL;
             }
 
-            return 0;
+            return (int)Level.ELayer.TERRAIN;
         }
     }
 
@@ -474,26 +474,26 @@ public abstract class Tile
     {
         if (m_tiIngameDeleted != null)
         {
-            // These numbers must match the Layer property. The type order differs here from Layer,
+            // These layers must match the Layer property. The type order differs here from Layer,
             // so if a type matches more than one check, the two can give different layers. Types
             // that match none of the checks are dropped without being restored.
             m_tiIngameDeleted.ForEach(delegate (Tile ti)
             {
                 if (ti is TerrainTile)
                 {
-                    Level.Instance.SetTile(0, ti.GridX, ti.GridY, ti, true);
+                    Level.Instance.SetTile((int)Level.ELayer.TERRAIN, ti.GridX, ti.GridY, ti, true);
                 }
                 else if (ti is DoodadTile)
                 {
-                    Level.Instance.SetTile(1, ti.GridX, ti.GridY, ti, true);
+                    Level.Instance.SetTile((int)Level.ELayer.DOODAD, ti.GridX, ti.GridY, ti, true);
                 }
                 else if (ti is StreetTile)
                 {
-                    Level.Instance.SetTile(2, ti.GridX, ti.GridY, ti, true);
+                    Level.Instance.SetTile((int)Level.ELayer.STREET, ti.GridX, ti.GridY, ti, true);
                 }
                 else if (ti is SpecialTile)
                 {
-                    Level.Instance.SetTile(3, ti.GridX, ti.GridY, ti, true);
+                    Level.Instance.SetTile((int)Level.ELayer.SPECIAL, ti.GridX, ti.GridY, ti, true);
                 }
             });
 
@@ -552,7 +552,7 @@ public abstract class Tile
                 Texture2D texture = resource as Texture2D;
                 // Only the alpha channel is kept. Colour comes later from the tile colour passed
                 // to drawTile.
-                m_bScaled = (texture.width != 64 && texture.height != 64);
+                m_bScaled = (texture.width != Config.LEVEL_TILE_SIZE && texture.height != Config.LEVEL_TILE_SIZE);
 
                 // save graphics as one-dimensional byte array
                 bytes[0] = texture.GetPixels().Select(col => ((Color32)col).a).ToArray();
@@ -575,7 +575,7 @@ public abstract class Tile
             if (resource != null)
             {
                 Texture2D texture = resource as Texture2D;
-                m_bScaled = (texture.width != 64 && texture.height != 64);
+                m_bScaled = (texture.width != Config.LEVEL_TILE_SIZE && texture.height != Config.LEVEL_TILE_SIZE);
 
                 // save graphics as one-dimensional byte array
                 bytes[1] = texture.GetPixels().Select(col => ((Color32)col).a).ToArray();
@@ -590,9 +590,9 @@ public abstract class Tile
                 // IndexOutOfRangeException.
                 m_dictGraphics[m_strTexturePath] = new byte[bytes.Keys.ToArray().Length][];
 
-                foreach (int i_key in bytes.Keys)
+                foreach (int key in bytes.Keys)
                 {
-                    m_dictGraphics[m_strTexturePath][i_key] = bytes[i_key];
+                    m_dictGraphics[m_strTexturePath][key] = bytes[key];
                 }
             }
 
@@ -605,7 +605,7 @@ public abstract class Tile
             if (resource != null)
             {
                 Texture2D texture = resource as Texture2D;
-                m_bScaled = (texture.width != 64 && texture.height != 64);
+                m_bScaled = (texture.width != Config.LEVEL_TILE_SIZE && texture.height != Config.LEVEL_TILE_SIZE);
                 m_dictCollision[m_strTexturePath] = TextureToCollisionMask(texture);
 
                 _collisionWidth = texture.width;
@@ -677,11 +677,11 @@ public abstract class Tile
         Color32 shadow = Color.black;
         // Fixed 64x64 tile. Index k = 64*y + x, for example x=3, y=2 gives 131. The cached texture
         // and tileColors must each hold at least 4096 entries.
-        for (i = 0; i < 64; i++)
+        for (i = 0; i < Config.LEVEL_TILE_SIZE; i++)
         {
-            for (j = 0; j < 64; j++)
+            for (j = 0; j < Config.LEVEL_TILE_SIZE; j++)
             {
-                int k = 64 * j + i;
+                int k = Config.LEVEL_TILE_SIZE * j + i;
                 currentColor = color;
                 destColor = tileColors[k];
                 var a = m_dictGraphics[m_strTexturePath][0][k];
@@ -718,22 +718,22 @@ public abstract class Tile
         Color32 currentColor = Color.black;
         Color32 destColor;
         Color32 shadow = Color.black;
-        for (i = 0; i < 64; i++)
+        for (i = 0; i < Config.LEVEL_TILE_SIZE; i++)
         {
-            for (j = 0; j < 64; j++)
+            for (j = 0; j < Config.LEVEL_TILE_SIZE; j++)
             {
-                int k = 64 * j + i;
+                int k = Config.LEVEL_TILE_SIZE * j + i;
                 destColor = tileColors[k];
                 var a = m_dictGraphics[m_strTexturePath][0][k];
 
                 if (m_dictGraphics[m_strTexturePath].Length > 1)
                 {
                     // The element is read before its null check runs, so a null slot 1 throws
-                    // before the check is reached. When present, b2 = 0 gives color and 255 gives
+                    // before the check is reached. When present, blend = 0 gives color and 255 gives
                     // colorII.
-                    var b2 = m_dictGraphics[m_strTexturePath][1][k];
+                    var blend = m_dictGraphics[m_strTexturePath][1][k];
                     if (m_dictGraphics[m_strTexturePath][1] != null)
-                        currentColor = Color32.Lerp(color, colorII, b2 / 255f);
+                        currentColor = Color32.Lerp(color, colorII, blend / 255f);
                     else
                         currentColor = color;
 
@@ -775,21 +775,21 @@ public abstract class Tile
         Color32 currentColor = Color.black;
         Color32 destColor;
         Color32 shadow = Color.black;
-        for (i = 0; i < 64; i++)
+        for (i = 0; i < Config.LEVEL_TILE_SIZE; i++)
         {
-            for (j = 0; j < 64; j++)
+            for (j = 0; j < Config.LEVEL_TILE_SIZE; j++)
             {
                 // The source pixel is taken from rotated coordinates, while the destination keeps
                 // the unrotated index. This rotates the tile as it is drawn.
-                Vector2 fin = getRotation(i, j, 64, 64, rotation);
-                destColor = tileColors[64 * j + i];
-                var a = m_dictGraphics[m_strTexturePath][0][64 * (int)fin.y + (int)fin.x];
+                Vector2 source = getRotation(i, j, Config.LEVEL_TILE_SIZE, Config.LEVEL_TILE_SIZE, rotation);
+                destColor = tileColors[Config.LEVEL_TILE_SIZE * j + i];
+                var a = m_dictGraphics[m_strTexturePath][0][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
 
                 if (m_dictGraphics[m_strTexturePath].Length > 1)
                 {
-                    var b2 = m_dictGraphics[m_strTexturePath][1][64 * (int)fin.y + (int)fin.x];
+                    var blend = m_dictGraphics[m_strTexturePath][1][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
                     if (m_dictGraphics[m_strTexturePath][1] != null)
-                        currentColor = Color32.Lerp(color, colorII, b2 / 255f);
+                        currentColor = Color32.Lerp(color, colorII, blend / 255f);
                     else
                         currentColor = color;
 
@@ -802,7 +802,7 @@ public abstract class Tile
 
                 if (m_bShadow)
                 {
-                    shadow.a = m_dictDropShadows[m_strTexturePath][64 * (int)fin.y + (int)fin.x];
+                    shadow.a = m_dictDropShadows[m_strTexturePath][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
                 }
                 else
                 {
@@ -812,7 +812,7 @@ public abstract class Tile
 
                 // set the new destination-alpha and new color-values
                 currentColor.a = alphaMixer(currentColor.a, a);
-                tileColors[64 * j + i] = colorMixer(destColor, currentColor, shadow, a);
+                tileColors[Config.LEVEL_TILE_SIZE * j + i] = colorMixer(destColor, currentColor, shadow, a);
             }
         }
     }
@@ -831,21 +831,21 @@ public abstract class Tile
         Color32 currentColor = Color.black;
         Color32 destColor;
         Color32 shadow = Color.black;
-        for (i = 0; i < 64; i++)
+        for (i = 0; i < Config.LEVEL_TILE_SIZE; i++)
         {
-            for (j = 0; j < 64; j++)
+            for (j = 0; j < Config.LEVEL_TILE_SIZE; j++)
             {
-                Vector2 fin = getRotation(i, j, 64, 64, rotation);
+                Vector2 source = getRotation(i, j, Config.LEVEL_TILE_SIZE, Config.LEVEL_TILE_SIZE, rotation);
                 currentColor = color;
-                destColor = tileColors[64 * j + i];
+                destColor = tileColors[Config.LEVEL_TILE_SIZE * j + i];
 
 
-                var a = m_dictGraphics[m_strTexturePath][0][64 * (int)fin.y + (int)fin.x];
+                var a = m_dictGraphics[m_strTexturePath][0][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
 
 
                 if (m_bShadow)
                 {
-                    shadow.a = m_dictDropShadows[m_strTexturePath][64 * (int)fin.y + (int)fin.x];
+                    shadow.a = m_dictDropShadows[m_strTexturePath][Config.LEVEL_TILE_SIZE * (int)source.y + (int)source.x];
                 }
                 else
                 {
@@ -855,7 +855,7 @@ public abstract class Tile
 
                 // set the new destination-alpha and new color-values
                 currentColor.a = alphaMixer(currentColor.a, a);
-                tileColors[64 * j + i] = colorMixer(destColor, currentColor, shadow, a);
+                tileColors[Config.LEVEL_TILE_SIZE * j + i] = colorMixer(destColor, currentColor, shadow, a);
             }
         }
     }
@@ -904,16 +904,16 @@ public abstract class Tile
 
     private Color32 colorAdditive(Color32 c1, Color32 c2)
     {
-        // When both alphas are 0, sA is 0 and the weights become NaN. Casting NaN to byte gives no
+        // When both alphas are 0, alphaSum is 0 and the weights become NaN. Casting NaN to byte gives no
         // defined value.
-        float sA = c1.a + c2.a;
-        var p = c2.a / sA;
-        var Ip = c1.a / sA;
+        float alphaSum = c1.a + c2.a;
+        var weight2 = c2.a / alphaSum;
+        var weight1 = c1.a / alphaSum;
 
-        byte r = (byte)(c1.r * (Ip) + c2.r * (p));
-        byte g = (byte)(c1.g * (Ip) + c2.g * (p));
-        byte b = (byte)(c1.b * (Ip) + c2.b * (p));
-        byte a = (byte)(c1.a * (Ip) + c2.a * (p));
+        byte r = (byte)(c1.r * (weight1) + c2.r * (weight2));
+        byte g = (byte)(c1.g * (weight1) + c2.g * (weight2));
+        byte b = (byte)(c1.b * (weight1) + c2.b * (weight2));
+        byte a = (byte)(c1.a * (weight1) + c2.a * (weight2));
 
         return new Color32(r, g, b, a);
     }
@@ -929,15 +929,14 @@ public abstract class Tile
             // hopefully this will erase some cutout-tile shadows
             if (tileAlpha > 254)
             {
-                shadow.a = (byte)Mathf.Clamp(((int)shadow.a) - c2.a, byte.MinValue, byte.MaxValue);
+                shadow.a = (byte)Mathf.Clamp(shadow.a - c2.a, byte.MinValue, byte.MaxValue);
             }
 
             // For example shadow alpha 60 * 2 = 120, while 150 * 2 is capped at 191.
             shadow.a = (byte)System.Math.Min(shadow.a * m_fBlurAmplifier, 255 * 0.75f);
             // The shadow is drawn first and the tile on top, so the tile always covers its own
             // shadow.
-            var temp = colorMixer(c1, shadow);
-            return colorMixer(temp, c2);
+            return colorMixer(colorMixer(c1, shadow), c2);
         }
     }
 
