@@ -80,7 +80,7 @@ public class BuffBurn : BuffBase
 		  RealCarMovementController.Instance.CameraController.Shake(0.06f, 0.003f);
 		  Tools.Vibrate();
 				
-		  Statistics.IncreasteExplodedCount();
+		  Statistics.IncreaseExplodedCount();
 				
 		  RealCarMovementController.Instance.ControlsEnabled = false;
 		  // Controls are switched off so the player cannot steer until the reset.

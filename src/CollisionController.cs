@@ -261,7 +261,7 @@ public partial class CollisionController : MonoBehaviour {
 			// which the car moves.
 			if(t == null && !carStill)
 			{
-				Statistics.IncreasteFallDownCount();
+				Statistics.IncreaseFallDownCount();
 				EnteredVoid(Config.PENALTY_VOID);
 			}
 			else if(t != null && !carStill)

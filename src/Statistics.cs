@@ -84,12 +84,12 @@ public class Statistics
         Progression.ReportAchievementProgress("ACHIEVEMENT_ID6", 5, null);
     }
 
-    public static void IncreasteExplodedCount()
+    public static void IncreaseExplodedCount()
     {
         SaveGame.Instance.MiscData.Exploded++;
         Progression.ReportAchievementProgressAbsolute("ACHIEVEMENT_ID15", 100, null);
     }
-    public static void IncreasteFallDownCount()
+    public static void IncreaseFallDownCount()
     {
         SaveGame.Instance.MiscData.FellDown++;
         Progression.ReportAchievementProgressAbsolute("ACHIEVEMENT_ID14", 100, null);
