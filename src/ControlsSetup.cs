@@ -275,22 +275,7 @@ public class ControlsSetup : MonoBehaviour {
 	/// </summary>
 	private float getCenteredSum(float x1, float x2)
 	{
-		float sum = 0.0f;
-
-		if(x1 >= x2)
-		{
-			if(x1 >= 0.0f && x2 >= 0.0f) sum = x1 + x2;
-			else if(x1 >= 0.0f && x2 < 0.0f) sum = x2 + x1;
-			else if(x1 < 0.0f && x2 < 0.0f) sum = x2 + x1;
-		}
-		else
-		{
-			if( x1 < 0.0f && x2 < 0.0f) sum = x1 + x2;
-			else if(x1 < 0.0f && x2 >= 0.0f) sum = x1 + x2;
-			else if(x1 >= 0.0f && x2 >= 0.0f) sum = x2 + x1;
-		}
-
-		return sum;
+		return x1 + x2;
 	}
 
 	private void updateLocks()
