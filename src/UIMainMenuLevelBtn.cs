@@ -100,9 +100,10 @@ public class UIMainMenuLevelBtn : MonoBehaviour {
             case ELevelSort.OFFICIAL:
                 IsRequesting = false;
                 lds = LevelDataManager.GetLevelData(ELevelLocation.OFFICIAL);
-                if (lds != null && lds.Any(l => l.Unlocked)) {
+                LevelData lastUnlocked = lds != null ? lds.LastOrDefault(l => l.Unlocked) : null;
+                if (lastUnlocked != null) {
                     // Shows the last unlocked official level.
-                    setImage(lds.LastOrDefault(l => l.Unlocked));
+                    setImage(lastUnlocked);
                 } else {
                     m_psImage.Color = Color.clear;
                 }
